@@ -1,0 +1,722 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data.Entity;
+
+using MediaPortal.GUI.Library;
+using MediaPortal.Configuration;
+using MediaPortal.ExtensionMethods;
+
+using Folder = MediaPortal.Folder.Database;
+using Music = MediaPortal.Music.Database;
+using Picture = MediaPortal.Picture.Database;
+using Video = MediaPortal.Video.Database;
+using Fanart = MediaPortal.Fanart.Database;
+using MediaPortal.CentralSettings;
+using MediaPortal.Database.Extensions;
+using System.Data.Common;
+using System.Diagnostics;
+
+namespace MediaPortal.Database
+{
+  public partial class DataManager : IDisposable
+  {
+    #region transaction folder database
+
+    public static Folder.tblPath ProcessTblPath(TypeQueue pQueueItem)
+    {
+      List<Folder.tblPath> lstPath = null;
+      Folder.tblPath newPath = null;
+      Folder.tblPath itemChange = (Folder.tblPath)pQueueItem.Data;
+
+      Log.Debug("ProcessTblPath: start itemChange.idPath: {0}", itemChange.idPath);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (folderDatabase = ConnectFolder())
+          {
+            //Verify entity exists in database
+            lstPath = folderDatabase.tblPaths.Where(p => p.strPath.ToUpper() == itemChange.strPath.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstPath.Count > 0)
+            {
+              newPath = lstPath.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                folderDatabase.tblPaths.Remove(newPath);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newPath = itemChange;
+              folderDatabase.tblPaths.Add(newPath);
+            }
+            folderDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newPath = null;
+        Log.Error("ProcessTblPath: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newPath;
+    }
+
+    public static Folder.tblSetting ProcessTblSetting(TypeQueue pQueueItem)
+    {
+      List<Folder.tblPath> lstPath;
+      List<Folder.tblSetting> lstSetting;
+      Folder.tblSetting newSetting = null;
+      Folder.tblSetting itemChange = (Folder.tblSetting)pQueueItem.Data;
+
+      Log.Debug("ProcessTblSetting: start itemChange.idSetting: {0} - itemChange.idPath: {1} - pQueueItem.ForeignKeyName: {2}",
+                 itemChange.idSetting, itemChange.idPath, pQueueItem.ForeignKeyName);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (folderDatabase = ConnectFolder())
+          {
+            if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
+            {
+              //Verify foreign entity exists in database
+              lstPath = folderDatabase.tblPaths.Where(p => p.strPath.ToUpper() == pQueueItem.ForeignKeyName.ToUpper()).ToList();
+              if (lstPath.Count > 0)
+              {
+                //Change key
+                itemChange.idPath = lstPath[0].idPath;
+              }
+            }
+            //Verify entity exists in database
+            lstSetting = folderDatabase.tblSettings.Where(p => p.idPath == itemChange.idPath && p.tagName.ToUpper() == itemChange.tagName.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstSetting.Count > 0)
+            {
+              newSetting = lstSetting.First();
+              Log.Debug("ProcessTblSetting: exists");
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                folderDatabase.tblSettings.Remove(newSetting);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                if (newSetting.tagValue != itemChange.tagValue)
+                  newSetting.tagValue = itemChange.tagValue;
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newSetting = itemChange;
+              folderDatabase.tblSettings.Add(newSetting);
+            }
+            folderDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newSetting = null;
+        Log.Error("ProcessTblSetting: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newSetting;
+    }
+
+    #endregion
+
+    #region transaction music database
+
+    public static Music.tone ProcessTone(TypeQueue pQueueItem)
+    {
+      List<Music.tone> lstTone = null;
+      Music.tone newTone = null;
+      Music.tone itemChange = (Music.tone)pQueueItem.Data;
+
+      Log.Debug("ProcessTone: start itemChange.strTone: {0}", itemChange.strTone);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (musicDatabase = ConnectMusic())
+          {
+            //Verify entity exists in database
+            lstTone = musicDatabase.tones.Where(p => p.strTone.ToUpper() == itemChange.strTone.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstTone.Count > 0)
+            {
+              newTone = lstTone.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                musicDatabase.tones.Remove(newTone);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newTone = itemChange;
+              musicDatabase.tones.Add(newTone);
+            }
+            musicDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newTone = null;
+        Log.Error("ProcessTone: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newTone;
+    }
+
+    public static Music.track ProcessTrack(TypeQueue pQueueItem)
+    {
+      List<Music.track> lstTrack = null;
+      Music.track newTrack = null;
+      Music.track itemChange = (Music.track)pQueueItem.Data;
+
+      Log.Debug("ProcessTrack: start itemChange.strTitle: {0}", itemChange.strFilename);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (musicDatabase = ConnectMusic())
+          {
+            //Verify entity exists in database
+            lstTrack = musicDatabase.tracks.Where(p => p.strFilename.ToUpper() == itemChange.strFilename.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstTrack.Count > 0)
+            {
+              newTrack = lstTrack.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                musicDatabase.tracks.Remove(newTrack);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Update values
+                newTrack.strTrack = itemChange.strTrack;
+                newTrack.iTrack = itemChange.iTrack;
+                newTrack.iDuration = itemChange.iDuration;
+                newTrack.iTimesPlayed = itemChange.iTimesPlayed;
+                newTrack.iRating = itemChange.iRating;
+                newTrack.iFavorite = itemChange.iFavorite;
+                newTrack.strLyrics = itemChange.strLyrics;
+                newTrack.strComment = itemChange.strComment;
+                newTrack.dateLastPlayed = itemChange.dateLastPlayed;
+                newTrack.dateAdded = itemChange.dateAdded;
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newTrack = itemChange;
+              musicDatabase.tracks.Add(newTrack);
+            }
+            musicDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newTrack = null;
+        Log.Error("ProcessTrack: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newTrack;
+    }
+
+    public static Music.trackartistrole ProcessTrackArtistRole(TypeQueue pQueueItem)
+    {
+      List<Music.track> lstTrack;
+      List<Music.trackartistrole> lstUserTrackArtistRole;
+      Music.trackartistrole newUserTrackArtistRole = null;
+      Music.trackartistrole itemChange = (Music.trackartistrole)pQueueItem.Data;
+
+      Log.Debug("ProcessTrackArtistRole: start itemChange.idTrack: {0} - itemChange.idArtistRole: {1}", itemChange.idTrack, itemChange.idArtistRole);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (musicDatabase = ConnectMusic())
+          {
+            if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
+            {
+              //Verify foreign entity exists in database
+              lstTrack = musicDatabase.tracks.Where(p => p.strTrack.ToUpper() == pQueueItem.ForeignKeyName.ToUpper()).ToList();
+              if (lstTrack.Count > 0)
+              {
+                //Change key
+                itemChange.idTrack = lstTrack[0].idTrack;
+              }
+            }
+            //Verify entity exists in database
+            lstUserTrackArtistRole = musicDatabase.trackartistroles.Where(p => p.idTrack == itemChange.idTrack && p.idArtistRole == itemChange.idArtistRole).ToList();
+            //Entity already exists?
+            if (lstUserTrackArtistRole.Count > 0)
+            {
+              newUserTrackArtistRole = lstUserTrackArtistRole.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                musicDatabase.trackartistroles.Remove(newUserTrackArtistRole);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newUserTrackArtistRole = itemChange;
+              musicDatabase.trackartistroles.Add(newUserTrackArtistRole);
+            }
+            musicDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newUserTrackArtistRole = null;
+        Log.Error("ProcessTrackArtistRole: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newUserTrackArtistRole;
+    }
+
+    public static Music.trackartistrolestyle ProcessTrackArtistRoleStyle(TypeQueue pQueueItem)
+    {
+      List<Music.style> lstStyle;
+      List<Music.trackartistrolestyle> lstUserTrackArtistRoleStyle;
+      Music.trackartistrolestyle newUserTrackArtistRoleStyle = null;
+      Music.trackartistrolestyle itemChange = (Music.trackartistrolestyle)pQueueItem.Data;
+
+      Log.Debug("ProcessTrackArtistRoleStyle: start itemChange.idStyle: {0} - itemChange.trackartistrolestyle: {1}", itemChange.idStyle, itemChange.idTrackArtistRole);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (musicDatabase = ConnectMusic())
+          {
+            if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
+            {
+              //Verify foreign entity exists in database
+              lstStyle = musicDatabase.styles.Where(p => p.strStyle.ToUpper() == pQueueItem.ForeignKeyName.ToUpper()).ToList();
+              if (lstStyle.Count > 0)
+              {
+                //Change key
+                itemChange.idStyle = lstStyle[0].idStyle;
+              }
+            }
+            //Verify entity exists in database
+            lstUserTrackArtistRoleStyle = musicDatabase.trackartistrolestyles.Where(p => p.idTrackArtistRole == itemChange.idTrackArtistRole && p.idStyle == itemChange.idStyle).ToList();
+            //Entity already exists?
+            if (lstUserTrackArtistRoleStyle.Count > 0)
+            {
+              newUserTrackArtistRoleStyle = lstUserTrackArtistRoleStyle.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                musicDatabase.trackartistrolestyles.Remove(newUserTrackArtistRoleStyle);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newUserTrackArtistRoleStyle = itemChange;
+              musicDatabase.trackartistrolestyles.Add(newUserTrackArtistRoleStyle);
+            }
+            musicDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newUserTrackArtistRoleStyle = null;
+        Log.Error("ProcessTrackArtistRoleStyle: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newUserTrackArtistRoleStyle;
+    }
+
+    public static Music.trackartistroletone ProcessTrackArtistRoleTone(TypeQueue pQueueItem)
+    {
+      List<Music.tone> lstTone;
+      List<Music.trackartistroletone> lstMusicTrackArtistRoleTone;
+      Music.trackartistroletone newMusicTrackArtistRoleTone = null;
+      Music.trackartistroletone itemChange = (Music.trackartistroletone)pQueueItem.Data;
+
+      Log.Debug("ProcessTrackArtistRoleTone: start itemChange.idTone: {0} - itemChange.trackartistrolestyle: {1}", itemChange.idTone, itemChange.idTrackArtistRole);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (musicDatabase = ConnectMusic())
+          {
+            if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
+            {
+              //Verify foreign entity exists in database
+              lstTone = musicDatabase.tones.Where(p => p.strTone.ToUpper() == pQueueItem.ForeignKeyName.ToUpper()).ToList();
+              if (lstTone.Count > 0)
+              {
+                //Change key
+                itemChange.idTone = lstTone[0].idTone;
+              }
+            }
+            //Verify entity exists in database
+            lstMusicTrackArtistRoleTone = musicDatabase.trackartistroletones.Where(p => p.idTrackArtistRole == itemChange.idTrackArtistRole && p.idTone == itemChange.idTone).ToList();
+            //Entity already exists?
+            if (lstMusicTrackArtistRoleTone.Count > 0)
+            {
+              newMusicTrackArtistRoleTone = lstMusicTrackArtistRoleTone.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                musicDatabase.trackartistroletones.Remove(newMusicTrackArtistRoleTone);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newMusicTrackArtistRoleTone = itemChange;
+              musicDatabase.trackartistroletones.Add(newMusicTrackArtistRoleTone);
+            }
+            musicDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newMusicTrackArtistRoleTone = null;
+        Log.Error("ProcessTrackArtistRoleTone: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newMusicTrackArtistRoleTone;
+    }
+
+    public static Music.trackcomposer ProcessTrackComposer(TypeQueue pQueueItem)
+    {
+      string trackForeignKeyName = null;
+      string artistForeignKeyName = null;
+      List<Music.composer> lstComposer;
+      List<Music.track> lstTrack;
+      List<Music.trackcomposer> lstTrackComposer;
+      Music.trackcomposer newTrackComposer = null;
+      Music.trackcomposer itemChange = (Music.trackcomposer)pQueueItem.Data;
+
+      Log.Debug("ProcessTrackComposer: start itemChange.idTrack: {0} - itemChange.idComposer: {1}",
+                itemChange.idTrack, itemChange.idComposer);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
+          {
+            if (pQueueItem.ForeignKeyName.Contains('|'))
+            {
+              string[] words = pQueueItem.ForeignKeyName.Split('|');
+              if (words.Length > 0 && !String.IsNullOrEmpty(words[0]))
+              {
+                trackForeignKeyName = words[0];
+              }
+              if (words.Length > 1 && !String.IsNullOrEmpty(words[1]))
+              {
+                artistForeignKeyName = words[1];
+              }
+            }
+            else
+            {
+              trackForeignKeyName = pQueueItem.ForeignKeyName;
+            }
+          }
+          //Connect database
+          using (musicDatabase = ConnectMusic())
+          {
+            if (!string.IsNullOrEmpty(trackForeignKeyName))
+            {
+              //Verify foreign entity exists in database
+              lstTrack = musicDatabase.tracks.Where(p => p.strFilename.ToUpper() == trackForeignKeyName.ToUpper()).ToList();
+              if (lstTrack.Count > 0)
+              {
+                //Change key
+                itemChange.idTrack = lstTrack[0].idTrack;
+              }
+            }
+            if (!string.IsNullOrEmpty(artistForeignKeyName))
+            {
+              //Verify foreign entity exists in database
+              lstComposer = musicDatabase.composers.Where(p => p.strComposer.ToUpper() == artistForeignKeyName.ToUpper()).ToList();
+              if (lstComposer.Count > 0)
+              {
+                //Change key
+                itemChange.idComposer = lstComposer[0].idComposer;
+              }
+            }
+            //Verify entity exists in database
+            lstTrackComposer = musicDatabase.trackcomposers.Where(p => p.idTrack == itemChange.idTrack && p.idComposer == itemChange.idComposer).ToList();
+            //Entity already exists?
+            if (lstTrackComposer.Count > 0)
+            {
+              newTrackComposer = lstTrackComposer.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                musicDatabase.trackcomposers.Remove(newTrackComposer);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newTrackComposer = itemChange;
+              musicDatabase.trackcomposers.Add(newTrackComposer);
+            }
+            musicDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newTrackComposer = null;
+        Log.Error("ProcessTrackComposer: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newTrackComposer;
+    }
+    #endregion
+
+    #region transaction picture database
+
+    public static Picture.usercomment ProcessUserComment(TypeQueue pQueueItem)
+    {
+      List<Picture.usercomment> lstUserComment = null;
+      Picture.usercomment newUserComment = null;
+      Picture.usercomment itemChange = (Picture.usercomment)pQueueItem.Data;
+
+      Log.Debug("ProcessUserComment: start itemChange.strUserComment: {0}", itemChange.strUserComment);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (pictureDatabase = ConnectPicture())
+          {
+            //Verify entity exists in database
+            lstUserComment = pictureDatabase.usercomments.Where(p => p.strUserComment.ToUpper() == itemChange.strUserComment.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstUserComment.Count > 0)
+            {
+              newUserComment = lstUserComment.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                pictureDatabase.usercomments.Remove(newUserComment);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newUserComment = itemChange;
+              pictureDatabase.usercomments.Add(newUserComment);
+            }
+            pictureDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newUserComment = null;
+        Log.Error("ProcessUserComment: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newUserComment;
+    }
+
+    #endregion
+
+    #region transaction video database
+
+    public static Video.usergroup ProcessUserGroup(TypeQueue pQueueItem)
+    {
+      List<Video.usergroup> lstUserGroup = null;
+      Video.usergroup newUserGroup = null;
+      Video.usergroup itemChange = (Video.usergroup)pQueueItem.Data;
+
+      Log.Debug("ProcessGroup: start itemChange.idUserGroup: {0}", itemChange.idUserGroup);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (videoDatabase = ConnectVideo())
+          {
+            //Verify entity exists in database
+            lstUserGroup = videoDatabase.usergroups.Where(p => p.strUserGroup.ToUpper() == itemChange.strUserGroup.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstUserGroup.Count > 0)
+            {
+              newUserGroup = lstUserGroup.First();
+              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              {
+                //Remove entity
+                videoDatabase.usergroups.Remove(newUserGroup);
+              }
+              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              {
+                //Update entity
+                if (newUserGroup.strUserGroupDescription != itemChange.strUserGroupDescription)
+                {
+                  newUserGroup.strUserGroupDescription = itemChange.strUserGroupDescription;
+                }
+                if (newUserGroup.strRule != itemChange.strRule)
+                {
+                  newUserGroup.strRule = itemChange.strRule;
+                }
+              }
+            }
+            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            {
+              //Add entity
+              newUserGroup = itemChange;
+              videoDatabase.usergroups.Add(newUserGroup);
+            }
+            videoDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newUserGroup = null;
+        Log.Error("ProcessUserGroup: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newUserGroup;
+    }
+
+    #endregion
+
+    #region transaction Vacuum
+
+    public static bool ProcessVacuum(TypeQueue pQueueItem)
+    {
+      bool result = true;
+      Log.Debug("ProcessVacuum: start pQueueItem.Database: {0}", pQueueItem.Database);
+
+      //Check transaction type
+      if (pQueueItem.Transaction != (int)TransAction.Vacuum)
+      {
+        Log.Error("ProcessVacuum: invalid transaction type: {0}", pQueueItem.Transaction);
+        return false;
+      }
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          switch (pQueueItem.Database)
+          {
+            case (int)DBtype.FanartDB:
+              //Connect database
+              using (fanartDatabase = ConnectFanart())
+              {
+                //Execute vacuum command
+                fanartDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
+                //Save changes to disk
+                fanartDatabase.SaveChanges();
+              }
+              break;
+            case (int)DBtype.FolderDB:
+              //Connect database
+              using (folderDatabase = ConnectFolder())
+              {
+                //Execute vacuum command
+                folderDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
+                //Save changes to disk
+                folderDatabase.SaveChanges();
+              }
+              break;
+            case (int)DBtype.MusicDB:
+              //Connect database
+              using (musicDatabase = ConnectMusic())
+              {
+                //Execute vacuum command
+                musicDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
+                //Save changes to disk
+                musicDatabase.SaveChanges();
+              }
+              break;
+            case (int)DBtype.PictureDB:
+              //Connect database
+              using (pictureDatabase = ConnectPicture())
+              {
+                //Execute vacuum command
+                pictureDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
+                //Save changes to disk
+                pictureDatabase.SaveChanges();
+              }
+              break;
+            case (int)DBtype.VideoDB:
+              //Connect database
+              using (videoDatabase = ConnectVideo())
+              {
+                //Execute vacuum command
+                videoDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
+                //Save changes to disk
+                videoDatabase.SaveChanges();
+              }
+              break;
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        result = false;
+        Log.Error("ProcessVacuum: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return result;
+    }
+
+    #endregion
+
+  }
+}

@@ -1,0 +1,11 @@
+using System.Data.Entity;
+
+namespace MediaPortal.Database
+{
+    public class SQLServerDatabaseConfiguration : DbConfiguration
+    {
+        public SQLServerDatabaseConfiguration()
+        {
+        }
+    }
+}
