@@ -26,11 +26,11 @@ namespace MediaPortal.Database
             {
               // exifdata exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.exifdatas.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 MediaPortal.Picture.Database.exifdata dbTempItem = result as MediaPortal.Picture.Database.exifdata;
 
@@ -66,7 +66,7 @@ namespace MediaPortal.Database
                 dbTempItem.idGPSLocation = itemChange.idGPSLocation;
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exifdata
               result = itemChange as MediaPortal.Picture.Database.exifdata;
@@ -106,15 +106,15 @@ namespace MediaPortal.Database
             {
               // exposurecompensation exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.exposurecompensations.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposurecompensation
               result = itemChange as MediaPortal.Picture.Database.exposurecompensation;
@@ -154,15 +154,15 @@ namespace MediaPortal.Database
             {
               // exposuremode exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.exposuremodes.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposuremode
               result = itemChange as MediaPortal.Picture.Database.exposuremode;
@@ -202,15 +202,15 @@ namespace MediaPortal.Database
             {
               // exposureprogram exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.exposureprograms.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposureprogram
               result = itemChange as MediaPortal.Picture.Database.exposureprogram;
@@ -250,15 +250,15 @@ namespace MediaPortal.Database
             {
               // exposuretime exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.exposuretimes.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposuretime
               result = itemChange as MediaPortal.Picture.Database.exposuretime;
@@ -298,15 +298,15 @@ namespace MediaPortal.Database
             {
               // flash exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.flashes.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add flash
               result = itemChange as MediaPortal.Picture.Database.flash;
@@ -346,15 +346,15 @@ namespace MediaPortal.Database
             {
               // focallength exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.focallengths.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add focallength
               result = itemChange as MediaPortal.Picture.Database.focallength;
@@ -394,15 +394,15 @@ namespace MediaPortal.Database
             {
               // focallength35mm exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.focallength35mms.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add focallength35mm
               result = itemChange as MediaPortal.Picture.Database.focallength35mm;
@@ -442,15 +442,15 @@ namespace MediaPortal.Database
             {
               // fstop exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.fstops.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add fstop
               result = itemChange as MediaPortal.Picture.Database.fstop;
@@ -490,15 +490,15 @@ namespace MediaPortal.Database
             {
               // gpslocation exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.gpslocations.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add gpslocation
               result = itemChange as MediaPortal.Picture.Database.gpslocation;
@@ -538,15 +538,15 @@ namespace MediaPortal.Database
             {
               // genre exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.genres.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add genre
               result = itemChange as MediaPortal.Video.Database.genre;
@@ -586,15 +586,15 @@ namespace MediaPortal.Database
             {
               // genremusic exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 musicDatabase.genremusics.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add genremusic
               result = itemChange as MediaPortal.Music.Database.genremusic;
@@ -634,11 +634,11 @@ namespace MediaPortal.Database
             {
               // image exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 fanartDatabase.images.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 MediaPortal.Fanart.Database.image dbTempItem = result as MediaPortal.Fanart.Database.image;
 
@@ -646,7 +646,7 @@ namespace MediaPortal.Database
                 dbTempItem.idDimension = itemChange.idDimension;
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add image
               result = itemChange as MediaPortal.Fanart.Database.image;
@@ -686,15 +686,15 @@ namespace MediaPortal.Database
             {
               // instrument exists
               result = dbItems.First();
-              if (pQueueItem.Transaction == Transaction.TRANS_ITEM_REMOVE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 musicDatabase.instruments.Remove(result);
               }
-              else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_CHANGE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
-            else if (pQueueItem.Transaction == Transaction.TRANS_ITEM_ADD)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add instrument
               result = itemChange as MediaPortal.Music.Database.instrument;

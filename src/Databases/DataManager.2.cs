@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
-using System.Data.SqlClient;
-using MediaPortal.Profile;
 using MediaPortal.GUI.Library;
-using MediaPortal.ExtensionMethods;
 using MediaPortal.Util;
 
 using MediaPortal.Configuration;
@@ -37,10 +34,10 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     fanartDatabase.recordlabels.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     oResult.MBId = itemChange.MBId;
                                     oResult.strTimestamp = itemChange.strTimestamp;
                                     break;
@@ -48,7 +45,7 @@ namespace MediaPortal.Database
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 fanartDatabase.recordlabels.Add(oResult);
@@ -90,16 +87,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     fanartDatabase.recordlabelalbums.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 fanartDatabase.recordlabelalbums.Add(oResult);
@@ -151,10 +148,10 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     videoDatabase.resumes.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     if (oResult.stoptime != itemChange.stoptime) { oResult.stoptime = itemChange.stoptime; }
                                     if (oResult.iwatchedPercent != itemChange.iwatchedPercent) { oResult.iwatchedPercent = itemChange.iwatchedPercent; }
                                     if (oResult.timeswatched != itemChange.timeswatched) { oResult.timeswatched = itemChange.timeswatched; }
@@ -166,7 +163,7 @@ namespace MediaPortal.Database
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 videoDatabase.resumes.Add(oResult);
@@ -207,16 +204,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     videoDatabase.roles.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 videoDatabase.roles.Add(oResult);
@@ -256,16 +253,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     musicDatabase.rolemusics.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 musicDatabase.rolemusics.Add(oResult);
@@ -305,16 +302,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     pictureDatabase.scenecapturetypes.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 pictureDatabase.scenecapturetypes.Add(oResult);
@@ -354,16 +351,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     pictureDatabase.scenetypes.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 pictureDatabase.scenetypes.Add(oResult);
@@ -403,16 +400,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     pictureDatabase.sensingmethods.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 pictureDatabase.sensingmethods.Add(oResult);
@@ -452,16 +449,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     pictureDatabase.shutterspeeds.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 pictureDatabase.shutterspeeds.Add(oResult);
@@ -501,16 +498,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     pictureDatabase.softwares.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 pictureDatabase.softwares.Add(oResult);
@@ -550,16 +547,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     pictureDatabase.states.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 pictureDatabase.states.Add(oResult);
@@ -599,16 +596,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     videoDatabase.studios.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 videoDatabase.studios.Add(oResult);
@@ -648,16 +645,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     musicDatabase.styles.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 musicDatabase.styles.Add(oResult);
@@ -697,16 +694,16 @@ namespace MediaPortal.Database
                             oResult = oSQLResult.First();
                             switch (pQueueItem.Transaction)
                             {
-                                case Constants.enumDatabaseOperation.DELETE: // Delete
+                                case (int)Transaction.Delete: // Delete
                                     pictureDatabase.sublocations.Remove(oResult);
                                     break;
-                                case Constants.enumDatabaseOperation.UPDATE: // Update
+                                case (int)Transaction.Update: // Update
                                     break;
                             }
                         }
                         else
                         {
-                            if (pQueueItem.Transaction == Constants.enumDatabaseOperation.INSERT) // Insert
+                            if (pQueueItem.Transaction == (int)Transaction.Add) // Insert
                             {
                                 oResult = itemChange;
                                 pictureDatabase.sublocations.Add(oResult);

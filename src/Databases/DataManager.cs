@@ -194,27 +194,27 @@ namespace MediaPortal.Database
       {
         switch (pDatabase)
         {
-          case (int)TypeDb.Fanart:
+          case (int)ClientDatabase.FanartDatabase:
             {
               StorageHelperDb = StorageHelper.FanartDatabaseDisk;
               break;
             }
-          case (int)TypeDb.Folder:
+          case (int)ClientDatabase.FolderDatabase:
             {
               StorageHelperDb = StorageHelper.FolderDatabaseDisk;
               break;
             }
-          case (int)TypeDb.Music:
+          case (int)ClientDatabase.MusicDatabase:
             {
               StorageHelperDb = StorageHelper.MusicDatabaseDisk;
               break;
             }
-          case (int)TypeDb.Picture:
+          case (int)ClientDatabase.PictureDatabase:
             {
               StorageHelperDb = StorageHelper.PictureDatabaseDisk;
               break;
             }
-          case (int)TypeDb.Movie:
+          case (int)ClientDatabase.VideoDatabase:
             {
               StorageHelperDb = StorageHelper.VideoDatabaseDisk;
               break;
@@ -279,7 +279,7 @@ namespace MediaPortal.Database
         return;
       }
 
-      if (pQueueItem.Transaction == (int)TypeTransaction.Vacuum)
+      if (pQueueItem.Transaction == (int)Transaction.Vacuum)
       {
         ProcessVacuum(pQueueItem);
         return;
@@ -287,419 +287,419 @@ namespace MediaPortal.Database
 
       switch (pQueueItem.Database)
       {
-        case (int)TypeDb.Fanart:
+        case (int)ClientDatabase.FanartDatabase:
           switch (pQueueItem.Entity)
           {
-            case (int)TypeEntity.Image:
+            case (int)Entity.Image:
               ProcessImage(pQueueItem);
               break;
 
-            case (int)TypeEntity.Category:
+            case (int)Entity.Category:
               ProcessCategory(pQueueItem);
               break;
 
-            case (int)TypeEntity.Dimension:
+            case (int)Entity.Dimension:
               ProcessDimension(pQueueItem);
               break;
 
-            case (int)TypeEntity.Media:
+            case (int)Entity.Media:
               ProcessMedia(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieCollectionFanart:
+            case (int)Entity.MovieCollectionFanart:
               ProcessMovieCollectionFanart(pQueueItem);
               break;
 
-            case (int)TypeEntity.Param:
+            case (int)Entity.Param:
               ProcessParam(pQueueItem);
               break;
 
-            case (int)TypeEntity.Blacklist:
+            case (int)Entity.Blacklist:
               ProcessBlacklist(pQueueItem);
               break;
 
-            case (int)TypeEntity.Provider:
+            case (int)Entity.Provider:
               ProcessProvider(pQueueItem);
               break;
 
-            case (int)TypeEntity.Ratio:
+            case (int)Entity.Ratio:
               ProcessRatio(pQueueItem);
               break;
 
-            case (int)TypeEntity.RecordLabel:
+            case (int)Entity.RecordLabel:
               ProcessRecordLabel(pQueueItem);
               break;
 
-            case (int)TypeEntity.RecordLabelAlbum:
+            case (int)Entity.RecordLabelAlbum:
               ProcessRecordLabelAlbum(pQueueItem);
               break;
           }
           break;
 
-        case (int)TypeDb.Folder:
+        case (int)ClientDatabase.FolderDatabase:
           switch (pQueueItem.Entity)
           {
-            case (int)TypeEntity.TblPath:
+            case (int)Entity.TblPath:
               ProcessTblPath(pQueueItem);
               break;
 
-            case (int)TypeEntity.TblSetting:
+            case (int)Entity.TblSetting:
               ProcessTblSetting(pQueueItem);
               break;
           }
           break;
 
-        case (int)TypeDb.Music:
+        case (int)ClientDatabase.MusicDatabase:
           switch (pQueueItem.Entity)
           {
-            case (int)TypeEntity.Album:
+            case (int)Entity.Album:
               ProcessAlbum(pQueueItem);
               break;
 
-            case (int)TypeEntity.AlbumArtistRole:
+            case (int)Entity.AlbumArtistRole:
               ProcessAlbumArtistRole(pQueueItem);
               break;
 
-            case (int)TypeEntity.AlbumArtistRoleStyle:
+            case (int)Entity.AlbumArtistRoleStyle:
               ProcessAlbumArtistRoleStyle(pQueueItem);
               break;
 
-            case (int)TypeEntity.AlbumArtistRoleTone:
+            case (int)Entity.AlbumArtistRoleTone:
               ProcessAlbumArtistRoleTone(pQueueItem);
               break;
 
-            case (int)TypeEntity.AlbumGenre:
+            case (int)Entity.AlbumGenre:
               ProcessAlbumGenre(pQueueItem);
               break;
 
-            case (int)TypeEntity.AlbumMBInfo:
+            case (int)Entity.AlbumInfo:
               ProcessAlbumMBInfo(pQueueItem);
               break;
 
-            case (int)TypeEntity.Artist:
+            case (int)Entity.Artist:
               ProcessArtist(pQueueItem);
               break;
 
-            case (int)TypeEntity.ArtistInfo:
+            case (int)Entity.ArtistInfo:
               ProcessArtistInfo(pQueueItem);
               break;
 
-            case (int)TypeEntity.ArtistInstrument:
+            case (int)Entity.ArtistInstument:
               ProcessArtistInstrument(pQueueItem);
               break;
 
-            case (int)TypeEntity.ArtistRole:
+            case (int)Entity.ArtistRole:
               ProcessArtistRole(pQueueItem);
               break;
 
-            case (int)TypeEntity.Composer:
+            case (int)Entity.Composer:
               ProcessComposer(pQueueItem);
               break;
 
-            case (int)TypeEntity.GenreMusic:
+            case (int)Entity.GenreMusic:
               ProcessGenreMusic(pQueueItem);
               break;
 
-            case (int)TypeEntity.Instrument:
+            case (int)Entity.Instrument:
               ProcessInstrument(pQueueItem);
               break;
 
-            case (int)TypeEntity.LastFMUser:
+            case (int)Entity.LastFMUser:
               ProcessLastFMUser(pQueueItem);
               break;
 
-            case (int)TypeEntity.RoleMusic:
+            case (int)Entity.RoleMusic:
               ProcessRoleMusic(pQueueItem);
               break;
 
-            case (int)TypeEntity.Style:
+            case (int)Entity.Style:
               ProcessStyle(pQueueItem);
               break;
 
-            case (int)TypeEntity.Tone:
+            case (int)Entity.Tone:
               ProcessTone(pQueueItem);
               break;
 
-            case (int)TypeEntity.Track:
+            case (int)Entity.Track:
               ProcessTrack(pQueueItem);
               break;
 
-            case (int)TypeEntity.TrackArtistRole:
+            case (int)Entity.TrackArtistRole:
               ProcessTrackArtistRole(pQueueItem);
               break;
 
-            case (int)TypeEntity.TrackArtistRoleStyle:
+            case (int)Entity.TrackArtistRoleStyle:
               ProcessTrackArtistRoleStyle(pQueueItem);
               break;
 
-            case (int)TypeEntity.TrackArtistRoleTone:
+            case (int)Entity.TrackArtistRoleTone:
               ProcessTrackArtistRoleTone(pQueueItem);
               break;
 
-            case (int)TypeEntity.TrackComposer:
+            case (int)Entity.TrackComposer:
               ProcessTrackComposer(pQueueItem);
               break;
           }
           break;
 
 
-        case (int)TypeDb.Picture:
+        case (int)ClientDatabase.PictureDatabase:
           switch (pQueueItem.Entity)
           {
-            case (int)TypeEntity.Author:
+            case (int)Entity.Author:
               ProcessAuthor(pQueueItem);
               break;
 
-            case (int)TypeEntity.Byline:
+            case (int)Entity.Byline:
               ProcessByline(pQueueItem);
               break;
 
-            case (int)TypeEntity.Camera:
+            case (int)Entity.Camera:
               ProcessCamera(pQueueItem);
               break;
 
-            case (int)TypeEntity.City:
+            case (int)Entity.City:
               ProcessCity(pQueueItem);
               break;
 
-            case (int)TypeEntity.Copyright:
+            case (int)Entity.Copyright:
               ProcessCopyright(pQueueItem);
               break;
 
-            case (int)TypeEntity.CopyrightNotice:
+            case (int)Entity.CopyrightNotice:
               ProcessCopyrightNotice(pQueueItem);
               break;
 
-            case (int)TypeEntity.Country:
+            case (int)Entity.Country:
               ProcessCountry(pQueueItem);
               break;
 
-            case (int)TypeEntity.ExifData:
+            case (int)Entity.ExifData:
               ProcessExifData(pQueueItem);
               break;
 
-            case (int)TypeEntity.ExposureCompensation:
+            case (int)Entity.ExposureCompensation:
               ProcessExposureCompensation(pQueueItem);
               break;
 
-            case (int)TypeEntity.ExposureMode:
+            case (int)Entity.ExposureMode:
               ProcessExposureMode(pQueueItem);
               break;
 
-            case (int)TypeEntity.ExposureProgram:
+            case (int)Entity.ExposureProgram:
               ProcessExposureProgram(pQueueItem);
               break;
 
-            case (int)TypeEntity.ExposureTime:
+            case (int)Entity.ExposureTime:
               ProcessExposureTime(pQueueItem);
               break;
 
-            case (int)TypeEntity.Flash:
+            case (int)Entity.Flash:
               ProcessFlash(pQueueItem);
               break;
 
-            case (int)TypeEntity.FocalLength:
+            case (int)Entity.FocalLength:
               ProcessFocalLength(pQueueItem);
               break;
 
-            case (int)TypeEntity.FocalLength35mm:
+            case (int)Entity.FocalLength35mm:
               ProcessFocalLength35mm(pQueueItem);
               break;
 
-            case (int)TypeEntity.FStop:
+            case (int)Entity.FStop:
               ProcessFStop(pQueueItem);
               break;
 
-            case (int)TypeEntity.GPSLocation:
+            case (int)Entity.GPSLocation:
               ProcessGPSLocation(pQueueItem);
               break;
 
-            case (int)TypeEntity.ISO:
+            case (int)Entity.ISO:
               ProcessISO(pQueueItem);
               break;
 
-            case (int)TypeEntity.Keyword:
+            case (int)Entity.Keyword:
               ProcessKeyword(pQueueItem);
               break;
 
-            case (int)TypeEntity.KeywordPicture:
+            case (int)Entity.KeywordPicture:
               ProcessKeywordPicture(pQueueItem);
               break;
 
-            case (int)TypeEntity.Lens:
+            case (int)Entity.Lens:
               ProcessLens(pQueueItem);
               break;
 
-            case (int)TypeEntity.MeteringMode:
+            case (int)Entity.MeteringMode:
               ProcessMeteringMode(pQueueItem);
               break;
 
-            case (int)TypeEntity.Orientation:
+            case (int)Entity.Orientation:
               ProcessOrientation(pQueueItem);
               break;
 
-            case (int)TypeEntity.Picture:
+            case (int)Entity.Picture:
               ProcessPicture(pQueueItem);
               break;
 
-            case (int)TypeEntity.SceneCaptureType:
+            case (int)Entity.SceneCaptureType:
               ProcessSceneCaptureType(pQueueItem);
               break;
 
-            case (int)TypeEntity.SceneType:
+            case (int)Entity.SceneType:
               ProcessSceneType(pQueueItem);
               break;
 
-            case (int)TypeEntity.SensingMethod:
+            case (int)Entity.SensingMethod:
               ProcessSensingMethod(pQueueItem);
               break;
 
-            case (int)TypeEntity.ShutterSpeed:
+            case (int)Entity.ShutterSpeed:
               ProcessShutterSpeed(pQueueItem);
               break;
 
-            case (int)TypeEntity.Software:
+            case (int)Entity.Software:
               ProcessSoftware(pQueueItem);
               break;
 
-            case (int)TypeEntity.State:
+            case (int)Entity.State:
               ProcessState(pQueueItem);
               break;
 
-            case (int)TypeEntity.SubLocation:
+            case (int)Entity.SubLocation:
               ProcessSubLocation(pQueueItem);
               break;
 
-            case (int)TypeEntity.UserComment:
+            case (int)Entity.UserComment:
               ProcessUserComment(pQueueItem);
               break;
 
-            case (int)TypeEntity.WhiteBalance:
+            case (int)Entity.WhiteBalance:
               ProcessWhiteBalance(pQueueItem);
               break;
           }
           break;
 
-        case (int)TypeDb.Movie:
+        case (int)ClientDatabase.VideoDatabase:
           switch (pQueueItem.Entity)
           {
-            case (int)TypeEntity.Actor:
+            case (int)Entity.Actor:
               ProcessActor(pQueueItem);
               break;
 
-            case (int)TypeEntity.ActorInfo:
+            case (int)Entity.ActorInfo:
               ProcessActorInfo(pQueueItem);
               break;
 
-            case (int)TypeEntity.ActorRole:
+            case (int)Entity.ActorRole:
               ProcessActorRole(pQueueItem);
               break;
 
-            case (int)TypeEntity.Bookmark:
+            case (int)Entity.Bookmark:
               ProcessBookmark(pQueueItem);
               break;
 
-            case (int)TypeEntity.Collection:
+            case (int)Entity.Collection:
               ProcessCollection(pQueueItem);
               break;
 
-            case (int)TypeEntity.Country:
+            case (int)Entity.Country:
               ProcessCountry(pQueueItem);
               break;
 
-            case (int)TypeEntity.Genre:
+            case (int)Entity.Genre:
               ProcessGenre(pQueueItem);
               break;
 
-            case (int)TypeEntity.Language:
+            case (int)Entity.Language:
               ProcessLanguage(pQueueItem);
               break;
 
-            case (int)TypeEntity.Movie:
+            case (int)Entity.Movie:
               ProcessMovie(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieActorRole:
+            case (int)Entity.MovieActorRole:
               ProcessMovieActorRole(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieCollection:
+            case (int)Entity.MovieCollection:
               ProcessMovieCollection(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieCountry:
+            case (int)Entity.MovieCountry:
               ProcessMovieCountry(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieGenre:
+            case (int)Entity.MovieGenre:
               ProcessMovieGenre(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieUserGroup:
+            case (int)Entity.MovieUserGroup:
               ProcessMovieUserGroup(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieHistory:
+            case (int)Entity.MovieHistory:
               ProcessMovieHistory(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieInfo:
+            case (int)Entity.MovieInfo:
               ProcessMovieInfo(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieLanguage:
+            case (int)Entity.MovieLanguage:
               ProcessMovieLanguage(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieMediaInfo:
+            case (int)Entity.MovieMediaInfo:
               ProcessMovieMediaInfo(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieStudio:
+            case (int)Entity.MovieStudio:
               ProcessMovieStudio(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieUrl:
+            case (int)Entity.MovieUrl:
               ProcessMovieUrl(pQueueItem);
               break;
 
-            case (int)TypeEntity.MovieWriter:
+            case (int)Entity.MovieWriter:
               ProcessMovieWriter(pQueueItem);
               break;
 
-            case (int)TypeEntity.MPAA:
+            case (int)Entity.MPAA:
               ProcessMPAA(pQueueItem);
               break;
 
-            case (int)TypeEntity.Part:
+            case (int)Entity.Part:
               ProcessPart(pQueueItem);
               break;
 
-            case (int)TypeEntity.Path:
+            case (int)Entity.Path:
               ProcessPath(pQueueItem);
               break;
 
-            case (int)TypeEntity.Resume:
+            case (int)Entity.Resume:
               ProcessResume(pQueueItem);
               break;
 
-            case (int)TypeEntity.Role:
+            case (int)Entity.Role:
               ProcessRole(pQueueItem);
               break;
 
-            case (int)TypeEntity.Studio:
+            case (int)Entity.Studio:
               ProcessStudio(pQueueItem);
               break;
 
-            case (int)TypeEntity.UserGroup:
+            case (int)Entity.UserGroup:
               ProcessUserGroup(pQueueItem);
               break;
 
-            case (int)TypeEntity.VideoThumbBList:
+            case (int)Entity.VideoThumbBList:
               ProcessVideoThumbBList(pQueueItem);
               break;
 
-            case (int)TypeEntity.Writer:
+            case (int)Entity.Writer:
               ProcessWriter(pQueueItem);
               break;
           }
@@ -730,12 +730,12 @@ namespace MediaPortal.Database
             {
               itemFound = album.First();
 
-              if (pQueueItem.Transaction == (int)TypeTransaction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 musicDatabase.albums.Remove(itemFound);
               }
 
-              if (pQueueItem.Transaction == (int)TypeTransaction.Update)
+              if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 itemFound.iBitRate = itemChange.iBitRate;
                 itemFound.iBPM = itemChange.iBPM;
@@ -752,7 +752,7 @@ namespace MediaPortal.Database
                 itemFound.strFullCodec = itemChange.strFullCodec;
               }
             }
-            else if (pQueueItem.Transaction == (int)TypeTransaction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemFound = itemChange;
               musicDatabase.albums.Add(itemFound);
@@ -794,13 +794,13 @@ namespace MediaPortal.Database
             {
               itemFound = actor.First();
 
-              if (pQueueItem.Transaction == (int)TypeTransaction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.actors.Remove(itemFound);
               }
 
               // for update statements, update the columns that have been changed only.
-              if (pQueueItem.Transaction == (int)TypeTransaction.Update)
+              if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 if (itemFound.strActor != itemChange.strActor)
                 {
@@ -808,7 +808,7 @@ namespace MediaPortal.Database
                 }
               }
             }
-            else if (pQueueItem.Transaction == (int)TypeTransaction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemFound = itemChange;
               videoDatabase.actors.Add(itemFound);
@@ -864,13 +864,13 @@ namespace MediaPortal.Database
             {
               itemFound = actorinfo.First();
 
-              if (pQueueItem.Transaction == (int)TypeTransaction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.actorinfos.Remove(itemFound);
               }
 
               // for update statements, update the columns that have been changed only.
-              if (pQueueItem.Transaction == (int)TypeTransaction.Update)
+              if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 if (itemFound.dateofbirth != itemChange.dateofbirth)
                 {
@@ -906,7 +906,7 @@ namespace MediaPortal.Database
                 }
               }
             }
-            else if (pQueueItem.Transaction == (int)TypeTransaction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemFound = itemChange;
               videoDatabase.actorinfos.Add(itemFound);

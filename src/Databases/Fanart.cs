@@ -537,7 +537,7 @@ namespace MediaPortal.Fanart.Database
           {
             itemIndex = blacklistList.FindIndex(d => d.idBlacklist == item.idBlacklist);
             blacklistList.RemoveAt(itemIndex);
-            DataManager.EnQueueData(new TypeQueue(null, Fanart.DatabaseGeneric.Delete, Table.blacklist.Index(), Queue.Sync, item));
+            DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Blacklist, (int)Transaction.Delete, item));
           }
         }
       }
@@ -566,7 +566,7 @@ namespace MediaPortal.Fanart.Database
           itemIndex = imageList.FindIndex(d => d.idImage == item.idImage);
           imageList.RemoveAt(itemIndex);
         }
-        DataManager.EnQueueData(new TypeQueue(null, Fanart.DatabaseGeneric.Delete, Table.image.Index(), Queue.Sync, item));
+        DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, item));
       }
       catch (System.Threading.ThreadAbortException)
       {
@@ -593,7 +593,7 @@ namespace MediaPortal.Fanart.Database
           itemIndex = imageList.FindIndex(d => d.idImage == item.idImage);
           imageList.RemoveAt(itemIndex);
         }
-        DataManager.EnQueueData(new TypeQueue(null, Fanart.DatabaseGeneric.Delete, Table.image.Index(), Queue.Sync, item));
+        DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, item));
       }
       catch (System.Threading.ThreadAbortException)
       {
@@ -618,7 +618,7 @@ namespace MediaPortal.Fanart.Database
             {
               itemIndex = imageList.FindIndex(d => d.idImage == imageitem.idImage);
               imageList.RemoveAt(itemIndex);
-              DataManager.EnQueueData(new TypeQueue(null, Fanart.DatabaseGeneric.Delete, Table.image.Index(), Queue.Sync, imageitem));
+              DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, imageitem));
             }
           }
           if (mediaList.Contains(item))
@@ -626,7 +626,7 @@ namespace MediaPortal.Fanart.Database
             itemIndex = mediaList.FindIndex(d => d.idMedia == item.idMedia);
             mediaList.RemoveAt(itemIndex);
           }
-          DataManager.EnQueueData(new TypeQueue(null, Fanart.DatabaseGeneric.Delete, Table.media.Index(), Queue.Sync, item));
+          DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Media, (int)Transaction.Delete, item));
         }
       }
       catch (System.Threading.ThreadAbortException)
@@ -657,7 +657,7 @@ namespace MediaPortal.Fanart.Database
             {
               itemIndex = imageList.FindIndex(d => d.idImage == imageitem.idImage);
               imageList.RemoveAt(itemIndex);
-              DataManager.EnQueueData(new TypeQueue(null, Fanart.DatabaseGeneric.Delete, Table.image.Index(), Queue.Sync, imageitem));
+              DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, imageitem));
             }
           }
           if (mediaList.Contains(item))
@@ -665,7 +665,7 @@ namespace MediaPortal.Fanart.Database
             itemIndex = mediaList.FindIndex(d => d.idMedia == item.idMedia);
             mediaList.RemoveAt(itemIndex);
           }
-          DataManager.EnQueueData(new TypeQueue(null, Fanart.DatabaseGeneric.Delete, Table.media.Index(), Queue.Sync, item));
+          DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Media, (int)Transaction.Delete, item));
         }
       }
       catch (System.Threading.ThreadAbortException)

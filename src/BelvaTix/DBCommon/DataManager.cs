@@ -80,16 +80,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               videoDatabase.actorroles.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             videoDatabase.actorroles.Add(result);
@@ -138,16 +138,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.albumartistroles.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.albumartistroles.Add(result);
@@ -196,16 +196,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.albumartistrolestyles.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.albumartistrolestyles.Add(result);
@@ -254,16 +254,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.albumartistroletones.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.albumartistroletones.Add(result);
@@ -344,16 +344,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.albumgenres.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.albumgenres.Add(result);
@@ -390,11 +390,11 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.albummbinfos.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               result.strMBArtistId = itemChange.strMBArtistId;
               result.strMBDiscId = itemChange.strMBDiscId;
@@ -407,7 +407,7 @@ namespace MediaPortal.Database
               result.strMBTrackId = itemChange.strMBTrackId;
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.albummbinfos.Add(result);
@@ -444,16 +444,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.artists.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.artists.Add(result);
@@ -490,11 +490,11 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.artistinfos.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               result.strBorn = itemChange.strBorn;
               result.strYearsActive = itemChange.strYearsActive;
@@ -502,7 +502,7 @@ namespace MediaPortal.Database
               result.strAMGBio = itemChange.strAMGBio;
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.artistinfos.Add(result);
@@ -551,16 +551,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.artistinstruments.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.artistinstruments.Add(result);
@@ -597,16 +597,16 @@ namespace MediaPortal.Database
           if (queryList.Count > 0)
           {
             result = queryList.First();
-            if (pQueueItem.Transaction == (int)TypeQueue.Transactions.DELETE)
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
             {
               musicDatabase.artistroles.Remove(result);
             }
-            else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.UPDATE)
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
             {
               //Update currently not allowed
             }
           }
-          else if (pQueueItem.Transaction == (int)TypeQueue.Transactions.INSERT)
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
           {
             result = itemChange;
             musicDatabase.artistroles.Add(result);

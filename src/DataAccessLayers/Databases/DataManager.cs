@@ -5,20 +5,18 @@ using System.Data.Entity;
 
 using MediaPortal.GUI.Library;
 using MediaPortal.Configuration;
-using MediaPortal.ExtensionMethods;
 
-using Folder = MediaPortal.Folder.Database;
-using Music = MediaPortal.Music.Database;
-using Picture = MediaPortal.Picture.Database;
-using Video = MediaPortal.Video.Database;
-using Fanart = MediaPortal.Fanart.Database;
-using MediaPortal.CentralSettings;
-using MediaPortal.Database.Extensions;
 using System.Data.Common;
 using System.Diagnostics;
 
 namespace MediaPortal.Database
 {
+  using Folder = MediaPortal.Folder.Database;
+  using Music = MediaPortal.Music.Database;
+  using Picture = MediaPortal.Picture.Database;
+  using Video = MediaPortal.Video.Database;
+  using Fanart = MediaPortal.Fanart.Database;
+
   public partial class DataManager : IDisposable
   {
     #region transaction folder database
@@ -44,17 +42,17 @@ namespace MediaPortal.Database
             if (lstPath.Count > 0)
             {
               newPath = lstPath.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 folderDatabase.tblPaths.Remove(newPath);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Nothing to update
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newPath = itemChange;
@@ -106,18 +104,18 @@ namespace MediaPortal.Database
             {
               newSetting = lstSetting.First();
               Log.Debug("ProcessTblSetting: exists");
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 folderDatabase.tblSettings.Remove(newSetting);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 if (newSetting.tagValue != itemChange.tagValue)
                   newSetting.tagValue = itemChange.tagValue;
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newSetting = itemChange;
@@ -160,17 +158,17 @@ namespace MediaPortal.Database
             if (lstTone.Count > 0)
             {
               newTone = lstTone.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 musicDatabase.tones.Remove(newTone);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Nothing to update
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newTone = itemChange;
@@ -209,12 +207,12 @@ namespace MediaPortal.Database
             if (lstTrack.Count > 0)
             {
               newTrack = lstTrack.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 musicDatabase.tracks.Remove(newTrack);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Update values
                 newTrack.strTrack = itemChange.strTrack;
@@ -229,7 +227,7 @@ namespace MediaPortal.Database
                 newTrack.dateAdded = itemChange.dateAdded;
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newTrack = itemChange;
@@ -279,17 +277,17 @@ namespace MediaPortal.Database
             if (lstUserTrackArtistRole.Count > 0)
             {
               newUserTrackArtistRole = lstUserTrackArtistRole.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 musicDatabase.trackartistroles.Remove(newUserTrackArtistRole);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Nothing to update
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newUserTrackArtistRole = itemChange;
@@ -339,17 +337,17 @@ namespace MediaPortal.Database
             if (lstUserTrackArtistRoleStyle.Count > 0)
             {
               newUserTrackArtistRoleStyle = lstUserTrackArtistRoleStyle.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 musicDatabase.trackartistrolestyles.Remove(newUserTrackArtistRoleStyle);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Nothing to update
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newUserTrackArtistRoleStyle = itemChange;
@@ -399,17 +397,17 @@ namespace MediaPortal.Database
             if (lstMusicTrackArtistRoleTone.Count > 0)
             {
               newMusicTrackArtistRoleTone = lstMusicTrackArtistRoleTone.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 musicDatabase.trackartistroletones.Remove(newMusicTrackArtistRoleTone);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Nothing to update
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newMusicTrackArtistRoleTone = itemChange;
@@ -492,17 +490,17 @@ namespace MediaPortal.Database
             if (lstTrackComposer.Count > 0)
             {
               newTrackComposer = lstTrackComposer.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 musicDatabase.trackcomposers.Remove(newTrackComposer);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Nothing to update
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newTrackComposer = itemChange;
@@ -544,17 +542,17 @@ namespace MediaPortal.Database
             if (lstUserComment.Count > 0)
             {
               newUserComment = lstUserComment.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 pictureDatabase.usercomments.Remove(newUserComment);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Nothing to update
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newUserComment = itemChange;
@@ -597,12 +595,12 @@ namespace MediaPortal.Database
             if (lstUserGroup.Count > 0)
             {
               newUserGroup = lstUserGroup.First();
-              if (pQueueItem.Transaction == (int)TransAction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
                 videoDatabase.usergroups.Remove(newUserGroup);
               }
-              else if (pQueueItem.Transaction == (int)TransAction.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 //Update entity
                 if (newUserGroup.strUserGroupDescription != itemChange.strUserGroupDescription)
@@ -615,7 +613,7 @@ namespace MediaPortal.Database
                 }
               }
             }
-            else if (pQueueItem.Transaction == (int)TransAction.Insert)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
               newUserGroup = itemChange;
@@ -643,7 +641,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessVacuum: start pQueueItem.Database: {0}", pQueueItem.Database);
 
       //Check transaction type
-      if (pQueueItem.Transaction != (int)TransAction.Vacuum)
+      if (pQueueItem.Transaction != (int)Transaction.Vacuum)
       {
         Log.Error("ProcessVacuum: invalid transaction type: {0}", pQueueItem.Transaction);
         return false;
@@ -655,7 +653,7 @@ namespace MediaPortal.Database
         {
           switch (pQueueItem.Database)
           {
-            case (int)DBtype.FanartDB:
+            case (int)ClientDatabase.FanartDatabase:
               //Connect database
               using (fanartDatabase = ConnectFanart())
               {
@@ -665,7 +663,7 @@ namespace MediaPortal.Database
                 fanartDatabase.SaveChanges();
               }
               break;
-            case (int)DBtype.FolderDB:
+            case (int)ClientDatabase.FolderDatabase:
               //Connect database
               using (folderDatabase = ConnectFolder())
               {
@@ -675,7 +673,7 @@ namespace MediaPortal.Database
                 folderDatabase.SaveChanges();
               }
               break;
-            case (int)DBtype.MusicDB:
+            case (int)ClientDatabase.MusicDatabase:
               //Connect database
               using (musicDatabase = ConnectMusic())
               {
@@ -685,7 +683,7 @@ namespace MediaPortal.Database
                 musicDatabase.SaveChanges();
               }
               break;
-            case (int)DBtype.PictureDB:
+            case (int)ClientDatabase.PictureDatabase:
               //Connect database
               using (pictureDatabase = ConnectPicture())
               {
@@ -695,7 +693,7 @@ namespace MediaPortal.Database
                 pictureDatabase.SaveChanges();
               }
               break;
-            case (int)DBtype.VideoDB:
+            case (int)ClientDatabase.VideoDatabase:
               //Connect database
               using (videoDatabase = ConnectVideo())
               {

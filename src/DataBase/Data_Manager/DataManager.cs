@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using MediaPortal.GUI.Library;
 using MediaPortal.Video.Database;
-using MediaPortal.Player;
 using MediaPortal.Database;
 using System.Data;
 using System.Collections.Concurrent;
@@ -76,16 +75,16 @@ namespace MediaPortal.Database
               item = existList.First();
               switch (pQueueItem.Transaction)
               {
-                case (int)DatabaseRequestTransactionType.Delete:
+                case (int)Transaction.Delete:
                   videoDatabase.moviecountries.Remove(item);
                   break;
-                case (int)DatabaseRequestTransactionType.Update:
+                case (int)Transaction.Update:
                   break;
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)DatabaseRequestTransactionType.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 item = itemChange;
                 videoDatabase.moviecountries.Add(item);
@@ -167,16 +166,16 @@ namespace MediaPortal.Database
               item = existList.First();
               switch (pQueueItem.Transaction)
               {
-                case (int)DatabaseRequestTransactionType.Delete:
+                case (int)Transaction.Delete:
                   videoDatabase.moviegenres.Remove(item);
                   break;
-                case (int)DatabaseRequestTransactionType.Update:
+                case (int)Transaction.Update:
                   break;
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)DatabaseRequestTransactionType.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 item = itemChange;
                 videoDatabase.moviegenres.Add(item);
@@ -216,12 +215,12 @@ namespace MediaPortal.Database
               item = existList.First();
               switch (pQueueItem.Transaction)
               {
-                case (int)DatabaseRequestTransactionType.Delete:
+                case (int)Transaction.Delete:
                   {
                     videoDatabase.moviehistories.Remove(item);
                     break;
                   }
-                case (int)DatabaseRequestTransactionType.Update:
+                case (int)Transaction.Update:
                   {
                     if (item.dateWatched != itemChange.dateWatched)
                     {
@@ -233,7 +232,7 @@ namespace MediaPortal.Database
             }
             else
             {
-              if (pQueueItem.Transaction == (int)DatabaseRequestTransactionType.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 item = itemChange;
                 videoDatabase.moviehistories.Add(item);
@@ -284,12 +283,12 @@ namespace MediaPortal.Database
               item = existList.First();
               switch (pQueueItem.Transaction)
               {
-                case (int)DatabaseRequestTransactionType.Delete:
+                case (int)Transaction.Delete:
                   {
                     videoDatabase.movieinfos.Remove(item);
                     break;
                   }
-                case (int)DatabaseRequestTransactionType.Update:
+                case (int)Transaction.Update:
                   {
                     if (item.idDirector != itemChange.idDirector)
                     {
@@ -370,7 +369,7 @@ namespace MediaPortal.Database
             }
             else
             {
-              if (pQueueItem.Transaction == (int)DatabaseRequestTransactionType.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 item = itemChange;
                 videoDatabase.movieinfos.Add(item);
@@ -423,12 +422,12 @@ namespace MediaPortal.Database
               item = existList.First();
               switch (pQueueItem.Transaction)
               {
-                case (int)DatabaseRequestTransactionType.Delete:
+                case (int)Transaction.Delete:
                   {
                     videoDatabase.moviemediainfos.Remove(item);
                     break;
                   }
-                case (int)DatabaseRequestTransactionType.Update:
+                case (int)Transaction.Update:
                   {
                     if (item.videoCodec != itemChange.videoCodec)
                     {
@@ -465,7 +464,7 @@ namespace MediaPortal.Database
             }
             else
             {
-              if (pQueueItem.Transaction == (int)DatabaseRequestTransactionType.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 item = itemChange;
                 videoDatabase.moviemediainfos.Add(item);
@@ -547,16 +546,16 @@ namespace MediaPortal.Database
               item = existList.First();
               switch (pQueueItem.Transaction)
               {
-                case (int)DatabaseRequestTransactionType.Delete:
+                case (int)Transaction.Delete:
                   videoDatabase.movielanguages.Remove(item);
                   break;
-                case (int)DatabaseRequestTransactionType.Update:
+                case (int)Transaction.Update:
                   break;
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)DatabaseRequestTransactionType.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 item = itemChange;
                 videoDatabase.movielanguages.Add(item);
@@ -638,16 +637,16 @@ namespace MediaPortal.Database
               item = existList.First();
               switch (pQueueItem.Transaction)
               {
-                case (int)DatabaseRequestTransactionType.Delete:
+                case (int)Transaction.Delete:
                   videoDatabase.moviestudios.Remove(item);
                   break;
-                case (int)DatabaseRequestTransactionType.Update:
+                case (int)Transaction.Update:
                   break;
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)DatabaseRequestTransactionType.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 item = itemChange;
                 videoDatabase.moviestudios.Add(item);

@@ -663,7 +663,7 @@ namespace MediaPortal.Folder.Database
             index = tblPathList.FindIndex(d => d.idPath == itemToDelete.idPath);
             tblPathList.RemoveAt(index);
           }
-          DataManager.EnQueueData(new TypeQueue(null, AccessFolderTable.FolderTable, FolderTypeAction.TblPath, TypeMessage.Delete, itemToDelete));
+          DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FolderDatabase, (int)Entity.TblPath, (int)Transaction.Delete, itemToDelete));
         }
       }
       catch (ThreadAbortException) { }
@@ -691,7 +691,7 @@ namespace MediaPortal.Folder.Database
             {
               index = tblSettingList.FindIndex(d => d.idSetting == tblSettingItem.idSetting);
               tblSettingList.RemoveAt(index);
-              DataManager.EnQueueData(new TypeQueue(pTblPath, AccessFolderTable.FolderTable, FolderTypeAction.TblSetting, TypeMessage.Delete, tblSettingItem));
+              DataManager.EnQueueData(new TypeQueue(pTblPath, (int)ClientDatabase.FolderDatabase, (int)Entity.TblSetting, (int)Transaction.Delete, tblSettingItem));
             }
           }
           if (tblPathList.Contains(itemToDelete))
@@ -699,7 +699,7 @@ namespace MediaPortal.Folder.Database
             index = tblPathList.FindIndex(d => d.idPath == itemToDelete.idPath);
             tblPathList.RemoveAt(index);
           }
-          DataManager.EnQueueData(new TypeQueue(null, AccessFolderTable.FolderTable, FolderTypeAction.TblPath, TypeMessage.Delete, itemToDelete));
+          DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FolderDatabase, (int)Entity.TblPath, (int)Transaction.Delete, itemToDelete));
         }
       }
       catch (ThreadAbortException) { }
@@ -727,7 +727,7 @@ namespace MediaPortal.Folder.Database
             index = tblSettingList.FindIndex(d => d.idSetting == itemToDelete.idSetting);
             tblSettingList.RemoveAt(index);
           }
-          DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, AccessFolderTable.FolderTable, FolderTypeAction.TblSetting, TypeMessage.Delete, itemToDelete));
+          DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, (int)ClientDatabase.FolderDatabase, (int)Entity.TblSetting, (int)Transaction.Delete, itemToDelete));
         }
       }
       catch (ThreadAbortException) { }
@@ -753,7 +753,7 @@ namespace MediaPortal.Folder.Database
             index = tblSettingList.FindIndex(d => d.idSetting == tblSettingItem.idSetting);
             tblSettingList.RemoveAt(index);
           }
-          DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, AccessFolderTable.FolderTable, FolderTypeAction.TblSetting, TypeMessage.Delete, tblSettingItem));
+          DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, (int)ClientDatabase.FolderDatabase, (int)Entity.TblSetting, (int)Transaction.Delete, tblSettingItem));
         }
       }
       catch (ThreadAbortException) { }
@@ -806,7 +806,7 @@ namespace MediaPortal.Folder.Database
           retItem.idPath = retItem.idPath + 1;
           retItem.strPath = pItem.strPath;
           tblPathList.Add(retItem);
-          DataManager.EnQueueData(new TypeQueue(null, AccessFolderTable.FolderTable, FolderTypeAction.TblPath, TypeMessage.Add, retItem));
+          DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FolderDatabase, (int)Entity.TblPath, (int)Transaction.Add, retItem));
         }
       }
       catch (ThreadAbortException) { }
@@ -839,15 +839,15 @@ namespace MediaPortal.Folder.Database
           retItem.idSetting = retItem.idSetting + 1;
           retItem.idPath = pItem.idPath;
           retItem.tagName = pItem.tagName;
-          typeActionFolder = TypeMessage.Add;
+          typeActionFolder = (int)Transaction.Add;
         }
         else
         {
-          typeActionFolder = TypeMessage.Update;
+          typeActionFolder = (int)Transaction.Update;
         }
         retItem.tagValue = pItem.tagValue;
 
-        if (typeActionFolder == TypeMessage.Add)
+        if (typeActionFolder == (int)Transaction.Add)
         {
           tblSettingList.Add(retItem);
         }
@@ -856,7 +856,7 @@ namespace MediaPortal.Folder.Database
           index = tblSettingList.FindIndex(d => d.idSetting == pItem.idSetting);
           tblSettingList[index] = retItem;
         }
-        DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, AccessFolderTable.FolderTable, FolderTypeAction.TblSetting, typeActionFolder, retItem));
+        DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, (int)ClientDatabase.FolderDatabase, (int)Entity.TblSetting, typeActionFolder, retItem));
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)

@@ -44,11 +44,11 @@ namespace MediaPortal.Database
             {
               itemAdd = listChange.First();
 
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.movieurls.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 if (itemAdd.database != itemChange.database)
                 {
@@ -70,7 +70,7 @@ namespace MediaPortal.Database
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 videoDatabase.movieurls.Add(itemAdd);
@@ -152,17 +152,17 @@ namespace MediaPortal.Database
             if (listChange.Count > 0)
             {
               itemAdd = listChange.First();
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.movieusergroups.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {                
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 videoDatabase.movieusergroups.Add(itemAdd);
@@ -244,17 +244,17 @@ namespace MediaPortal.Database
             if (listChange.Count > 0)
             {
               itemAdd = listChange.First();
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.moviewriters.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 videoDatabase.moviewriters.Add(itemAdd);
@@ -292,17 +292,17 @@ namespace MediaPortal.Database
             {
               itemAdd = mpaa.First();
 
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.mpaas.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 videoDatabase.mpaas.Add(itemAdd);
@@ -350,11 +350,11 @@ namespace MediaPortal.Database
             if (listChange.Count > 0)
             {
               itemAdd = listChange.First();
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.parts.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 if (itemAdd.iduration != itemChange.iduration)
                 {
@@ -364,7 +364,7 @@ namespace MediaPortal.Database
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 videoDatabase.parts.Add(itemAdd);
@@ -401,11 +401,11 @@ namespace MediaPortal.Database
             if (paths.Count > 0)
             {
               itemAdd = paths.First();
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.paths.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 if (itemAdd.cdlabel != itemChange.cdlabel)
                 {
@@ -415,7 +415,7 @@ namespace MediaPortal.Database
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 videoDatabase.paths.Add(itemAdd);
@@ -457,18 +457,18 @@ namespace MediaPortal.Database
             {
               itemAdd = param.First();
 
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 fanartDatabase.parameters.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 itemAdd.strValue = itemChange.strValue;
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 fanartDatabase.parameters.Add(itemAdd);
@@ -506,17 +506,17 @@ namespace MediaPortal.Database
             {
               itemAdd = provider.First();
 
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 fanartDatabase.providers.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 fanartDatabase.providers.Add(itemAdd);
@@ -553,17 +553,17 @@ namespace MediaPortal.Database
             if (ratio.Count > 0)
             {
               itemAdd = ratio.First();
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 fanartDatabase.ratios.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 fanartDatabase.ratios.Add(itemAdd);
@@ -605,17 +605,17 @@ namespace MediaPortal.Database
             {
               itemAdd = orientation.First();
 
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.orientations.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
               }
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 pictureDatabase.orientations.Add(itemAdd);
@@ -653,11 +653,11 @@ namespace MediaPortal.Database
             {
               itemAdd = picture.First();
 
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.pictures.Remove(itemAdd);
               }
-              else if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Update)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 itemAdd.iRotation = itemChange.iRotation;
                 itemAdd.strDateTaken = itemChange.strDateTaken;
@@ -669,7 +669,7 @@ namespace MediaPortal.Database
             }
             else
             {
-              if (pQueueItem.Transaction == (int)TRANSACTIONTYPE.Create)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 itemAdd = itemChange;
                 pictureDatabase.pictures.Add(itemAdd);

@@ -29,12 +29,12 @@ namespace MediaPortal.Fanart.Database
           retItem.idRatio = ratioList.Any() ? ratioList.Max(q => q.idRatio) : 0;
           retItem.idRatio++;
           retItem.iRatio = pItem.iRatio;
-          operation = (int)DataManager.queueAction.Add;
+          operation = (int)Transaction.Add;
         }
         else
-          operation = (int)DataManager.queueAction.AddedAlready;
+          operation = (int)Transaction.Update;
 
-        if (operation == (int)DataManager.queueAction.Add)
+        if (operation == (int)Transaction.Add)
           ratioList.Add(retItem);
         else
         {
@@ -42,7 +42,7 @@ namespace MediaPortal.Fanart.Database
           ratioList[index] = retItem;
         }
 
-        TypeQueue typeQueue = new TypeQueue(null, (int)DataManager.queueType.Database, (int)DataManager.tableName.ratio, operation, retItem);
+        TypeQueue typeQueue = new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Ratio, operation, retItem);
         DataManager.EnQueueData(typeQueue);
       }
       catch (ThreadAbortException) { }
@@ -72,14 +72,14 @@ namespace MediaPortal.Fanart.Database
           retItem.idRecordLabel++;
           retItem.strName = pItem.strName;
           retItem.MBId = pItem.MBId;
-          operation = (int)DataManager.queueAction.Add;
+          operation = (int)Transaction.Add;
         }
         else
-          operation = (int)DataManager.queueAction.AddedAlready;
+          operation = (int)Transaction.Update;
 
         retItem.strTimestamp = pItem.strTimestamp;
 
-        if (operation == (int)DataManager.queueAction.Add)
+        if (operation == (int)Transaction.Add)
           recordLabelList.Add(retItem);
         else
         {
@@ -87,7 +87,7 @@ namespace MediaPortal.Fanart.Database
           recordLabelList[index] = retItem;
         }
 
-        TypeQueue typeQueue = new TypeQueue(null, (int)DataManager.queueType.Database, (int)DataManager.tableName.recordlabel, operation, retItem);
+        TypeQueue typeQueue = new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.RecordLabel, operation, retItem);
         DataManager.EnQueueData(typeQueue);
       }
       catch (ThreadAbortException) { }
@@ -116,12 +116,12 @@ namespace MediaPortal.Fanart.Database
           retItem.idRecordLabelAlbum = recordLabelAlbumList.Any() ? recordLabelAlbumList.Max(q => q.idRecordLabelAlbum) : 0;
           retItem.idRecordLabelAlbum++;
           retItem.albumMBId = pItem.albumMBId;
-          operation = (int)DataManager.queueAction.Add;
+          operation = (int)Transaction.Add;
         }
         else
-          operation = (int)DataManager.queueAction.AddedAlready;
+          operation = (int)Transaction.Update;
 
-        if (operation == (int)DataManager.queueAction.Add)
+        if (operation == (int)Transaction.Add)
           recordLabelAlbumList.Add(retItem);
         else
         {
@@ -129,7 +129,7 @@ namespace MediaPortal.Fanart.Database
           recordLabelAlbumList[index] = retItem;
         }
 
-        TypeQueue typeQueue = new TypeQueue(null, (int)DataManager.queueType.Database, (int)DataManager.tableName.recordlabelalbum, operation, retItem);
+        TypeQueue typeQueue = new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.RecordLabelAlbum, operation, retItem);
         DataManager.EnQueueData(typeQueue);
       }
       catch (ThreadAbortException) { }

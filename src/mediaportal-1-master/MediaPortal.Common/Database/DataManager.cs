@@ -37,7 +37,7 @@ namespace MediaPortal.Database
             if (queryQueryResult.Count > 0)
             {
               queryQueryRow = (from p in queryQueryResult select p).First();
-              if (pQueueItem.Transaction == (int) Transaction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
                 videoDatabase.videothumbblists.Remove(queryQueryRow);
             }
             else
@@ -103,12 +103,12 @@ namespace MediaPortal.Database
             if (queryQueryResult.Count > 0)
             {
               queryQueryRow = (from p in queryQueryResult select p).First();
-              if (pQueueItem.Transaction == (int) Transaction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
                 pictureDatabase.whitebalances.Remove(queryQueryRow);
             }
             else
             {
-              if (pQueueItem.Transaction == (int) Transaction.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 queryQueryRow = item;
                 pictureDatabase.whitebalances.Add(queryQueryRow); 
@@ -155,12 +155,12 @@ namespace MediaPortal.Database
             if (queryQueryResult.Count > 0)
             {
               queryQueryRow = (from p in queryQueryResult select p).First();
-              if (pQueueItem.Transaction == (int) Transaction.Delete)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
                 videoDatabase.writers.Remove(queryQueryRow);
             }
             else
             {
-              if (pQueueItem.Transaction == (int) Transaction.Add)
+              if (pQueueItem.Transaction == (int)Transaction.Add)
               {
                 queryQueryRow = item;
                 videoDatabase.writers.Add(queryQueryRow);

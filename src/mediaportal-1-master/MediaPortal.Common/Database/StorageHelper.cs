@@ -6,10 +6,8 @@ using System.Linq.Expressions;
 using System.Reflection;
 
 using MediaPortal.Configuration;
-using MediaPortal.GUI.GUIPlugins;
 using MediaPortal.GUI.Library;
 using MediaPortal.Picture.Database;
-using MediaPortal.Profile;
 using MediaPortal.Video.Database;
 
 namespace MediaPortal.Database

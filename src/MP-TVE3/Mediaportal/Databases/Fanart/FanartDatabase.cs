@@ -11,8 +11,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using MediaPortal.Database;
 using MediaPortal.GUI.Library;
-using MediaPortal.Player;
-using MediaPortal.Profile;
 using System.Data.Entity.Core.EntityClient;
 using System.Data.SQLite;
 

@@ -38,10 +38,9 @@ namespace MediaPortal.Fanart.Database
               nIndex = imageList.FindIndex(delegate(image d) { return d.idImage == imageitem.idImage; });
               imageList.RemoveAt(nIndex);
               DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                             (int)MediaPortal.Database.ChangeQueue.
-                                                                                    DbTables.image,
-                                                                             (int)
-                                                                             MediaPortal.Database.ChangeQueue.Operation.
+                                                                             (int)MediaPortal.Database.
+                                                                                    Entity.Image,
+                                                                             (int)MediaPortal.Database.Transaction.
                                                                                  Delete, imageitem));
             }
           }
@@ -51,10 +50,10 @@ namespace MediaPortal.Fanart.Database
             mediaList.RemoveAt(nIndex);
           }
           DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                         (int)MediaPortal.Database.ChangeQueue.DbTables.
-                                                                             media,
-                                                                         (int)MediaPortal.Database.ChangeQueue.
-                                                                                Operation.Delete, item));
+                                                                         (int)MediaPortal.Database.Entity.
+                                                                             Media,
+                                                                         (int)MediaPortal.Database.
+                                                                                Transaction.Delete, item));
         }
       }
       catch (System.Threading.ThreadAbortException)
@@ -91,10 +90,9 @@ namespace MediaPortal.Fanart.Database
             movieCollectionFanartList.RemoveAt(nIndex);
           }
           DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                         (int)MediaPortal.Database.ChangeQueue.DbTables.
-                                                                             moviecollectionfanart,
-                                                                         (int)
-                                                                         MediaPortal.Database.ChangeQueue.Operation.
+                                                                         (int)MediaPortal.Database.Entity.
+                                                                             MovieCollectionFanart,
+                                                                         (int)MediaPortal.Database.Transaction.
                                                                              Delete, item));
         }
       }
@@ -130,10 +128,10 @@ namespace MediaPortal.Fanart.Database
             mediaList.RemoveAt(nIndex);
           }
           DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                         (int)MediaPortal.Database.ChangeQueue.DbTables.
-                                                                             media,
-                                                                         (int)MediaPortal.Database.ChangeQueue.
-                                                                                Operation.Delete, item));
+                                                                         (int)MediaPortal.Database.Entity.
+                                                                             Media,
+                                                                         (int)MediaPortal.Database.
+                                                                                Transaction.Delete, item));
         }
 
         //delete images not have any media
@@ -145,10 +143,10 @@ namespace MediaPortal.Fanart.Database
             imageList.RemoveAt(nIndex);
           }
           DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                         (int)MediaPortal.Database.ChangeQueue.DbTables.
-                                                                             image,
-                                                                         (int)MediaPortal.Database.ChangeQueue.
-                                                                                Operation.Delete, item));
+                                                                         (int)MediaPortal.Database.Entity.
+                                                                             Image,
+                                                                         (int)MediaPortal.Database.
+                                                                                Transaction.Delete, item));
         }
       }
       catch (System.Threading.ThreadAbortException)
@@ -180,11 +178,9 @@ namespace MediaPortal.Fanart.Database
             nIndex = paramList.FindIndex(delegate(param d) { return d.strParam == item.strParam; });
             paramList.RemoveAt(nIndex);
             DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                           (int)
-                                                                           MediaPortal.Database.ChangeQueue.DbTables.
-                                                                               param,
-                                                                           (int)
-                                                                           MediaPortal.Database.ChangeQueue.Operation.
+                                                                           (int)MediaPortal.Database.Entity.
+                                                                               Param,
+                                                                           (int)MediaPortal.Database.Transaction.
                                                                                Delete, item));
           }
         }
@@ -218,11 +214,9 @@ namespace MediaPortal.Fanart.Database
             recordLabelList.RemoveAt(nIndex);
           }
           DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                         (int)
-                                                                         MediaPortal.Database.ChangeQueue.DbTables.
-                                                                             recordlabel,
-                                                                         (int)
-                                                                         MediaPortal.Database.ChangeQueue.Operation.
+                                                                         (int)MediaPortal.Database.Entity.
+                                                                             RecordLabel,
+                                                                         (int)MediaPortal.Database.Transaction.
                                                                              Delete, item));
         }
       }
@@ -254,11 +248,9 @@ namespace MediaPortal.Fanart.Database
             recordLabelAlbumList.RemoveAt(nIndex);
           }
           DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                         (int)
-                                                                         MediaPortal.Database.ChangeQueue.DbTables.
-                                                                             recordlabelalbum,
-                                                                         (int)
-                                                                         MediaPortal.Database.ChangeQueue.Operation.
+                                                                         (int)MediaPortal.Database.Entity.
+                                                                             RecordLabelAlbum,
+                                                                         (int)MediaPortal.Database.Transaction.
                                                                              Delete, item));
         }
       }
@@ -388,14 +380,14 @@ namespace MediaPortal.Fanart.Database
           VItem.idBlacklist += 1;
           VItem.strOnlineName = pItem.strOnlineName;
           VItem.strFilename = pItem.strFilename;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           blacklistList.Add(VItem);
         }
@@ -406,9 +398,8 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.
-                                                                           blacklist, nTransaction, VItem));
+                                                                       (int)MediaPortal.Database.Entity.
+                                                                           Blacklist, nTransaction, VItem));
 
       }
       catch (System.Threading.ThreadAbortException)
@@ -451,14 +442,14 @@ namespace MediaPortal.Fanart.Database
           VItem.idCategory += 1;
           VItem.idParentCategory = pItem.idParentCategory;
           VItem.strCategory = pItem.strCategory;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           categoryList.Add(VItem);
         }
@@ -472,9 +463,8 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.
-                                                                           category, nTransaction, VItem));
+                                                                       (int)MediaPortal.Database.Entity.
+                                                                           Category, nTransaction, VItem));
 
       }
       catch (System.Threading.ThreadAbortException)
@@ -513,14 +503,14 @@ namespace MediaPortal.Fanart.Database
           VItem.idDimension += 1;
           VItem.iHeight = pItem.iHeight;
           VItem.iWidth = pItem.iWidth;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           dimensionList.Add(VItem);
         }
@@ -531,9 +521,8 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.
-                                                                           dimension, nTransaction, VItem));
+                                                                       (int)MediaPortal.Database.Entity.
+                                                                           Dimension, nTransaction, VItem));
 
       }
       catch (System.Threading.ThreadAbortException)
@@ -573,11 +562,11 @@ namespace MediaPortal.Fanart.Database
           VItem.idImage += 1;
           VItem.idMedia = pItem.idMedia;
           VItem.strFilename = pItem.strFilename;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
         VItem.idRatio = pItem.idRatio;
@@ -585,7 +574,7 @@ namespace MediaPortal.Fanart.Database
         VItem.idDimension = pItem.idDimension;
         VItem.strSourcePath = pItem.strSourcePath;
 
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           imageList.Add(VItem);
         }
@@ -596,8 +585,7 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.image,
+                                                                       (int)MediaPortal.Database.Entity.Image,
                                                                        nTransaction, VItem));
 
       }
@@ -643,11 +631,11 @@ namespace MediaPortal.Fanart.Database
           VItem.idCategory = pItem.idCategory;
           VItem.idKey = pItem.idKey;
           VItem.strKey = pItem.strKey;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
         VItem.isAvailableRandom = pItem.isAvailableRandom;
@@ -660,7 +648,7 @@ namespace MediaPortal.Fanart.Database
 
         VItem.strTimestamp = pItem.strTimestamp;
         Log.Debug("SetMedia: nTransaction: {0}", nTransaction);
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           mediaList.Add(VItem);
         }
@@ -674,8 +662,7 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.media,
+                                                                       (int)MediaPortal.Database.Entity.Media,
                                                                        nTransaction, VItem));
 
       }
@@ -715,16 +702,16 @@ namespace MediaPortal.Fanart.Database
           VItem.idMovieCollectionFanart = movieCollectionFanartList.Any() ? movieCollectionFanartList.Max(q => q.idMovieCollectionFanart) : 0;
           VItem.idMovieCollectionFanart += 1;
           VItem.strName = pItem.strName;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
         VItem.strTimestamp = pItem.strTimestamp;
 
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           movieCollectionFanartList.Add(VItem);
         }
@@ -736,9 +723,8 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.
-                                                                           moviecollectionfanart, nTransaction, VItem));
+                                                                       (int)MediaPortal.Database.Entity.
+                                                                           MovieCollectionFanart, nTransaction, VItem));
 
       }
       catch (System.Threading.ThreadAbortException)
@@ -774,16 +760,16 @@ namespace MediaPortal.Fanart.Database
         {
           VItem = new param();
           VItem.strParam = pItem.strParam;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
         VItem.strValue = pItem.strValue;
 
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           paramList.Add(VItem);
         }
@@ -794,8 +780,7 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.param,
+                                                                       (int)MediaPortal.Database.Entity.Param,
                                                                        nTransaction, VItem));
 
       }
@@ -834,14 +819,14 @@ namespace MediaPortal.Fanart.Database
           VItem.idProvider = providerList.Any() ? providerList.Max(q => q.idProvider) : 0;
           VItem.idProvider += 1;
           VItem.strProvider = pItem.strProvider;
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Insert;
+          nTransaction = (int)MediaPortal.Database.Transaction.Add;
         }
         else
         {
-          nTransaction = (int)MediaPortal.Database.ChangeQueue.Operation.Edit;
+          nTransaction = (int)MediaPortal.Database.Transaction.Update;
         }
 
-        if (nTransaction == (int)MediaPortal.Database.ChangeQueue.Operation.Insert)
+        if (nTransaction == (int)MediaPortal.Database.Transaction.Add)
         {
           providerList.Add(VItem);
         }
@@ -852,9 +837,8 @@ namespace MediaPortal.Fanart.Database
         }
 
         DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
-                                                                       (int)
-                                                                       MediaPortal.Database.ChangeQueue.DbTables.
-                                                                           provider, nTransaction, VItem));
+                                                                       (int)MediaPortal.Database.Entity.
+                                                                           Provider, nTransaction, VItem));
 
       }
       catch (System.Threading.ThreadAbortException)

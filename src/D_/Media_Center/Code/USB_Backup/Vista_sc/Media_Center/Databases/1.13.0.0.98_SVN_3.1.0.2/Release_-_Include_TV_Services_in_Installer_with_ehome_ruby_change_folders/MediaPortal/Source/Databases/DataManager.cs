@@ -37,16 +37,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.isos.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 // No changes occured on this record, only property of data context
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               pictureDatabase.isos.Add(itemEntity);
@@ -87,16 +87,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.keywords.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 // No changes occured on this record, only property of data context
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               pictureDatabase.keywords.Add(itemEntity);
@@ -137,16 +137,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.keywordpictures.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 // No changes occured on this record, only property of data context
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               pictureDatabase.keywordpictures.Add(itemEntity);
@@ -188,16 +188,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.languages.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 // No changes occured on this record, only property of data context
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               videoDatabase.languages.Add(itemEntity);
@@ -238,16 +238,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 musicDatabase.lastfmusers.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 itemEntity.strSK = itemChange.strSK;
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               musicDatabase.lastfmusers.Add(itemEntity);
@@ -288,16 +288,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.lenses.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 itemEntity.strLensMake = itemChange.strLensMake;
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               pictureDatabase.lenses.Add(itemEntity);
@@ -339,11 +339,11 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 fanartDatabase.medias.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 itemEntity.isAvailableRandom = itemChange.isAvailableRandom;
                 itemEntity.isEnabled = itemChange.isEnabled;
@@ -352,7 +352,7 @@ namespace MediaPortal.Database
                 itemEntity.strTimestamp = itemChange.strTimestamp;
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               fanartDatabase.medias.Add(itemEntity);
@@ -393,16 +393,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 pictureDatabase.meteringmodes.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 // No changes occured on this record, only property of data context
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               pictureDatabase.meteringmodes.Add(itemEntity);
@@ -456,7 +456,7 @@ namespace MediaPortal.Database
 
               Log.Debug("ProcessMovie: exists");
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.movies.Remove(itemEntity);
               }
@@ -494,7 +494,7 @@ namespace MediaPortal.Database
                 }
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               videoDatabase.movies.Add(itemEntity);
@@ -546,16 +546,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.movieactorroles.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 // No changes occured on this record, only property of data context
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               videoDatabase.movieactorroles.Add(itemEntity);
@@ -642,16 +642,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 videoDatabase.moviecollections.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 // No changes occured on this record, only property of data context
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               videoDatabase.moviecollections.Add(itemEntity);
@@ -692,16 +692,16 @@ namespace MediaPortal.Database
             {
               itemEntity = lstResult.First();
 
-              if (pQueueItem.Transaction == (int)TransactionTyp.DELETE)
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 fanartDatabase.moviecollectionfanarts.Remove(itemEntity);
               }
-              else if (pQueueItem.Transaction == (int)TransactionTyp.UPDATE)
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
                 itemEntity.strTimestamp = itemChange.strTimestamp;
               }
             }
-            else if (pQueueItem.Transaction == (int)TransactionTyp.INSERT)
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               itemEntity = itemChange;
               fanartDatabase.moviecollectionfanarts.Add(itemEntity);
