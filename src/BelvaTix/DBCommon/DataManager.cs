@@ -622,6 +622,52 @@ namespace MediaPortal.Database
       return result;
     }
 
+    /// <summary>
+    /// Method for processing composer table item
+    /// </summary>
+    /// <param name="pQueueItem">TypeQueue item with data info</param>
+    /// <returns>composer item or null</returns>
+    public static composer ProcessComposer(TypeQueue pQueueItem)
+    {
+      composer result = null;
+      composer itemChange = (composer)pQueueItem.Data;
+      Log.Debug("ProcessComposer: start itemChange.strComposer: {0}", itemChange.strComposer);
+      try
+      {
+        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        using (musicDatabase = ConnectMusic())
+        {
+          List<composer> queryList = (from p in musicDatabase.composers
+                                      where p.strComposer.ToUpper() == itemChange.strComposer.ToUpper()
+                                      select p).ToList();
+          if (queryList.Count > 0)
+          {
+            result = queryList.First();
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
+            {
+              musicDatabase.composers.Remove(result);
+            }
+            else if (pQueueItem.Transaction == (int)Transaction.Update)
+            {
+              //Update currently not allowed
+            }
+          }
+          else if (pQueueItem.Transaction == (int)Transaction.Add)
+          {
+            result = itemChange;
+            musicDatabase.composers.Add(result);
+          }
+          musicDatabase.SaveChanges();
+        }
+      }
+      catch (Exception excp)
+      {
+        result = null;
+        Log.Error("ProcessComposer: exception err:{0} inner exception: {1} stack: {2}", excp.Message, excp.InnerException, excp.StackTrace);
+      }
+      return result;
+    }
+
     #endregion
   }
 }

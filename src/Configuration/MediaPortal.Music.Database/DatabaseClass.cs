@@ -275,6 +275,17 @@ namespace MediaPortal.Music.Database
     public String strStyle { get; set; }
   }
 
+  [Table("tone")]
+  public class tone
+  {
+    [Key]
+    [DatabaseGenerated(DatabaseGeneratedOption.None)]
+    public Int64 idTone { get; set; }
+
+    [StringLength(128)]
+    public String strTone { get; set; }
+  }
+
   [Table("track")]
   public class track
   {

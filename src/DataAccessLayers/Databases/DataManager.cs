@@ -633,6 +633,118 @@ namespace MediaPortal.Database
 
     #endregion
 
+    #region transaction picture and video database
+
+    public static object ProcessCountry(TypeQueue pQueueItem)
+    {
+      //The country table is in the picture and in the video database
+      if (pQueueItem.Database == (int)ClientDatabase.PictureDatabase)
+      {
+        return ProcessPictureCountry(pQueueItem);
+      }
+      return ProcessVideoCountry(pQueueItem);
+    }
+
+    private static Picture.country ProcessPictureCountry(TypeQueue pQueueItem)
+    {
+      List<Picture.country> lstCountry = null;
+      Picture.country newCountry = null;
+      Picture.country itemChange = (Picture.country)pQueueItem.Data;
+
+      Log.Debug("ProcessCountry: start pQueueItem.Database: {0} - itemChange.strCountry: {1}", pQueueItem.Database, itemChange.strCountry);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (pictureDatabase = ConnectPicture())
+          {
+            //Verify entity exists in database
+            lstCountry = pictureDatabase.countries.Where(p => p.strCountry.ToUpper() == itemChange.strCountry.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstCountry.Count > 0)
+            {
+              newCountry = lstCountry.First();
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
+              {
+                //Remove entity
+                pictureDatabase.countries.Remove(newCountry);
+              }
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
+            {
+              //Add entity
+              newCountry = itemChange;
+              pictureDatabase.countries.Add(newCountry);
+            }
+            pictureDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newCountry = null;
+        Log.Error("ProcessCountry: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newCountry;
+    }
+
+    private static Video.country ProcessVideoCountry(TypeQueue pQueueItem)
+    {
+      List<Video.country> lstCountry = null;
+      Video.country newCountry = null;
+      Video.country itemChange = (Video.country)pQueueItem.Data;
+
+      Log.Debug("ProcessCountry: start pQueueItem.Database: {0} - itemChange.strCountry: {1}", pQueueItem.Database, itemChange.strCountry);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          //Connect database
+          using (videoDatabase = ConnectVideo())
+          {
+            //Verify entity exists in database
+            lstCountry = videoDatabase.countries.Where(p => p.strCountry.ToUpper() == itemChange.strCountry.ToUpper()).ToList();
+            //Entity already exists?
+            if (lstCountry.Count > 0)
+            {
+              newCountry = lstCountry.First();
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
+              {
+                //Remove entity
+                videoDatabase.countries.Remove(newCountry);
+              }
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
+              {
+                //Nothing to update
+              }
+            }
+            else if (pQueueItem.Transaction == (int)Transaction.Add)
+            {
+              //Add entity
+              newCountry = itemChange;
+              videoDatabase.countries.Add(newCountry);
+            }
+            videoDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        newCountry = null;
+        Log.Error("ProcessCountry: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return newCountry;
+    }
+
+    #endregion
+
     #region transaction Vacuum
 
     public static bool ProcessVacuum(TypeQueue pQueueItem)

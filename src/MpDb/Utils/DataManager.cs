@@ -439,6 +439,151 @@ namespace MediaPortal.Database
 
     #region Fanart
 
+    public static blacklist ProcessBlacklist(TypeQueue pQueueItem)
+    {
+      List<blacklist> blacklist = null;
+      blacklist itemAdd = null;
+      blacklist itemChange = (blacklist)pQueueItem.Data;
+      Log.Debug("ProcessBlacklist: start itemChange.strOnlineName: {0}", itemChange.strOnlineName);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          using (fanartDatabase = ConnectFanart())
+          {
+            blacklist = fanartDatabase.blacklists.Where(p => p.strOnlineName.ToUpper() == itemChange.strOnlineName.ToUpper()).ToList();
+            if (blacklist.Count > 0)
+            {
+              itemAdd = blacklist.First();
+
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
+              {
+                fanartDatabase.blacklists.Remove(itemAdd);
+              }
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
+              {
+                itemAdd.strFilename = itemChange.strFilename;
+              }
+            }
+            else
+            {
+              if (pQueueItem.Transaction == (int)Transaction.Add)
+              {
+                itemAdd = itemChange;
+                fanartDatabase.blacklists.Add(itemAdd);
+              }
+            }
+
+            fanartDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        itemAdd = null;
+        Log.Error("ProcessBlacklist: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+
+      return itemAdd;
+    }
+
+    public static category ProcessCategory(TypeQueue pQueueItem)
+    {
+      List<category> category = null;
+      category itemAdd = null;
+      category itemChange = (category)pQueueItem.Data;
+      Log.Debug("ProcessCategory: start itemChange.idParentCategory: {0} - itemChange.strCategory: {1}", itemChange.idParentCategory, itemChange.strCategory);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          using (fanartDatabase = ConnectFanart())
+          {
+            category = fanartDatabase.categories.Where(p => p.idParentCategory == itemChange.idParentCategory && p.strCategory.ToUpper() == itemChange.strCategory.ToUpper()).ToList();
+            if (category.Count > 0)
+            {
+              itemAdd = category.First();
+
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
+              {
+                fanartDatabase.categories.Remove(itemAdd);
+              }
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
+              {
+              }
+            }
+            else
+            {
+              if (pQueueItem.Transaction == (int)Transaction.Add)
+              {
+                itemAdd = itemChange;
+                fanartDatabase.categories.Add(itemAdd);
+              }
+            }
+
+            fanartDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        itemAdd = null;
+        Log.Error("ProcessCategory: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+
+      return itemAdd;
+    }
+
+    public static dimension ProcessDimension(TypeQueue pQueueItem)
+    {
+      List<dimension> dimension = null;
+      dimension itemAdd = null;
+      dimension itemChange = (dimension)pQueueItem.Data;
+      Log.Debug("ProcessDimension: start itemChange.iHeight: {0} - itemChange.iWidth: {1}", itemChange.iHeight, itemChange.iWidth);
+
+      try
+      {
+        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        {
+          using (fanartDatabase = ConnectFanart())
+          {
+            dimension = fanartDatabase.dimensions.Where(p => p.iHeight == itemChange.iHeight && p.iWidth == itemChange.iWidth).ToList();
+            if (dimension.Count > 0)
+            {
+              itemAdd = dimension.First();
+
+              if (pQueueItem.Transaction == (int)Transaction.Delete)
+              {
+                fanartDatabase.dimensions.Remove(itemAdd);
+              }
+              else if (pQueueItem.Transaction == (int)Transaction.Update)
+              {
+              }
+            }
+            else
+            {
+              if (pQueueItem.Transaction == (int)Transaction.Add)
+              {
+                itemAdd = itemChange;
+                fanartDatabase.dimensions.Add(itemAdd);
+              }
+            }
+
+            fanartDatabase.SaveChanges();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        itemAdd = null;
+        Log.Error("ProcessDimension: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+
+      return itemAdd;
+    }
+
     public static param ProcessParam(TypeQueue pQueueItem)
     {
       List<param> param = null;

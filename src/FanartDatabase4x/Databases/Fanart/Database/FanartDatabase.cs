@@ -111,7 +111,7 @@ namespace MediaPortal.Fanart.Database
         var list = (from p in mediaList
                     join s in imageList on p.idMedia equals s.idMedia
                     join t in providerList on p.idProvider equals t.idProvider
-                    join r in ratioList on p.idRatio equals r.idRatio
+                    join r in ratioList on s.idRatio equals r.idRatio
                     join u in categoryList on p.idCategory equals u.idCategory
                     where u.strCategory == pCategory
                     select new { p, s, t, r, u }
@@ -165,7 +165,7 @@ namespace MediaPortal.Fanart.Database
         var query = (from p in mediaList
                      join s in imageList on p.idMedia equals s.idMedia
                      join t in providerList on p.idProvider equals t.idProvider
-                     join r in ratioList on p.idRatio equals r.idRatio
+                     join r in ratioList on s.idRatio equals r.idRatio
                      join u in categoryList on p.idCategory equals u.idCategory
                      where categorylist.Contains(u.strCategory)
                      select new { p, s, t, r, u });
@@ -228,7 +228,7 @@ namespace MediaPortal.Fanart.Database
 
         var list = (from p in mediaList
                     join s in imageList on p.idMedia equals s.idMedia
-                    join t in ratioList on p.idRatio equals t.idRatio
+                    join t in ratioList on s.idRatio equals t.idRatio
                     join u in providerList on p.idProvider equals u.idProvider
                     join v in categoryList on p.idCategory equals v.idCategory
                     where v.strCategory == pCategory

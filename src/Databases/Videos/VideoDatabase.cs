@@ -1,0 +1,263 @@
+#region Usings
+
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.IO;
+using System.Threading;
+
+using MediaPortal.Configuration;
+using MediaPortal.Database;
+using MediaPortal.GUI.Library;
+
+using SQLite.NET;
+
+#endregion
+
+namespace MediaPortal.Video.Database
+{
+  [DbConfigurationType(typeof(SQLiteDatabaseConfiguration))]
+  public class VideoDatabase : DbContext
+  {
+    #region vars
+
+    private static string _databaseName = String.Empty; // holds the filename of the database
+    private static bool _dbHealth = false; // set in BuildDatabase from the integrity check of the database
+    private static List<videothumbblist> _videoThumbBListList = new List<videothumbblist>(); // cache kept by DataManager.ProcessVideoThumbBList
+    public static SQLiteClient m_db = null; // SQL.NET client
+
+    public VideoDatabase()
+      : base("name=VideoDatabase")
+    {
+    }
+
+    public virtual DbSet<actor> actors { get; set; }
+
+    public virtual DbSet<actorinfo> actorinfos { get; set; }
+
+    public virtual DbSet<actorrole> actorroles { get; set; }
+
+    public virtual DbSet<bookmark> bookmarks { get; set; }
+
+    public virtual DbSet<collection> collections { get; set; }
+
+    public virtual DbSet<country> countries { get; set; }
+
+    public virtual DbSet<genre> genres { get; set; }
+
+    public virtual DbSet<language> languages { get; set; }
+
+    public virtual DbSet<movie> movies { get; set; }
+
+    public virtual DbSet<movieactorrole> movieactorroles { get; set; }
+
+    public virtual DbSet<moviecollection> moviecollections { get; set; }
+
+    public virtual DbSet<moviecountry> moviecountries { get; set; }
+
+    public virtual DbSet<moviegenre> moviegenres { get; set; }
+
+    public virtual DbSet<moviehistory> moviehistories { get; set; }
+
+    public virtual DbSet<movieinfo> movieinfos { get; set; }
+
+    public virtual DbSet<movielanguage> movielanguages { get; set; }
+
+    public virtual DbSet<moviemediainfo> moviemediainfos { get; set; }
+
+    public virtual DbSet<moviestudio> moviestudios { get; set; }
+
+    public virtual DbSet<movieurl> movieurls { get; set; }
+
+    public virtual DbSet<movieusergroup> movieusergroups { get; set; }
+
+    public virtual DbSet<moviewriter> moviewriters { get; set; }
+
+    public virtual DbSet<mpaa> mpaas { get; set; }
+
+    public virtual DbSet<part> parts { get; set; }
+
+    public virtual DbSet<path> paths { get; set; }
+
+    public virtual DbSet<resume> resumes { get; set; }
+
+    public virtual DbSet<role> roles { get; set; }
+
+    public virtual DbSet<studio> studios { get; set; }
+
+    public virtual DbSet<usergroup> usergroups { get; set; }
+
+    public virtual DbSet<videothumbblist> videothumbblists { get; set; }
+
+    public virtual DbSet<writer> writers { get; set; }
+
+    protected override void OnModelCreating(DbModelBuilder modelBuilder)
+    {
+    }
+
+    #endregion
+
+    #region Methods
+
+    public static string DatabaseName
+    {
+      get { return _databaseName; }
+    }
+
+    public static bool DbHealth
+    {
+      get { return _dbHealth; }
+    }
+
+    /// <summary>
+    /// Cache of the videothumbblist table, kept up to date by DataManager.ProcessVideoThumbBList; never null
+    /// </summary>
+    public static List<videothumbblist> videoThumbBListList
+    {
+      get { return _videoThumbBListList; }
+      set { _videoThumbBListList = value ?? new List<videothumbblist>(); }
+    }
+
+    /// <summary>
+    /// Sets the database file names in StorageHelper and creates the database file with its tables when it does not exist
+    /// </summary>
+    /// <returns>false when the database could not be built or failed its integrity check</returns>
+    public static bool BuildDatabase()
+    {
+      bool videoDatabaseBuilt = true;
+
+      Log.Debug("VideoDatabase: BuildDatabase: start");
+      try
+      {
+        StorageHelper.VideoDatabaseDisk = Config.GetFile(Config.Dir.Database, "VideoDatabase.db3");
+        StorageHelper.VideoDatabase = StorageHelper.VideoDatabaseDisk.Replace(@"\", @"/");
+
+        _databaseName = StorageHelper.VideoDatabaseDisk;
+
+        Log.Debug("VideoDatabase: BuildDatabase: _databaseName: {0}", _databaseName);
+
+        FileInfo videoData = new FileInfo(_databaseName);
+
+        if (!videoData.Exists)
+        {
+          DirectoryInfo videoDI = new DirectoryInfo(videoData.DirectoryName);
+          if (!videoDI.Exists)
+          {
+            videoDI.Create();
+          }
+
+          Log.Info("Open VideoDatabase");
+
+          using (m_db = new SQLiteClient(_databaseName))
+          {
+            // Prevents damaged databases.
+            _dbHealth = DatabaseUtility.IntegrityCheck(m_db);
+            if (!_dbHealth)
+            {
+              videoDatabaseBuilt = false;
+            }
+
+            DatabaseUtility.SetPragmas(m_db);
+
+            DatabaseUtility.AddTable(m_db, "actor",
+                                     "CREATE TABLE actor ( idActor integer primary key, strActor text)");
+            DatabaseUtility.AddTable(m_db, "actorinfo",
+                                     "CREATE TABLE actorinfo ( idActor integer primary key, dateofbirth text, placeofbirth text, minibio text, biography text, thumbURL text, dateofdeath text, placeofdeath text, lastupdate text)");
+            DatabaseUtility.AddTable(m_db, "actorrole",
+                                     "CREATE TABLE actorrole ( idActor integer, idRole integer, primary key (idActor, idRole))");
+            DatabaseUtility.AddTable(m_db, "bookmark",
+                                     "CREATE TABLE bookmark ( idBookmark integer primary key, idMovie integer, fTime real)");
+            DatabaseUtility.AddTable(m_db, "collection",
+                                     "CREATE TABLE collection ( idCollection integer primary key, strCollection text)");
+            DatabaseUtility.AddTable(m_db, "country",
+                                     "CREATE TABLE country ( idCountry integer primary key, strCountry text)");
+            DatabaseUtility.AddTable(m_db, "genre",
+                                     "CREATE TABLE genre ( idGenre integer primary key, strGenre text)");
+            DatabaseUtility.AddTable(m_db, "language",
+                                     "CREATE TABLE language ( idLanguage integer primary key, strLanguage text)");
+            DatabaseUtility.AddTable(m_db, "movie",
+                                     "CREATE TABLE movie ( idMovie integer primary key, idPath integer, strFilename text, discid text, isStacked bool, hasSubtitles bool, iduration integer, dateAdded text, lastupdate text)");
+            DatabaseUtility.AddTable(m_db, "movieactorrole",
+                                     "CREATE TABLE movieactorrole ( idMovie integer, idActorRole integer, primary key (idMovie, idActorRole))");
+            DatabaseUtility.AddTable(m_db, "moviecollection",
+                                     "CREATE TABLE moviecollection ( idMovie integer, idCollection integer, primary key (idMovie, idCollection))");
+            DatabaseUtility.AddTable(m_db, "moviecountry",
+                                     "CREATE TABLE moviecountry ( idMovie integer, idCountry integer, primary key (idMovie, idCountry))");
+            DatabaseUtility.AddTable(m_db, "moviegenre",
+                                     "CREATE TABLE moviegenre ( idMovie integer, idGenre integer, primary key (idMovie, idGenre))");
+            DatabaseUtility.AddTable(m_db, "moviehistory",
+                                     "CREATE TABLE moviehistory ( idMovieHistory integer primary key, strTitle text, IMDBId text, TMDBNumber text, dateWatched text)");
+            DatabaseUtility.AddTable(m_db, "movieinfo",
+                                     "CREATE TABLE movieinfo ( idMovie integer primary key, idDirector integer, strPlotOutline text, strPlot text, strTagLine text, strVotes text, fRating real, iYear integer, strPictureURL text, strTitle text, IMDBId text, idMPAA integer, strUserReview text, strFanartURL text, strSortTitle text, TMDBNumber text, LocalDBNumber text, iUserRating integer, Awards text)");
+            DatabaseUtility.AddTable(m_db, "movielanguage",
+                                     "CREATE TABLE movielanguage ( idMovie integer, idLanguage integer, primary key (idMovie, idLanguage))");
+            DatabaseUtility.AddTable(m_db, "moviemediainfo",
+                                     "CREATE TABLE moviemediainfo ( idMovie integer primary key, videoCodec text, videoResolution text, aspectRatio text, audioCodec text, audioChannels text, is3D bool, isHDR bool)");
+            DatabaseUtility.AddTable(m_db, "moviestudio",
+                                     "CREATE TABLE moviestudio ( idMovie integer, idStudio integer, primary key (idMovie, idStudio))");
+            DatabaseUtility.AddTable(m_db, "movieurl",
+                                     "CREATE TABLE movieurl ( idMovie integer primary key, database text, title text, url text, imdburl text)");
+            DatabaseUtility.AddTable(m_db, "movieusergroup",
+                                     "CREATE TABLE movieusergroup ( idMovie integer, idUserGroup integer, primary key (idMovie, idUserGroup))");
+            DatabaseUtility.AddTable(m_db, "moviewriter",
+                                     "CREATE TABLE moviewriter ( idMovie integer, idWriter integer, primary key (idMovie, idWriter))");
+            DatabaseUtility.AddTable(m_db, "mpaa",
+                                     "CREATE TABLE mpaa ( idMPAA integer primary key, strMPAA text)");
+            DatabaseUtility.AddTable(m_db, "part",
+                                     "CREATE TABLE part ( idMovie integer, strFilename text, iduration integer, primary key (idMovie, strFilename))");
+            DatabaseUtility.AddTable(m_db, "path",
+                                     "CREATE TABLE path ( idPath integer primary key, strPath text, cdlabel text)");
+            DatabaseUtility.AddTable(m_db, "resume",
+                                     "CREATE TABLE resume ( idMovie integer primary key, stoptime integer, iwatchedPercent integer, timeswatched integer, dateWatched text, resumeData text, bdtitle integer)");
+            DatabaseUtility.AddTable(m_db, "role",
+                                     "CREATE TABLE role ( idRole integer primary key, strRole text)");
+            DatabaseUtility.AddTable(m_db, "studio",
+                                     "CREATE TABLE studio ( idStudio integer primary key, strStudio text)");
+            DatabaseUtility.AddTable(m_db, "usergroup",
+                                     "CREATE TABLE usergroup ( idUserGroup integer primary key, strUserGroup text, strUserGroupDescription text, strRule text)");
+            DatabaseUtility.AddTable(m_db, "videothumbblist",
+                                     "CREATE TABLE videothumbblist ( strPath text primary key, strExpires text, strFileDate text, strFileSize text)");
+            DatabaseUtility.AddTable(m_db, "writer",
+                                     "CREATE TABLE writer ( idWriter integer primary key, strWriter text)");
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        videoDatabaseBuilt = false;
+        Log.Error(ex);
+      }
+      Log.Debug("VideoDatabase: BuildDatabase: end");
+      return videoDatabaseBuilt;
+    }
+
+    #endregion
+
+    #region Tasks
+
+    /// <summary>
+    /// Queues a vacuum of the VideoDatabase
+    /// </summary>
+    /// <returns>false on an exception</returns>
+    public static bool ClearDownVideoDB()
+    {
+      bool returnValue = true;
+
+      Log.Debug("VideoDatabase: ClearDownVideoDB: start");
+
+      try
+      {
+        DatabaseMethods.VacuumDatabase((int)ClientDatabase.VideoDatabase);
+      }
+      catch (ThreadAbortException) { }
+      catch (Exception ex)
+      {
+        returnValue = false;
+        Log.Error("VideoDatabase: ClearDownVideoDB: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
+      }
+      return returnValue;
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
+using System.IO;
+using System.Linq;
+
+using MediaPortal.Database;
+using MediaPortal.Fanart.Database;
+using MediaPortal.Folder.Database;
+using MediaPortal.Music.Database;
+using MediaPortal.Picture.Database;
+using MediaPortal.Video.Database;
+using Xunit;
+
+namespace Databases.Tests
+{
+  public class BuildTests : TestDatabase
+  {
+    [Fact]
+    public void EachDatabaseIsBuiltOnDiskWithATableForEachOfItsEntities()
+    {
+      Assert.True(FanartDatabase.BuildDatabase());
+      Assert.True(FolderDatabase.BuildDatabase());
+      Assert.True(MusicDatabase.BuildDatabase());
+      Assert.True(PictureDatabase.BuildDatabase());
+      Assert.True(VideoDatabase.BuildDatabase());
+
+      AssertTables(StorageHelper.FanartDatabaseDisk, "FanartHandler.db3", typeof(FanartDatabase));
+      AssertTables(StorageHelper.FolderDatabaseDisk, "FolderDatabase3.db3", typeof(FolderDatabase));
+      AssertTables(StorageHelper.MusicDatabaseDisk, "MusicDatabase.db3", typeof(MusicDatabase));
+      AssertTables(StorageHelper.PictureDatabaseDisk, "PictureDatabase.db3", typeof(PictureDatabase));
+      AssertTables(StorageHelper.VideoDatabaseDisk, "VideoDatabase.db3", typeof(VideoDatabase));
+    }
+
+    private void AssertTables(string pFile, string pName, Type pContext)
+    {
+      Assert.Equal(Path.Combine(Folder, pName), pFile);
+      var tables = Read(pFile, "SELECT name FROM sqlite_master WHERE type = 'table'");
+      var entities = pContext.GetProperties()
+        .Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>))
+        .Select(p => p.PropertyType.GetGenericArguments()[0]).ToList();
+      Assert.NotEmpty(entities);
+      foreach (Type entity in entities)
+      {
+        Assert.Contains(((TableAttribute)Attribute.GetCustomAttribute(entity, typeof(TableAttribute))).Name, tables);
+      }
+    }
+  }
+}
