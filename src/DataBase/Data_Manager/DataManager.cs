@@ -43,10 +43,10 @@ namespace MediaPortal.Database
                 sCountry = tokens[1];
               }
             }
-          }
-          else
-          {
-            sMovieFilename = pQueueItem.ForeignKeyName;
+            else
+            {
+              sMovieFilename = pQueueItem.ForeignKeyName;
+            }
           }
 
           using (videoDatabase = ConnectVideo())
@@ -134,10 +134,10 @@ namespace MediaPortal.Database
                 sGenre = tokens[1];
               }
             }
-          }
-          else
-          {
-            sMovieFilename = pQueueItem.ForeignKeyName;
+            else
+            {
+              sMovieFilename = pQueueItem.ForeignKeyName;
+            }
           }
 
           using (videoDatabase = ConnectVideo())
@@ -514,10 +514,10 @@ namespace MediaPortal.Database
                 sLanguage = tokens[1];
               }
             }
-          }
-          else
-          {
-            sMovieFilename = pQueueItem.ForeignKeyName;
+            else
+            {
+              sMovieFilename = pQueueItem.ForeignKeyName;
+            }
           }
 
           using (videoDatabase = ConnectVideo())
@@ -605,10 +605,10 @@ namespace MediaPortal.Database
                 sStudio = tokens[1];
               }
             }
-          }
-          else
-          {
-            sMovieFilename = pQueueItem.ForeignKeyName;
+            else
+            {
+              sMovieFilename = pQueueItem.ForeignKeyName;
+            }
           }
 
           using (videoDatabase = ConnectVideo())

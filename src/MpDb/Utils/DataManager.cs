@@ -119,10 +119,10 @@ namespace MediaPortal.Database
                 foreignKeyNameUserGroup = queueKeys[1];
               }
             }
-          }
-          else
-          {
-            foreignKeyNameMovie = pQueueItem.ForeignKeyName;
+            else
+            {
+              foreignKeyNameMovie = pQueueItem.ForeignKeyName;
+            }
           }
 
           using (videoDatabase = ConnectVideo())
@@ -211,10 +211,10 @@ namespace MediaPortal.Database
                 foreignKeyNameWriter = queueKeys[1];
               }
             }
-          }
-          else
-          {
-            foreignKeyNameMovie = pQueueItem.ForeignKeyName;
+            else
+            {
+              foreignKeyNameMovie = pQueueItem.ForeignKeyName;
+            }
           }
 
           using (videoDatabase = ConnectVideo())

@@ -52,7 +52,7 @@ namespace MediaPortal.Database
             // Save Changes
             videoDatabase.SaveChanges();
 
-            if (VideoDatabase.videoThumbBListList.Contains(queryQueryRow))
+            if (VideoDatabase.videoThumbBListList.Exists(d => d.strPath == item.strPath))
             {
               findCacheIndex = VideoDatabase.videoThumbBListList.FindIndex(
                 delegate (videothumbblist d) { return d.strPath == item.strPath; });
