@@ -66,7 +66,10 @@ namespace MediaPortal.Fanart.Database
       List<recordlabel> recordlabels = new List<recordlabel>();
       try
       {
-        recordlabels = fanartDatabase.recordlabels.Select(p => p).OrderBy(o => o.MBId).ToList();
+        using (fanartDatabase = ConnectFanart())
+        {
+          recordlabels = fanartDatabase.recordlabels.Select(p => p).OrderBy(o => o.MBId).ToList();
+        }
       }
       catch (System.Threading.ThreadAbortException)
       {
@@ -84,7 +87,10 @@ namespace MediaPortal.Fanart.Database
       List<recordlabelalbum> recordlabelalbums = new List<recordlabelalbum>();
       try
       {
-        recordlabelalbums = fanartDatabase.recordlabelalbums.Select(p => p).OrderBy(o => o.albumMBId).ToList();
+        using (fanartDatabase = ConnectFanart())
+        {
+          recordlabelalbums = fanartDatabase.recordlabelalbums.Select(p => p).OrderBy(o => o.albumMBId).ToList();
+        }
       }
       catch (System.Threading.ThreadAbortException)
       {

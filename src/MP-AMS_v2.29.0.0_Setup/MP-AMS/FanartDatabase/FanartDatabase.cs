@@ -116,6 +116,7 @@ namespace MediaPortal.Fanart.Database
           retItem.idRecordLabelAlbum = recordLabelAlbumList.Any() ? recordLabelAlbumList.Max(q => q.idRecordLabelAlbum) : 0;
           retItem.idRecordLabelAlbum++;
           retItem.albumMBId = pItem.albumMBId;
+          retItem.idRecordLabel = pItem.idRecordLabel;
           operation = (int)Transaction.Add;
         }
         else
@@ -145,8 +146,11 @@ namespace MediaPortal.Fanart.Database
     {
       try
       {
-        fanartDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
-        fanartDatabase.SaveChanges();
+        using (fanartDatabase = ConnectFanart())
+        {
+          fanartDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
+          fanartDatabase.SaveChanges();
+        }
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)

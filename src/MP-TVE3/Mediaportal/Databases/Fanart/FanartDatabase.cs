@@ -99,7 +99,7 @@ namespace MediaPortal.Fanart.Database
                  join t in providerList on p.idProvider equals t.idProvider
                  join r in ratioList on s.idRatio equals r.idRatio
                  join u in categoryList on p.idCategory equals u.idCategory
-                 where u.strCategory.ToUpper().Equals(pCategory) && p.idKey.ToString().Equals(pKey) && p.isEnabled
+                 where u.strCategory.ToUpper().Equals(pCategory.ToUpper()) && p.idKey.ToString().Equals(pKey) && p.isEnabled
                  select p).ToList().Count();
       }
       catch (ThreadAbortException) { }
@@ -125,7 +125,7 @@ namespace MediaPortal.Fanart.Database
                  join t in providerList on p.idProvider equals t.idProvider
                  join r in ratioList on s.idRatio equals r.idRatio
                  join u in categoryList on p.idCategory equals u.idCategory
-                 where (u.strCategory.ToUpper().Equals(pCategory) && p.idKey.ToString().Equals(pKey) && p.isEnabled
+                 where (u.strCategory.ToUpper().Equals(pCategory.ToUpper()) && p.idKey.ToString().Equals(pKey) && p.isEnabled
                         && (!UseAspectRatio || (UseAspectRatio && r.iRatio > 1.30))
                        ) || !s.idDimension.HasValue
                  select p).ToList().Count();

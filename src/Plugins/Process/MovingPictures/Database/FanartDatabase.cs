@@ -393,7 +393,7 @@ namespace MediaPortal.Fanart.Database
         }
         else
         {
-          nIndex = blacklistList.FindIndex(delegate(blacklist d) { return d.idBlacklist == pItem.idBlacklist; });
+          nIndex = blacklistList.FindIndex(delegate(blacklist d) { return d.idBlacklist == VItem.idBlacklist; });
           blacklistList[nIndex] = VItem;
         }
 
@@ -457,7 +457,7 @@ namespace MediaPortal.Fanart.Database
         {
           nIndex = categoryList.FindIndex(delegate(category d)
           {
-            return d.idParentCategory == pItem.idParentCategory && d.idCategory == pItem.idCategory;
+            return d.idParentCategory == pItem.idParentCategory && d.idCategory == VItem.idCategory;
           });
           categoryList[nIndex] = VItem;
         }
@@ -516,7 +516,7 @@ namespace MediaPortal.Fanart.Database
         }
         else
         {
-          nIndex = dimensionList.FindIndex(delegate(dimension d) { return d.idDimension == pItem.idDimension; });
+          nIndex = dimensionList.FindIndex(delegate(dimension d) { return d.idDimension == VItem.idDimension; });
           dimensionList[nIndex] = VItem;
         }
 
@@ -580,7 +580,7 @@ namespace MediaPortal.Fanart.Database
         }
         else
         {
-          nIndex = imageList.FindIndex(delegate(image d) { return d.idImage == pItem.idImage; });
+          nIndex = imageList.FindIndex(delegate(image d) { return d.idImage == VItem.idImage; });
           imageList[nIndex] = VItem;
         }
 
@@ -832,7 +832,7 @@ namespace MediaPortal.Fanart.Database
         }
         else
         {
-          nIndex = providerList.FindIndex(delegate(provider d) { return d.idProvider == pItem.idProvider; });
+          nIndex = providerList.FindIndex(delegate(provider d) { return d.idProvider == VItem.idProvider; });
           providerList[nIndex] = VItem;
         }
 
