@@ -792,7 +792,7 @@ namespace MediaPortal.Folder.Database
 
       Log.Debug("SetTblPath: start pItem.strPath: {0}", pItem.strPath);
 
-      if (string.IsNullOrEmpty(pItem.strPath) || pItem.strPath.Contains("root"))
+      if (string.IsNullOrEmpty(pItem.strPath) || pItem.strPath == "root" || pItem.strPath == "Files:root")
       {
         pItem.strPath = "root";
       }

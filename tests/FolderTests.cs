@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+
+using MediaPortal.Database;
+using MediaPortal.Folder.Database;
+using Xunit;
+
+namespace Databases.Tests
+{
+  public class ViewState
+  {
+    public string Layout { get; set; }
+    public int SortBy { get; set; }
+  }
+
+  /// <summary>
+  /// Folder settings go to the cache at once and, through the queue thread, to FolderDatabase3.db3.
+  /// </summary>
+  public class FolderTests : TestDatabase
+  {
+    public FolderTests()
+    {
+      FolderDatabase.BuildDatabase();
+      FolderDatabase.InitializeData(true);
+    }
+
+    private static T Get<T>(string pPath, string pKey)
+    {
+      object value;
+      FolderDatabase.GetFolderSetting(pPath, pKey, typeof(T), out value);
+      return (T)value;
+    }
+
+    [Fact]
+    public void AStoredSettingReadsBackAfterAReload()
+    {
+      FolderDatabase.AddFolderSetting(@"D:\Grassroots", "view", typeof(ViewState), new ViewState { Layout = "icons", SortBy = 3 });
+      Drain();
+      FolderDatabase.InitializeData(true);
+
+      ViewState read = Get<ViewState>(@"D:\Grassroots", "view");
+      Assert.Equal("icons:3", read.Layout + ":" + read.SortBy);
+      Assert.Equal(new[] { @"D:\Grassroots" }, Read(StorageHelper.FolderDatabaseDisk, "SELECT strPath FROM tblPath"));
+    }
+  }
+}
