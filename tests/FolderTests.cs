@@ -41,5 +41,19 @@ namespace Databases.Tests
       Assert.Equal("icons:3", read.Layout + ":" + read.SortBy);
       Assert.Equal(new[] { @"D:\Grassroots" }, Read(StorageHelper.FolderDatabaseDisk, "SELECT strPath FROM tblPath"));
     }
+
+    [Fact]
+    public void DeletedSettingsAreGoneFromTheCacheAndTheFile()
+    {
+      FolderDatabase.AddFolderSetting(@"C:\Photos", "thumbs", typeof(List<string>), new List<string> { "large" });
+      FolderDatabase.AddFolderSetting(@"C:\Scans", "thumbs", typeof(List<string>), new List<string> { "small" });
+      FolderDatabase.DeleteFolderSetting(@"C:\Photos", "thumbs", false);
+      FolderDatabase.DeleteTblPath(FolderDatabase.GetTblPath(@"C:\Scans").idPath);
+      FolderDatabase.PurgeOrphanedFolderData();
+      Drain();
+
+      Assert.Empty(FolderDatabase.tblSettingList);
+      Assert.Empty(Read(StorageHelper.FolderDatabaseDisk, "SELECT tagName FROM tblSetting"));
+    }
   }
 }

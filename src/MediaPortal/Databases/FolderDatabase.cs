@@ -727,7 +727,7 @@ namespace MediaPortal.Folder.Database
             index = tblSettingList.FindIndex(d => d.idSetting == itemToDelete.idSetting);
             tblSettingList.RemoveAt(index);
           }
-          DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, (int)ClientDatabase.FolderDatabase, (int)Entity.TblSetting, (int)Transaction.Delete, itemToDelete));
+          DataManager.EnQueueData(new TypeQueue(tblPathItem?.strPath, (int)ClientDatabase.FolderDatabase, (int)Entity.TblSetting, (int)Transaction.Delete, itemToDelete));
         }
       }
       catch (ThreadAbortException) { }
