@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 
 using MediaPortal.Database;
 using MediaPortal.Folder.Database;
@@ -43,6 +44,16 @@ namespace Databases.Tests
     }
 
     [Fact]
+    public void ASubfolderGetsItsParentsSettingAndAFolderWithNoParentTheRoots()
+    {
+      FolderDatabase.AddFolderSetting("root", "sort", typeof(List<string>), new List<string> { "root" });
+      FolderDatabase.AddFolderSetting(@"C:\Music", "sort", typeof(List<string>), new List<string> { "music" });
+
+      Assert.Equal(new[] { "music" }, Get<List<string>>(@"C:\Music\Jazz\Blue Note", "sort"));
+      Assert.Equal(new[] { "root" }, Get<List<string>>(@"D:\Podcasts", "sort"));
+    }
+
+    [Fact]
     public void DeletedSettingsAreGoneFromTheCacheAndTheFile()
     {
       FolderDatabase.AddFolderSetting(@"C:\Photos", "thumbs", typeof(List<string>), new List<string> { "large" });
@@ -54,6 +65,29 @@ namespace Databases.Tests
 
       Assert.Empty(FolderDatabase.tblSettingList);
       Assert.Empty(Read(StorageHelper.FolderDatabaseDisk, "SELECT tagName FROM tblSetting"));
+    }
+
+    [Fact]
+    public void ClearDownDropsAPathWhoseFolderIsGoneAndKeepsOneThatExists()
+    {
+      string gone = Path.Combine(Folder, "gone");
+      FolderDatabase.AddFolderSetting(Folder, "view", typeof(List<string>), new List<string> { "kept" });
+      FolderDatabase.AddFolderSetting(gone, "view", typeof(List<string>), new List<string> { "dropped" });
+
+      Assert.True(FolderDatabase.ClearDownFolderDB());
+      Drain();
+
+      Assert.Equal(new[] { Folder }, FolderDatabase.GetTblPaths().ConvertAll(p => p.strPath));
+      Assert.Equal(new[] { Folder }, Read(StorageHelper.FolderDatabaseDisk, "SELECT strPath FROM tblPath"));
+      Assert.Single(Read(StorageHelper.FolderDatabaseDisk, "SELECT tagName FROM tblSetting"));
+    }
+
+    [Fact]
+    public void AnEmptyPathReadsTheRootsSetting()
+    {
+      FolderDatabase.AddFolderSetting("root", "layout", typeof(List<string>), new List<string> { "filmstrip" });
+
+      Assert.Equal(new[] { "filmstrip" }, Get<List<string>>("", "layout"));
     }
   }
 }
