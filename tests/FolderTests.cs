@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
@@ -40,6 +41,18 @@ namespace Databases.Tests
 
       ViewState read = Get<ViewState>(@"D:\Grassroots", "view");
       Assert.Equal("icons:3", read.Layout + ":" + read.SortBy);
+      object view;
+      FolderDatabase.GetViewSetting(@"D:\Grassroots", "view", typeof(ViewState), out view);
+      Assert.Equal("icons", ((ViewState)view).Layout);
+      ArrayList paths = new ArrayList();
+      FolderDatabase.GetPath(@"D:\", ref paths, "view");
+      Assert.Equal(new[] { @"D:\Grassroots" }, paths.ToArray());
+
+      // a view setting asked for a path that has none drops that path
+      FolderDatabase.GetViewSetting(@"D:\Empty", "view", typeof(ViewState), out view);
+      Assert.Null(view);
+      Assert.False(FolderDatabase.HasTblPath(@"D:\Empty"));
+      Drain();
       Assert.Equal(new[] { @"D:\Grassroots" }, Read(StorageHelper.FolderDatabaseDisk, "SELECT strPath FROM tblPath"));
     }
 
