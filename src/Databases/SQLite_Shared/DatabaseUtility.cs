@@ -28,6 +28,7 @@ namespace MediaPortal.Database
       ExecuteNonQuery(pClient, "PRAGMA cache_size=10000;");
       ExecuteNonQuery(pClient, "PRAGMA synchronous=OFF;");
       ExecuteNonQuery(pClient, "PRAGMA count_changes=OFF;");
+      ExecuteNonQuery(pClient, "PRAGMA journal_mode=OFF;");
     }
 
     /// <summary>

@@ -21,9 +21,6 @@ namespace MediaPortal.Video.Database
   {
     #region vars
 
-    private static string _databaseName = String.Empty; // holds the filename of the database
-    private static bool _dbHealth = false; // set in BuildDatabase from the integrity check of the database
-    private static List<videothumbblist> _videoThumbBListList = new List<videothumbblist>(); // cache kept by DataManager.ProcessVideoThumbBList
     public static SQLiteClient m_db = null; // SQL.NET client
 
     public VideoDatabase()
@@ -99,24 +96,10 @@ namespace MediaPortal.Video.Database
 
     #region Methods
 
-    public static string DatabaseName
-    {
-      get { return _databaseName; }
-    }
-
-    public static bool DbHealth
-    {
-      get { return _dbHealth; }
-    }
-
     /// <summary>
-    /// Cache of the videothumbblist table, kept up to date by DataManager.ProcessVideoThumbBList; never null
+    /// Cache of the videothumbblist table, kept up to date by DataManager.ProcessVideoThumbBList
     /// </summary>
-    public static List<videothumbblist> videoThumbBListList
-    {
-      get { return _videoThumbBListList; }
-      set { _videoThumbBListList = value ?? new List<videothumbblist>(); }
-    }
+    public static List<videothumbblist> videoThumbBListList { get; set; } = new List<videothumbblist>();
 
     /// <summary>
     /// Sets the database file names in StorageHelper and creates the database file with its tables when it does not exist
@@ -132,11 +115,9 @@ namespace MediaPortal.Video.Database
         StorageHelper.VideoDatabaseDisk = Config.GetFile(Config.Dir.Database, "VideoDatabase.db3");
         StorageHelper.VideoDatabase = StorageHelper.VideoDatabaseDisk.Replace(@"\", @"/");
 
-        _databaseName = StorageHelper.VideoDatabaseDisk;
+        Log.Debug("VideoDatabase: BuildDatabase: databaseName: {0}", StorageHelper.VideoDatabaseDisk);
 
-        Log.Debug("VideoDatabase: BuildDatabase: _databaseName: {0}", _databaseName);
-
-        FileInfo videoData = new FileInfo(_databaseName);
+        FileInfo videoData = new FileInfo(StorageHelper.VideoDatabaseDisk);
 
         if (!videoData.Exists)
         {
@@ -148,11 +129,10 @@ namespace MediaPortal.Video.Database
 
           Log.Info("Open VideoDatabase");
 
-          using (m_db = new SQLiteClient(_databaseName))
+          using (m_db = new SQLiteClient(StorageHelper.VideoDatabaseDisk))
           {
             // Prevents damaged databases.
-            _dbHealth = DatabaseUtility.IntegrityCheck(m_db);
-            if (!_dbHealth)
+            if (!DatabaseUtility.IntegrityCheck(m_db))
             {
               videoDatabaseBuilt = false;
             }
