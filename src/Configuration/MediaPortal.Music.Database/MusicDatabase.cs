@@ -2,14 +2,11 @@
 
 using System;
 using System.Data.Entity;
-using System.IO;
 using System.Threading;
 
 using MediaPortal.Configuration;
 using MediaPortal.Database;
 using MediaPortal.GUI.Library;
-
-using SQLite.NET;
 
 #endregion
 
@@ -19,8 +16,6 @@ namespace MediaPortal.Music.Database
   public class MusicDatabase : DbContext
   {
     #region vars
-
-    public static SQLiteClient m_db = null; // SQL.NET client
 
     public MusicDatabase()
       : base("name=MusicDatabase")
@@ -58,6 +53,9 @@ namespace MediaPortal.Music.Database
 
     #region Methods
 
+    /// <summary>
+    /// Points StorageHelper at MusicDatabase.db3 and creates it with its tables when it does not exist yet
+    /// </summary>
     public static bool BuildDatabase()
     {
       bool result = true;
@@ -68,38 +66,31 @@ namespace MediaPortal.Music.Database
         StorageHelper.MusicDatabaseDisk = Config.GetFile(Config.Dir.Database, "MusicDatabase.db3");
         StorageHelper.MusicDatabase = StorageHelper.MusicDatabaseDisk.Replace(@"\", @"/");
 
-        if (!File.Exists(StorageHelper.MusicDatabaseDisk))
+        result = DatabaseUtility.CreateDatabase(StorageHelper.MusicDatabaseDisk, new string[,]
         {
-          Directory.CreateDirectory(Path.GetDirectoryName(StorageHelper.MusicDatabaseDisk));
-          using (m_db = new SQLiteClient(StorageHelper.MusicDatabaseDisk))
-          {
-            result = DatabaseUtility.IntegrityCheck(m_db);
-            DatabaseUtility.SetPragmas(m_db);
-
-            DatabaseUtility.AddTable(m_db, "album", "CREATE TABLE album ( idAlbum integer primary key, strPath text, strAlbum text, iYear integer, iRating integer, iDisc integer, iNumDisc integer, iNumTracks integer, iDuration integer, strImage text, strFileType text, strFullCodec text, strBitRateMode text, iFavorite bool, iBPM integer, iBitRate integer, iChannels integer, iSampleRate integer, strReview text)");
-            DatabaseUtility.AddTable(m_db, "albumartistrole", "CREATE TABLE albumartistrole ( idAlbumArtistRole integer primary key, idAlbum integer, idArtistRole integer)");
-            DatabaseUtility.AddTable(m_db, "albumartistrolestyle", "CREATE TABLE albumartistrolestyle ( idAlbumArtistRole integer, idStyle integer, primary key (idAlbumArtistRole, idStyle))");
-            DatabaseUtility.AddTable(m_db, "albumartistroletone", "CREATE TABLE albumartistroletone ( idAlbumArtistRole integer, idTone integer, primary key (idAlbumArtistRole, idTone))");
-            DatabaseUtility.AddTable(m_db, "albumgenre", "CREATE TABLE albumgenre ( idAlbum integer, idGenre integer, primary key (idAlbum, idGenre))");
-            DatabaseUtility.AddTable(m_db, "albummbinfo", "CREATE TABLE albummbinfo ( idAlbum integer primary key, strMBArtistId text, strMBReleaseArtistId text, strMBDiscId text, strMBReleaseCountry text, strMBReleaseGroupId text, strMBReleaseId text, strMBReleaseStatus text, strMBReleaseType text, strMBTrackId text)");
-            DatabaseUtility.AddTable(m_db, "artist", "CREATE TABLE artist ( idArtist integer primary key, strArtist text)");
-            DatabaseUtility.AddTable(m_db, "artistinfo", "CREATE TABLE artistinfo ( idArtist integer primary key, strBorn text, strYearsActive text, strImage text, strAMGBio text)");
-            DatabaseUtility.AddTable(m_db, "artistinstrument", "CREATE TABLE artistinstrument ( idArtist integer, idInstrument integer, primary key (idArtist, idInstrument))");
-            DatabaseUtility.AddTable(m_db, "artistrole", "CREATE TABLE artistrole ( idArtistRole integer primary key, idArtist integer, idRole integer)");
-            DatabaseUtility.AddTable(m_db, "composer", "CREATE TABLE composer ( idComposer integer primary key, strComposer text)");
-            DatabaseUtility.AddTable(m_db, "genre", "CREATE TABLE genre ( idGenre integer primary key, strGenre text)");
-            DatabaseUtility.AddTable(m_db, "instrument", "CREATE TABLE instrument ( idInstrument integer primary key, strInstrument text)");
-            DatabaseUtility.AddTable(m_db, "lastfmusers", "CREATE TABLE lastfmusers ( idLastFMUser integer primary key, strUserName text, strSK text)");
-            DatabaseUtility.AddTable(m_db, "role", "CREATE TABLE role ( idRole integer primary key, strRole text)");
-            DatabaseUtility.AddTable(m_db, "style", "CREATE TABLE style ( idStyle integer primary key, strStyle text)");
-            DatabaseUtility.AddTable(m_db, "tone", "CREATE TABLE tone ( idTone integer primary key, strTone text)");
-            DatabaseUtility.AddTable(m_db, "track", "CREATE TABLE track ( idTrack integer primary key, idAlbum integer, strFilename text, strTrack text, iTrack integer, iDuration integer, iTimesPlayed integer, iRating integer, iFavorite integer, dateLastPlayed text, dateAdded text, strLyrics text, strComment text)");
-            DatabaseUtility.AddTable(m_db, "trackartistrole", "CREATE TABLE trackartistrole ( idTrackArtistRole integer primary key, idTrack integer, idArtistRole integer)");
-            DatabaseUtility.AddTable(m_db, "trackartistrolestyle", "CREATE TABLE trackartistrolestyle ( idTrackArtistRole integer, idStyle integer, primary key (idTrackArtistRole, idStyle))");
-            DatabaseUtility.AddTable(m_db, "trackartistroletone", "CREATE TABLE trackartistroletone ( idTrackArtistRole integer, idTone integer, primary key (idTrackArtistRole, idTone))");
-            DatabaseUtility.AddTable(m_db, "trackcomposer", "CREATE TABLE trackcomposer ( idTrack integer, idComposer integer, primary key (idTrack, idComposer))");
-          }
-        }
+          { "album", "CREATE TABLE album ( idAlbum integer primary key, strPath text, strAlbum text, iYear integer, iRating integer, iDisc integer, iNumDisc integer, iNumTracks integer, iDuration integer, strImage text, strFileType text, strFullCodec text, strBitRateMode text, iFavorite bool, iBPM integer, iBitRate integer, iChannels integer, iSampleRate integer, strReview text)" },
+          { "albumartistrole", "CREATE TABLE albumartistrole ( idAlbumArtistRole integer primary key, idAlbum integer, idArtistRole integer)" },
+          { "albumartistrolestyle", "CREATE TABLE albumartistrolestyle ( idAlbumArtistRole integer, idStyle integer, primary key (idAlbumArtistRole, idStyle))" },
+          { "albumartistroletone", "CREATE TABLE albumartistroletone ( idAlbumArtistRole integer, idTone integer, primary key (idAlbumArtistRole, idTone))" },
+          { "albumgenre", "CREATE TABLE albumgenre ( idAlbum integer, idGenre integer, primary key (idAlbum, idGenre))" },
+          { "albummbinfo", "CREATE TABLE albummbinfo ( idAlbum integer primary key, strMBArtistId text, strMBReleaseArtistId text, strMBDiscId text, strMBReleaseCountry text, strMBReleaseGroupId text, strMBReleaseId text, strMBReleaseStatus text, strMBReleaseType text, strMBTrackId text)" },
+          { "artist", "CREATE TABLE artist ( idArtist integer primary key, strArtist text)" },
+          { "artistinfo", "CREATE TABLE artistinfo ( idArtist integer primary key, strBorn text, strYearsActive text, strImage text, strAMGBio text)" },
+          { "artistinstrument", "CREATE TABLE artistinstrument ( idArtist integer, idInstrument integer, primary key (idArtist, idInstrument))" },
+          { "artistrole", "CREATE TABLE artistrole ( idArtistRole integer primary key, idArtist integer, idRole integer)" },
+          { "composer", "CREATE TABLE composer ( idComposer integer primary key, strComposer text)" },
+          { "genre", "CREATE TABLE genre ( idGenre integer primary key, strGenre text)" },
+          { "instrument", "CREATE TABLE instrument ( idInstrument integer primary key, strInstrument text)" },
+          { "lastfmusers", "CREATE TABLE lastfmusers ( idLastFMUser integer primary key, strUserName text, strSK text)" },
+          { "role", "CREATE TABLE role ( idRole integer primary key, strRole text)" },
+          { "style", "CREATE TABLE style ( idStyle integer primary key, strStyle text)" },
+          { "tone", "CREATE TABLE tone ( idTone integer primary key, strTone text)" },
+          { "track", "CREATE TABLE track ( idTrack integer primary key, idAlbum integer, strFilename text, strTrack text, iTrack integer, iDuration integer, iTimesPlayed integer, iRating integer, iFavorite integer, dateLastPlayed text, dateAdded text, strLyrics text, strComment text)" },
+          { "trackartistrole", "CREATE TABLE trackartistrole ( idTrackArtistRole integer primary key, idTrack integer, idArtistRole integer)" },
+          { "trackartistrolestyle", "CREATE TABLE trackartistrolestyle ( idTrackArtistRole integer, idStyle integer, primary key (idTrackArtistRole, idStyle))" },
+          { "trackartistroletone", "CREATE TABLE trackartistroletone ( idTrackArtistRole integer, idTone integer, primary key (idTrackArtistRole, idTone))" },
+          { "trackcomposer", "CREATE TABLE trackcomposer ( idTrack integer, idComposer integer, primary key (idTrack, idComposer))" }
+        });
       }
       catch (Exception ex)
       {

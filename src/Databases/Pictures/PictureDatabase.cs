@@ -2,14 +2,11 @@
 
 using System;
 using System.Data.Entity;
-using System.IO;
 using System.Threading;
 
 using MediaPortal.Configuration;
 using MediaPortal.Database;
 using MediaPortal.GUI.Library;
-
-using SQLite.NET;
 
 #endregion
 namespace MediaPortal.Picture.Database
@@ -19,7 +16,6 @@ namespace MediaPortal.Picture.Database
   {
     #region vars
 
-    public static SQLiteClient m_db = null; // SQL.NET client
     public PictureDatabase()
       : base("name=PictureDatabase")
     {
@@ -109,120 +105,62 @@ namespace MediaPortal.Picture.Database
     }
 
     /// <summary>
-    /// Builds the PictureDatabase file with its tables when it does not exist yet
+    /// Points StorageHelper at PictureDatabase.db3 and creates it with its tables when it does not exist yet
     /// </summary>
     public static bool BuildDatabase()
     {
-      bool pictureDatabaseExists = true;
+      bool result = true;
 
       Log.Debug("PictureDatabase: BuildDatabase: start");
-
       try
       {
         StorageHelper.PictureDatabaseDisk = Config.GetFile(Config.Dir.Database, "PictureDatabase.db3");
         StorageHelper.PictureDatabase = StorageHelper.PictureDatabaseDisk.Replace(@"\", @"/");
 
-        Log.Debug("PictureDatabase: BuildDatabase: databaseName: {0}", StorageHelper.PictureDatabaseDisk);
-
-        FileInfo pictureData = new FileInfo(StorageHelper.PictureDatabaseDisk);
-
-        if (!pictureData.Exists)
+        result = DatabaseUtility.CreateDatabase(StorageHelper.PictureDatabaseDisk, new string[,]
         {
-          DirectoryInfo pictureDI = new DirectoryInfo(pictureData.DirectoryName);
-          if (!pictureDI.Exists)
-          {
-            pictureDI.Create();
-          }
-
-          Log.Info("Open PictureDatabase");
-
-          using (m_db = new SQLiteClient(StorageHelper.PictureDatabaseDisk))
-          {
-            // Prevents damaged databases.
-            if (!DatabaseUtility.IntegrityCheck(m_db))
-            {
-              pictureDatabaseExists = false;
-            }
-
-            DatabaseUtility.SetPragmas(m_db);
-
-            DatabaseUtility.AddTable(m_db, "author",
-                                     "CREATE TABLE author ( idAuthor integer primary key, strAuthor text)");
-            DatabaseUtility.AddTable(m_db, "byline",
-                                     "CREATE TABLE byline ( idByline integer primary key, strByline text)");
-            DatabaseUtility.AddTable(m_db, "camera",
-                                     "CREATE TABLE camera ( idCamera integer primary key, strCamera text)");
-            DatabaseUtility.AddTable(m_db, "city",
-                                     "CREATE TABLE city ( idCity integer primary key, strCity text)");
-            DatabaseUtility.AddTable(m_db, "copyright",
-                                     "CREATE TABLE copyright ( idCopyright integer primary key, strCopyright text)");
-            DatabaseUtility.AddTable(m_db, "copyrightnotice",
-                                     "CREATE TABLE copyrightnotice ( idCopyrightNotice integer primary key, strCopyrightNotice text)");
-            DatabaseUtility.AddTable(m_db, "country",
-                                     "CREATE TABLE country ( idCountry integer primary key, strCountry text)");
-            DatabaseUtility.AddTable(m_db, "exifdata",
-                                     "CREATE TABLE exifdata ( idPicture integer primary key, idCamera integer, idLens integer, idOrientation integer, idFlash integer, idMeteringMode integer, idExposureProgram integer, idExposureMode integer, idSensingMethod integer, idSceneType integer, idSceneCaptureType integer, idWhiteBalance integer, idAuthor integer, idByline integer, idSoftware integer, idUserComment integer, idCopyright integer, idCopyrightNotice integer, idCountry integer, idState integer, idCity integer, idSublocation integer, idISO integer, idExposureTime integer, idExposureCompensation integer, idFStop integer, idShutterSpeed integer, idFocalLength integer, idFocalLength35mm integer, HDR bool, idGPSLocation integer)");
-            DatabaseUtility.AddTable(m_db, "exposurecompensation",
-                                     "CREATE TABLE exposurecompensation ( idExposureCompensation integer primary key, strExposureCompensation text)");
-            DatabaseUtility.AddTable(m_db, "exposuremode",
-                                     "CREATE TABLE exposuremode ( idExposureMode integer primary key, strExposureMode text)");
-            DatabaseUtility.AddTable(m_db, "exposureprogram",
-                                     "CREATE TABLE exposureprogram ( idExposureProgram integer primary key, strExposureProgram text)");
-            DatabaseUtility.AddTable(m_db, "exposuretime",
-                                     "CREATE TABLE exposuretime ( idExposureTime integer primary key, strExposureTime text)");
-            DatabaseUtility.AddTable(m_db, "flash",
-                                     "CREATE TABLE flash ( idFlash integer primary key, strFlash text)");
-            DatabaseUtility.AddTable(m_db, "focallength",
-                                     "CREATE TABLE focallength ( idFocalLength integer primary key, strFocalLength text)");
-            DatabaseUtility.AddTable(m_db, "focallength35mm",
-                                     "CREATE TABLE focallength35mm ( idFocalLength35mm integer primary key, strFocalLength35mm text)");
-            DatabaseUtility.AddTable(m_db, "fstop",
-                                     "CREATE TABLE fstop ( idFStop integer primary key, strFStop text)");
-            DatabaseUtility.AddTable(m_db, "gpslocation",
-                                     "CREATE TABLE gpslocation ( idGPSLocation integer primary key, Latitude real, Longitude real)");
-            DatabaseUtility.AddTable(m_db, "iso",
-                                     "CREATE TABLE iso ( idISO integer primary key, strISO text)");
-            DatabaseUtility.AddTable(m_db, "keyword",
-                                     "CREATE TABLE keyword ( idKeyword integer primary key, strKeyword text)");
-            DatabaseUtility.AddTable(m_db, "keywordpicture",
-                                     "CREATE TABLE keywordpicture ( idKeyword integer, idPicture integer, primary key (idKeyword, idPicture))");
-            DatabaseUtility.AddTable(m_db, "lens",
-                                     "CREATE TABLE lens ( idLens integer primary key, strLens text, strLensMake text)");
-            DatabaseUtility.AddTable(m_db, "meteringmode",
-                                     "CREATE TABLE meteringmode ( idMeteringMode integer primary key, strMeteringMode text)");
-            DatabaseUtility.AddTable(m_db, "orientation",
-                                     "CREATE TABLE orientation ( idOrientation integer primary key, strOrientation text)");
-            DatabaseUtility.AddTable(m_db, "picture",
-                                     "CREATE TABLE picture ( idPicture integer primary key, strFile text, iRotation integer, strDateTaken text, iImageWidth integer, iImageHeight integer, iImageXReso integer, iImageYReso integer)");
-            DatabaseUtility.AddTable(m_db, "scenecapturetype",
-                                     "CREATE TABLE scenecapturetype ( idSceneCaptureType integer primary key, strSceneCaptureType text)");
-            DatabaseUtility.AddTable(m_db, "scenetype",
-                                     "CREATE TABLE scenetype ( idSceneType integer primary key, strSceneType text)");
-            DatabaseUtility.AddTable(m_db, "sensingmethod",
-                                     "CREATE TABLE sensingmethod ( idSensingMethod integer primary key, strSensingMethod text)");
-            DatabaseUtility.AddTable(m_db, "shutterspeed",
-                                     "CREATE TABLE shutterspeed ( idShutterSpeed integer primary key, strShutterSpeed text)");
-            DatabaseUtility.AddTable(m_db, "software",
-                                     "CREATE TABLE software ( idSoftware integer primary key, strSoftware text)");
-            DatabaseUtility.AddTable(m_db, "state",
-                                     "CREATE TABLE state ( idState integer primary key, strState text)");
-            DatabaseUtility.AddTable(m_db, "sublocation",
-                                     "CREATE TABLE sublocation ( idSublocation integer primary key, strSublocation text)");
-            DatabaseUtility.AddTable(m_db, "usercomment",
-                                     "CREATE TABLE usercomment ( idUserComment integer primary key, strUserComment text)");
-            DatabaseUtility.AddTable(m_db, "whitebalance",
-                                     "CREATE TABLE whitebalance ( idWhiteBalance integer primary key, strWhiteBalance text)");
-          }
-          m_db = null;
-        }
+          { "author", "CREATE TABLE author ( idAuthor integer primary key, strAuthor text)" },
+          { "byline", "CREATE TABLE byline ( idByline integer primary key, strByline text)" },
+          { "camera", "CREATE TABLE camera ( idCamera integer primary key, strCamera text)" },
+          { "city", "CREATE TABLE city ( idCity integer primary key, strCity text)" },
+          { "copyright", "CREATE TABLE copyright ( idCopyright integer primary key, strCopyright text)" },
+          { "copyrightnotice", "CREATE TABLE copyrightnotice ( idCopyrightNotice integer primary key, strCopyrightNotice text)" },
+          { "country", "CREATE TABLE country ( idCountry integer primary key, strCountry text)" },
+          { "exifdata", "CREATE TABLE exifdata ( idPicture integer primary key, idCamera integer, idLens integer, idOrientation integer, idFlash integer, idMeteringMode integer, idExposureProgram integer, idExposureMode integer, idSensingMethod integer, idSceneType integer, idSceneCaptureType integer, idWhiteBalance integer, idAuthor integer, idByline integer, idSoftware integer, idUserComment integer, idCopyright integer, idCopyrightNotice integer, idCountry integer, idState integer, idCity integer, idSublocation integer, idISO integer, idExposureTime integer, idExposureCompensation integer, idFStop integer, idShutterSpeed integer, idFocalLength integer, idFocalLength35mm integer, HDR bool, idGPSLocation integer)" },
+          { "exposurecompensation", "CREATE TABLE exposurecompensation ( idExposureCompensation integer primary key, strExposureCompensation text)" },
+          { "exposuremode", "CREATE TABLE exposuremode ( idExposureMode integer primary key, strExposureMode text)" },
+          { "exposureprogram", "CREATE TABLE exposureprogram ( idExposureProgram integer primary key, strExposureProgram text)" },
+          { "exposuretime", "CREATE TABLE exposuretime ( idExposureTime integer primary key, strExposureTime text)" },
+          { "flash", "CREATE TABLE flash ( idFlash integer primary key, strFlash text)" },
+          { "focallength", "CREATE TABLE focallength ( idFocalLength integer primary key, strFocalLength text)" },
+          { "focallength35mm", "CREATE TABLE focallength35mm ( idFocalLength35mm integer primary key, strFocalLength35mm text)" },
+          { "fstop", "CREATE TABLE fstop ( idFStop integer primary key, strFStop text)" },
+          { "gpslocation", "CREATE TABLE gpslocation ( idGPSLocation integer primary key, Latitude real, Longitude real)" },
+          { "iso", "CREATE TABLE iso ( idISO integer primary key, strISO text)" },
+          { "keyword", "CREATE TABLE keyword ( idKeyword integer primary key, strKeyword text)" },
+          { "keywordpicture", "CREATE TABLE keywordpicture ( idKeyword integer, idPicture integer, primary key (idKeyword, idPicture))" },
+          { "lens", "CREATE TABLE lens ( idLens integer primary key, strLens text, strLensMake text)" },
+          { "meteringmode", "CREATE TABLE meteringmode ( idMeteringMode integer primary key, strMeteringMode text)" },
+          { "orientation", "CREATE TABLE orientation ( idOrientation integer primary key, strOrientation text)" },
+          { "picture", "CREATE TABLE picture ( idPicture integer primary key, strFile text, iRotation integer, strDateTaken text, iImageWidth integer, iImageHeight integer, iImageXReso integer, iImageYReso integer)" },
+          { "scenecapturetype", "CREATE TABLE scenecapturetype ( idSceneCaptureType integer primary key, strSceneCaptureType text)" },
+          { "scenetype", "CREATE TABLE scenetype ( idSceneType integer primary key, strSceneType text)" },
+          { "sensingmethod", "CREATE TABLE sensingmethod ( idSensingMethod integer primary key, strSensingMethod text)" },
+          { "shutterspeed", "CREATE TABLE shutterspeed ( idShutterSpeed integer primary key, strShutterSpeed text)" },
+          { "software", "CREATE TABLE software ( idSoftware integer primary key, strSoftware text)" },
+          { "state", "CREATE TABLE state ( idState integer primary key, strState text)" },
+          { "sublocation", "CREATE TABLE sublocation ( idSublocation integer primary key, strSublocation text)" },
+          { "usercomment", "CREATE TABLE usercomment ( idUserComment integer primary key, strUserComment text)" },
+          { "whitebalance", "CREATE TABLE whitebalance ( idWhiteBalance integer primary key, strWhiteBalance text)" }
+        });
       }
       catch (Exception ex)
       {
-        pictureDatabaseExists = false;
+        result = false;
         Log.Error(ex);
       }
-      Log.Debug("PictureDatabase: BuildDatabase: end");
-      return pictureDatabaseExists;
+      Log.Debug("BuildDatabase: end");
+      return result;
     }
 
     #region Tasks

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SQLite;
+using System.IO;
 
 using MediaPortal.GUI.Library;
 using SQLite.NET;
@@ -29,6 +30,30 @@ namespace MediaPortal.Database
       ExecuteNonQuery(pClient, "PRAGMA synchronous=OFF;");
       ExecuteNonQuery(pClient, "PRAGMA count_changes=OFF;");
       ExecuteNonQuery(pClient, "PRAGMA journal_mode=OFF;");
+    }
+
+    /// <summary>
+    /// Creates a database file with its tables (name and CREATE statement each) when it does not exist yet;
+    /// false when the new file fails SQLite's integrity check
+    /// </summary>
+    public static bool CreateDatabase(string pDatabaseName, string[,] pTables)
+    {
+      if (File.Exists(pDatabaseName))
+      {
+        return true;
+      }
+      Log.Info("CreateDatabase: {0}", pDatabaseName);
+      Directory.CreateDirectory(Path.GetDirectoryName(pDatabaseName));
+      using (SQLiteClient client = new SQLiteClient(pDatabaseName))
+      {
+        bool isHealthy = IntegrityCheck(client);
+        SetPragmas(client);
+        for (int i = 0; i < pTables.GetLength(0); i++)
+        {
+          AddTable(client, pTables[i, 0], pTables[i, 1]);
+        }
+        return isHealthy;
+      }
     }
 
     /// <summary>

@@ -3,14 +3,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.IO;
 using System.Threading;
 
 using MediaPortal.Configuration;
 using MediaPortal.Database;
 using MediaPortal.GUI.Library;
-
-using SQLite.NET;
 
 #endregion
 
@@ -20,8 +17,6 @@ namespace MediaPortal.Video.Database
   public class VideoDatabase : DbContext
   {
     #region vars
-
-    public static SQLiteClient m_db = null; // SQL.NET client
 
     public VideoDatabase()
       : base("name=VideoDatabase")
@@ -102,12 +97,11 @@ namespace MediaPortal.Video.Database
     public static List<videothumbblist> videoThumbBListList { get; set; } = new List<videothumbblist>();
 
     /// <summary>
-    /// Sets the database file names in StorageHelper and creates the database file with its tables when it does not exist
+    /// Points StorageHelper at VideoDatabase.db3 and creates it with its tables when it does not exist yet
     /// </summary>
-    /// <returns>false when the database could not be built or failed its integrity check</returns>
     public static bool BuildDatabase()
     {
-      bool videoDatabaseBuilt = true;
+      bool result = true;
 
       Log.Debug("VideoDatabase: BuildDatabase: start");
       try
@@ -115,100 +109,47 @@ namespace MediaPortal.Video.Database
         StorageHelper.VideoDatabaseDisk = Config.GetFile(Config.Dir.Database, "VideoDatabase.db3");
         StorageHelper.VideoDatabase = StorageHelper.VideoDatabaseDisk.Replace(@"\", @"/");
 
-        Log.Debug("VideoDatabase: BuildDatabase: databaseName: {0}", StorageHelper.VideoDatabaseDisk);
-
-        FileInfo videoData = new FileInfo(StorageHelper.VideoDatabaseDisk);
-
-        if (!videoData.Exists)
+        result = DatabaseUtility.CreateDatabase(StorageHelper.VideoDatabaseDisk, new string[,]
         {
-          DirectoryInfo videoDI = new DirectoryInfo(videoData.DirectoryName);
-          if (!videoDI.Exists)
-          {
-            videoDI.Create();
-          }
-
-          Log.Info("Open VideoDatabase");
-
-          using (m_db = new SQLiteClient(StorageHelper.VideoDatabaseDisk))
-          {
-            // Prevents damaged databases.
-            if (!DatabaseUtility.IntegrityCheck(m_db))
-            {
-              videoDatabaseBuilt = false;
-            }
-
-            DatabaseUtility.SetPragmas(m_db);
-
-            DatabaseUtility.AddTable(m_db, "actor",
-                                     "CREATE TABLE actor ( idActor integer primary key, strActor text)");
-            DatabaseUtility.AddTable(m_db, "actorinfo",
-                                     "CREATE TABLE actorinfo ( idActor integer primary key, dateofbirth text, placeofbirth text, minibio text, biography text, thumbURL text, dateofdeath text, placeofdeath text, lastupdate text)");
-            DatabaseUtility.AddTable(m_db, "actorrole",
-                                     "CREATE TABLE actorrole ( idActor integer, idRole integer, primary key (idActor, idRole))");
-            DatabaseUtility.AddTable(m_db, "bookmark",
-                                     "CREATE TABLE bookmark ( idBookmark integer primary key, idMovie integer, fTime real)");
-            DatabaseUtility.AddTable(m_db, "collection",
-                                     "CREATE TABLE collection ( idCollection integer primary key, strCollection text)");
-            DatabaseUtility.AddTable(m_db, "country",
-                                     "CREATE TABLE country ( idCountry integer primary key, strCountry text)");
-            DatabaseUtility.AddTable(m_db, "genre",
-                                     "CREATE TABLE genre ( idGenre integer primary key, strGenre text)");
-            DatabaseUtility.AddTable(m_db, "language",
-                                     "CREATE TABLE language ( idLanguage integer primary key, strLanguage text)");
-            DatabaseUtility.AddTable(m_db, "movie",
-                                     "CREATE TABLE movie ( idMovie integer primary key, idPath integer, strFilename text, discid text, isStacked bool, hasSubtitles bool, iduration integer, dateAdded text, lastupdate text)");
-            DatabaseUtility.AddTable(m_db, "movieactorrole",
-                                     "CREATE TABLE movieactorrole ( idMovie integer, idActorRole integer, primary key (idMovie, idActorRole))");
-            DatabaseUtility.AddTable(m_db, "moviecollection",
-                                     "CREATE TABLE moviecollection ( idMovie integer, idCollection integer, primary key (idMovie, idCollection))");
-            DatabaseUtility.AddTable(m_db, "moviecountry",
-                                     "CREATE TABLE moviecountry ( idMovie integer, idCountry integer, primary key (idMovie, idCountry))");
-            DatabaseUtility.AddTable(m_db, "moviegenre",
-                                     "CREATE TABLE moviegenre ( idMovie integer, idGenre integer, primary key (idMovie, idGenre))");
-            DatabaseUtility.AddTable(m_db, "moviehistory",
-                                     "CREATE TABLE moviehistory ( idMovieHistory integer primary key, strTitle text, IMDBId text, TMDBNumber text, dateWatched text)");
-            DatabaseUtility.AddTable(m_db, "movieinfo",
-                                     "CREATE TABLE movieinfo ( idMovie integer primary key, idDirector integer, strPlotOutline text, strPlot text, strTagLine text, strVotes text, fRating real, iYear integer, strPictureURL text, strTitle text, IMDBId text, idMPAA integer, strUserReview text, strFanartURL text, strSortTitle text, TMDBNumber text, LocalDBNumber text, iUserRating integer, Awards text)");
-            DatabaseUtility.AddTable(m_db, "movielanguage",
-                                     "CREATE TABLE movielanguage ( idMovie integer, idLanguage integer, primary key (idMovie, idLanguage))");
-            DatabaseUtility.AddTable(m_db, "moviemediainfo",
-                                     "CREATE TABLE moviemediainfo ( idMovie integer primary key, videoCodec text, videoResolution text, aspectRatio text, audioCodec text, audioChannels text, is3D bool, isHDR bool)");
-            DatabaseUtility.AddTable(m_db, "moviestudio",
-                                     "CREATE TABLE moviestudio ( idMovie integer, idStudio integer, primary key (idMovie, idStudio))");
-            DatabaseUtility.AddTable(m_db, "movieurl",
-                                     "CREATE TABLE movieurl ( idMovie integer primary key, database text, title text, url text, imdburl text)");
-            DatabaseUtility.AddTable(m_db, "movieusergroup",
-                                     "CREATE TABLE movieusergroup ( idMovie integer, idUserGroup integer, primary key (idMovie, idUserGroup))");
-            DatabaseUtility.AddTable(m_db, "moviewriter",
-                                     "CREATE TABLE moviewriter ( idMovie integer, idWriter integer, primary key (idMovie, idWriter))");
-            DatabaseUtility.AddTable(m_db, "mpaa",
-                                     "CREATE TABLE mpaa ( idMPAA integer primary key, strMPAA text)");
-            DatabaseUtility.AddTable(m_db, "part",
-                                     "CREATE TABLE part ( idMovie integer, strFilename text, iduration integer, primary key (idMovie, strFilename))");
-            DatabaseUtility.AddTable(m_db, "path",
-                                     "CREATE TABLE path ( idPath integer primary key, strPath text, cdlabel text)");
-            DatabaseUtility.AddTable(m_db, "resume",
-                                     "CREATE TABLE resume ( idMovie integer primary key, stoptime integer, iwatchedPercent integer, timeswatched integer, dateWatched text, resumeData text, bdtitle integer)");
-            DatabaseUtility.AddTable(m_db, "role",
-                                     "CREATE TABLE role ( idRole integer primary key, strRole text)");
-            DatabaseUtility.AddTable(m_db, "studio",
-                                     "CREATE TABLE studio ( idStudio integer primary key, strStudio text)");
-            DatabaseUtility.AddTable(m_db, "usergroup",
-                                     "CREATE TABLE usergroup ( idUserGroup integer primary key, strUserGroup text, strUserGroupDescription text, strRule text)");
-            DatabaseUtility.AddTable(m_db, "videothumbblist",
-                                     "CREATE TABLE videothumbblist ( strPath text primary key, strExpires text, strFileDate text, strFileSize text)");
-            DatabaseUtility.AddTable(m_db, "writer",
-                                     "CREATE TABLE writer ( idWriter integer primary key, strWriter text)");
-          }
-        }
+          { "actor", "CREATE TABLE actor ( idActor integer primary key, strActor text)" },
+          { "actorinfo", "CREATE TABLE actorinfo ( idActor integer primary key, dateofbirth text, placeofbirth text, minibio text, biography text, thumbURL text, dateofdeath text, placeofdeath text, lastupdate text)" },
+          { "actorrole", "CREATE TABLE actorrole ( idActor integer, idRole integer, primary key (idActor, idRole))" },
+          { "bookmark", "CREATE TABLE bookmark ( idBookmark integer primary key, idMovie integer, fTime real)" },
+          { "collection", "CREATE TABLE collection ( idCollection integer primary key, strCollection text)" },
+          { "country", "CREATE TABLE country ( idCountry integer primary key, strCountry text)" },
+          { "genre", "CREATE TABLE genre ( idGenre integer primary key, strGenre text)" },
+          { "language", "CREATE TABLE language ( idLanguage integer primary key, strLanguage text)" },
+          { "movie", "CREATE TABLE movie ( idMovie integer primary key, idPath integer, strFilename text, discid text, isStacked bool, hasSubtitles bool, iduration integer, dateAdded text, lastupdate text)" },
+          { "movieactorrole", "CREATE TABLE movieactorrole ( idMovie integer, idActorRole integer, primary key (idMovie, idActorRole))" },
+          { "moviecollection", "CREATE TABLE moviecollection ( idMovie integer, idCollection integer, primary key (idMovie, idCollection))" },
+          { "moviecountry", "CREATE TABLE moviecountry ( idMovie integer, idCountry integer, primary key (idMovie, idCountry))" },
+          { "moviegenre", "CREATE TABLE moviegenre ( idMovie integer, idGenre integer, primary key (idMovie, idGenre))" },
+          { "moviehistory", "CREATE TABLE moviehistory ( idMovieHistory integer primary key, strTitle text, IMDBId text, TMDBNumber text, dateWatched text)" },
+          { "movieinfo", "CREATE TABLE movieinfo ( idMovie integer primary key, idDirector integer, strPlotOutline text, strPlot text, strTagLine text, strVotes text, fRating real, iYear integer, strPictureURL text, strTitle text, IMDBId text, idMPAA integer, strUserReview text, strFanartURL text, strSortTitle text, TMDBNumber text, LocalDBNumber text, iUserRating integer, Awards text)" },
+          { "movielanguage", "CREATE TABLE movielanguage ( idMovie integer, idLanguage integer, primary key (idMovie, idLanguage))" },
+          { "moviemediainfo", "CREATE TABLE moviemediainfo ( idMovie integer primary key, videoCodec text, videoResolution text, aspectRatio text, audioCodec text, audioChannels text, is3D bool, isHDR bool)" },
+          { "moviestudio", "CREATE TABLE moviestudio ( idMovie integer, idStudio integer, primary key (idMovie, idStudio))" },
+          { "movieurl", "CREATE TABLE movieurl ( idMovie integer primary key, database text, title text, url text, imdburl text)" },
+          { "movieusergroup", "CREATE TABLE movieusergroup ( idMovie integer, idUserGroup integer, primary key (idMovie, idUserGroup))" },
+          { "moviewriter", "CREATE TABLE moviewriter ( idMovie integer, idWriter integer, primary key (idMovie, idWriter))" },
+          { "mpaa", "CREATE TABLE mpaa ( idMPAA integer primary key, strMPAA text)" },
+          { "part", "CREATE TABLE part ( idMovie integer, strFilename text, iduration integer, primary key (idMovie, strFilename))" },
+          { "path", "CREATE TABLE path ( idPath integer primary key, strPath text, cdlabel text)" },
+          { "resume", "CREATE TABLE resume ( idMovie integer primary key, stoptime integer, iwatchedPercent integer, timeswatched integer, dateWatched text, resumeData text, bdtitle integer)" },
+          { "role", "CREATE TABLE role ( idRole integer primary key, strRole text)" },
+          { "studio", "CREATE TABLE studio ( idStudio integer primary key, strStudio text)" },
+          { "usergroup", "CREATE TABLE usergroup ( idUserGroup integer primary key, strUserGroup text, strUserGroupDescription text, strRule text)" },
+          { "videothumbblist", "CREATE TABLE videothumbblist ( strPath text primary key, strExpires text, strFileDate text, strFileSize text)" },
+          { "writer", "CREATE TABLE writer ( idWriter integer primary key, strWriter text)" }
+        });
       }
       catch (Exception ex)
       {
-        videoDatabaseBuilt = false;
+        result = false;
         Log.Error(ex);
       }
-      Log.Debug("VideoDatabase: BuildDatabase: end");
-      return videoDatabaseBuilt;
+      Log.Debug("BuildDatabase: end");
+      return result;
     }
 
     #endregion
