@@ -32,6 +32,31 @@ namespace Databases.Tests
       AssertTables(StorageHelper.VideoDatabaseDisk, "VideoDatabase.db3", typeof(VideoDatabase));
     }
 
+    [Fact]
+    public void BuildLoadAndQueuedChangesLeaveNoFileInTheCurrentDirectory()
+    {
+      string start = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Folder, "current")).FullName;
+      try
+      {
+        FanartDatabase.BuildDatabase();
+        FolderDatabase.BuildDatabase();
+        VideoDatabase.BuildDatabase();
+        FanartDatabase.InitializeData(true);
+        FolderDatabase.InitializeData(true);
+        FanartDatabase.SetParam(new param { strParam = "Scraper", strValue = "on" });
+        Enqueue(ClientDatabase.VideoDatabase, Entity.Actor, Transaction.Add, new actor { idActor = 1, strActor = "Gena Rowlands" });
+        Drain();
+
+        Assert.Equal(new[] { "on" }, Read(StorageHelper.FanartDatabaseDisk, "SELECT strValue FROM param WHERE strParam = 'Scraper'"));
+        Assert.Empty(Directory.GetFiles(Environment.CurrentDirectory, "*.db3"));
+      }
+      finally
+      {
+        Environment.CurrentDirectory = start;
+      }
+    }
+
     private void AssertTables(string pFile, string pName, Type pContext)
     {
       Assert.Equal(Path.Combine(Folder, pName), pFile);

@@ -4,6 +4,12 @@ using System.Data.SQLite;
 using System.Data.SQLite.EF6;
 using System.Reflection;
 
+using MediaPortal.Fanart.Database;
+using MediaPortal.Folder.Database;
+using MediaPortal.Music.Database;
+using MediaPortal.Picture.Database;
+using MediaPortal.Video.Database;
+
 namespace MediaPortal.Database
 {
     public class SQLiteDatabaseConfiguration : DbConfiguration
@@ -17,6 +23,13 @@ namespace MediaPortal.Database
             var sqliteEfProviderServicesProperty = type.GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static);
             var sqliteEfProviderServicesInstance = sqliteEfProviderServicesProperty.GetValue(null);
             SetProviderServices("System.Data.SQLite", (System.Data.Entity.Core.Common.DbProviderServices)sqliteEfProviderServicesInstance);
+
+            // Each context builds its own file with BuildDatabase(): no initializer creates one from the relative connection string.
+            SetDatabaseInitializer<FanartDatabase>(null);
+            SetDatabaseInitializer<FolderDatabase>(null);
+            SetDatabaseInitializer<MusicDatabase>(null);
+            SetDatabaseInitializer<PictureDatabase>(null);
+            SetDatabaseInitializer<VideoDatabase>(null);
         }
     }
 }
