@@ -185,5 +185,18 @@ namespace Databases.Tests
       Assert.Equal(new[] { "/fanart/42-1.jpg" }, Read(StorageHelper.FanartDatabaseDisk, "SELECT strFilename FROM image"));
       Assert.Equal(new[] { movieMedia.idMedia.ToString() }, Read(StorageHelper.FanartDatabaseDisk, "SELECT idMedia FROM media"));
     }
+
+    [Fact]
+    public void DeletingAnImageThatIsNotStoredLeavesTheQueueWriting()
+    {
+      Seed();
+      FanartDatabase.DeleteImage(99999);
+      FanartDatabase.DeleteImage("");
+      FanartDatabase.SetParam(new param { strParam = "After", strValue = "1" });
+      Drain();
+
+      Assert.Equal(new[] { "1" }, Read(StorageHelper.FanartDatabaseDisk, "SELECT strValue FROM param WHERE strParam = 'After'"));
+      Assert.Equal(3, Read(StorageHelper.FanartDatabaseDisk, "SELECT idImage FROM image").Count);
+    }
   }
 }

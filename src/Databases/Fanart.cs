@@ -571,8 +571,8 @@ namespace MediaPortal.Fanart.Database
         {
           itemIndex = imageList.FindIndex(d => d.idImage == item.idImage);
           imageList.RemoveAt(itemIndex);
+          DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, item));
         }
-        DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, item));
       }
       catch (System.Threading.ThreadAbortException)
       {
@@ -598,8 +598,8 @@ namespace MediaPortal.Fanart.Database
         {
           itemIndex = imageList.FindIndex(d => d.idImage == item.idImage);
           imageList.RemoveAt(itemIndex);
+          DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, item));
         }
-        DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Image, (int)Transaction.Delete, item));
       }
       catch (System.Threading.ThreadAbortException)
       {
