@@ -137,6 +137,22 @@ namespace Databases.Tests
     }
 
     [Fact]
+    public void SubCategoriesRecordLabelsAndNewSourcePathsReadBackAsStored()
+    {
+      Seed();
+      Drain();
+      category seriesBackdrop = FanartDatabase.ProcessCategories("Series", "Backdrop");
+      Assert.Equal(seriesBackdrop.idCategory, FanartDatabase.ProcessCategories("Series", "Backdrop").idCategory);
+      FanartDatabase.SetRecordLabel(new recordlabel { MBId = "4a2d7fdd-9f1d-4c4e-8e6b-3a3b2b5c9d10", strName = "Nonesuch", strTimestamp = "2026-01-15" });
+      FanartDatabase.SetImage(new image { idMedia = movieMedia.idMedia, strFilename = "/fanart/42-1.jpg", strSourcePath = "http://tmdb/42-1-new.jpg", idRatio = wide.idRatio });
+      Drain();
+
+      FanartDatabase.InitializeData(true);
+      Assert.Equal("Nonesuch", FanartDatabase.GetRecordLabel("4a2d7fdd-9f1d-4c4e-8e6b-3a3b2b5c9d10").strName);
+      Assert.Equal("http://tmdb/42-1-new.jpg", FanartDatabase.GetImage("/fanart/42-1.jpg").strSourcePath);
+    }
+
+    [Fact]
     public void DeletesLeaveTheCacheAndTheFile()
     {
       Seed();

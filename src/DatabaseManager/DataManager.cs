@@ -644,6 +644,7 @@ namespace MediaPortal.Database
 
                 dbTempItem.idRatio = itemChange.idRatio;
                 dbTempItem.idDimension = itemChange.idDimension;
+                dbTempItem.strSourcePath = itemChange.strSourcePath;
               }
             }
             else if (pQueueItem.Transaction == (int)Transaction.Add)

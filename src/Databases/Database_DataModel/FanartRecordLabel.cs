@@ -9,7 +9,7 @@ namespace MediaPortal.Fanart.Database
         [Key]
         [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public long idRecordLabel { get; set; }
-        [StringLength(20)]
+        [StringLength(128)]
         public string MBId { get; set; }
         [StringLength(128)]
         public string strName { get; set; }

@@ -626,9 +626,10 @@ namespace MediaPortal.Fanart.Database
                 }
                 else
                 {
+                    category parent = GetCategory(pCategory, null);
                     category category = categoryList.Find(delegate(category d)
                     {
-                        return d.idParentCategory != null && d.strCategory.ToUpper() == pSubCategory.ToUpper();
+                        return parent != null && d.idParentCategory == parent.idCategory && d.strCategory.ToUpper() == pSubCategory.ToUpper();
                     });
 
                     result = category;
