@@ -137,6 +137,27 @@ namespace Databases.Tests
     }
 
     [Fact]
+    public void LookUpsKeepToTheirCategoryKeyAndProviderAndFindImagesWithoutARatio()
+    {
+      Seed();
+      provider tmdb = FanartDatabase.GetProvider("TheMovieDB");
+      media poster = FanartDatabase.SetMedia(new media { idProvider = tmdb.idProvider, idCategory = FanartDatabase.ProcessCategories("Movie", null).idCategory, idKey = 42, isEnabled = true });
+      media series = FanartDatabase.SetMedia(new media { idProvider = tmdb.idProvider, idCategory = FanartDatabase.ProcessCategories("Series", "Backdrop").idCategory, idKey = 44, isEnabled = true });
+      media disabled = FanartDatabase.SetMedia(new media { idProvider = tmdb.idProvider, idCategory = movieMedia.idCategory, idKey = 43, isEnabled = false });
+      FanartDatabase.SetImage(new image { idMedia = poster.idMedia, strFilename = "/fanart/42-poster.jpg", strSourcePath = "http://tmdb/42-1.jpg" });
+      FanartDatabase.SetImage(new image { idMedia = series.idMedia, strFilename = "/fanart/44.jpg", idRatio = wide.idRatio });
+      FanartDatabase.SetImage(new image { idMedia = disabled.idMedia, strFilename = "/fanart/43.jpg", idRatio = wide.idRatio });
+
+      Assert.Equal(new[] { "/fanart/44.jpg" }, FanartDatabase.GetMedia("Series", "Backdrop").Select(m => m.Filename));
+      Assert.Equal(3, FanartDatabase.GetMedia("Movie", "backdrop").Count);
+      Assert.Equal(new[] { "/fanart/42-poster.jpg" }, FanartDatabase.GetMedia("Movie", null).Select(m => m.Filename));
+      Assert.Equal(2, FanartDatabase.GetMediaCount("Backdrop", "42", true, 0, 0));
+      Assert.Equal(1, FanartDatabase.GetMediaCount("Cover", "7", false, 0, 0));
+      Assert.Contains("/fanart/42-poster.jpg", FanartDatabase.GetMediaNoAttributes().Select(m => m.Filename));
+      Assert.Empty(FanartDatabase.GetMediaSourceImage("Fanart.tv", "Cover", 42, "http://tmdb/42-1.jpg"));
+    }
+
+    [Fact]
     public void SubCategoriesRecordLabelsAndNewSourcePathsReadBackAsStored()
     {
       Seed();

@@ -843,12 +843,12 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                ProcessCategories(pCategory, pSubCategory);
+                category category = ProcessCategories(pCategory, pSubCategory);
 
                 var var = (from p in mediaList join s in imageList on p.idMedia equals s.idMedia
                                                 join pr in providerList on p.idProvider equals pr.idProvider
                                                 join c in categoryList on p.idCategory equals c.idCategory
-                              where (c.strCategory == pSubCategory)
+                              where (c.idCategory == category.idCategory)
                               select new
                               {
                                   idMedia = p.idMedia,

@@ -70,6 +70,8 @@ namespace MediaPortal.Fanart.Database
                                   p.idKey == pKey
                                   && s.strSourcePath.Equals(pSourcePath)
                                   && p.isEnabled
+                                  && ProviderList.Contains(t.strProvider)
+                                  && CategoryList.Contains(u.strCategory)
                                 select new { p, s, t, u }).ToList())
         {
           TypeImage = new TypeMediaImage(iQuery.p.idMedia, iQuery.s.idImage, iQuery.p.idKey, iQuery.t.strProvider, iQuery.u.strCategory, iQuery.p.strKey, iQuery.s.strFilename, iQuery.s.strSourcePath);
@@ -125,9 +127,9 @@ namespace MediaPortal.Fanart.Database
                  join t in providerList on p.idProvider equals t.idProvider
                  join r in ratioList on s.idRatio equals r.idRatio
                  join u in categoryList on p.idCategory equals u.idCategory
-                 where (u.strCategory.ToUpper().Equals(pCategory.ToUpper()) && p.idKey.ToString().Equals(pKey) && p.isEnabled
-                        && (!UseAspectRatio || (UseAspectRatio && r.iRatio > 1.30))
-                       ) || !s.idDimension.HasValue
+                 where u.strCategory.ToUpper().Equals(pCategory.ToUpper()) && p.idKey.ToString().Equals(pKey) && p.isEnabled
+                        && ((!UseAspectRatio || (UseAspectRatio && r.iRatio > 1.30))
+                            || !s.idDimension.HasValue)
                  select p).ToList().Count();
       }
       catch (ThreadAbortException) { }
@@ -205,13 +207,12 @@ namespace MediaPortal.Fanart.Database
         foreach (var iQuery in (from p in mediaList
                                 join s in imageList on p.idMedia equals s.idMedia
                                 join t in providerList on p.idProvider equals t.idProvider
-                                join r in ratioList on s.idRatio equals r.idRatio
                                 join u in categoryList on p.idCategory equals u.idCategory
                                 where (
                                   !s.idRatio.HasValue
                                   || !s.idDimension.HasValue
                                 )
-                                select new { p, s, t, r, u }).ToList())
+                                select new { p, s, t, u }).ToList())
         {
           TypeImage = new TypeMediaImage(iQuery.p.idMedia, iQuery.s.idImage, iQuery.p.idKey, iQuery.t.strProvider, iQuery.u.strCategory, iQuery.p.strKey, iQuery.s.strFilename, iQuery.s.strSourcePath);
           PersonImageList.Add(TypeImage);
