@@ -96,6 +96,38 @@ namespace Databases.Tests
     }
 
     [Fact]
+    public void APathWithATrailingBackslashIsThePathWithout()
+    {
+      FolderDatabase.AddFolderSetting("root", "view", typeof(string), "root");
+      FolderDatabase.AddFolderSetting(@"F:\", "view", typeof(string), "wide");
+      FolderDatabase.AddFolderSetting(@"E:\Series\", "view", typeof(string), "list");
+      FolderDatabase.AddFolderSetting(@"C:\Trail", "view", typeof(string), "icons");
+      FolderDatabase.DeleteFolderSetting(@"C:\Trail\", "view", false);
+
+      Assert.Equal("wide", Get<string>(@"F:\Clips", "view"));
+      Assert.Equal("list", Get<string>(@"E:\Series", "view"));
+      Assert.Equal("root", Get<string>(@"C:\Trail", "view"));
+    }
+
+    [Fact]
+    public void AKeyMatchesWholeWhateverItsCaseAndADeleteTakesOnlyItsKey()
+    {
+      FolderDatabase.AddFolderSetting("root", "view", typeof(string), "root");
+      FolderDatabase.AddFolderSetting(@"C:\Photos", "View", typeof(string), "small");
+      FolderDatabase.AddFolderSetting(@"C:\Photos", "view", typeof(string), "large");
+      FolderDatabase.AddFolderSetting(@"C:\Music", "sort", typeof(int), 1);
+      FolderDatabase.AddFolderSetting(@"C:\Music\Jazz", "sortasc", typeof(bool), true);
+      FolderDatabase.AddFolderSetting(@"C:\Radio", "sort", typeof(int), 3);
+      FolderDatabase.AddFolderSetting(@"C:\Radio", "layout", typeof(int), 4);
+      FolderDatabase.DeleteFolderSetting(@"C:\Radio", "sort", false);
+      Drain();
+
+      Assert.Equal("large", Get<string>(@"C:\Photos", "view"));
+      Assert.Equal(1, Get<int>(@"C:\Music\Jazz", "sort"));
+      Assert.Equal(new[] { "layout" }, Read(StorageHelper.FolderDatabaseDisk, @"SELECT tagName FROM tblSetting s JOIN tblPath p ON p.idPath = s.idPath WHERE strPath = 'C:\Radio'"));
+    }
+
+    [Fact]
     public void AnEmptyPathReadsTheRootsSetting()
     {
       FolderDatabase.AddFolderSetting("root", "layout", typeof(List<string>), new List<string> { "filmstrip" });

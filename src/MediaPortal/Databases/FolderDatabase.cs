@@ -245,7 +245,7 @@ namespace MediaPortal.Folder.Database
 
       Log.Debug("AddFolderSetting: start pPath: {0} - Key: {1}", strPath, Key);
 
-      Util.Utils.RemoveTrailingSlash(strPath);
+      strPath = Util.Utils.RemoveTrailingSlash(strPath);
 
       string MyKey = Key;
       if (HasTblPath(strPath))
@@ -315,7 +315,7 @@ namespace MediaPortal.Folder.Database
         strPath = "root";
       }
 
-      string Pathii = Util.Utils.RemoveTrailingSlash(strPath);
+      string Pathii = strPath = Util.Utils.RemoveTrailingSlash(strPath);
       string KeyFiltered = Key;
 
       if (HasTblPath(strPath))
@@ -332,7 +332,7 @@ namespace MediaPortal.Folder.Database
 
       try
       {
-        tblSettingItems = tblSettingList.Where(p => p.idPath == pathItem.idPath && p.tagName.Contains(KeyFiltered)).ToList();
+        tblSettingItems = tblSettingList.Where(p => p.idPath == pathItem.idPath && p.tagName.ToUpper() == KeyFiltered.ToUpper()).ToList();
         if (tblSettingItems.Count == 0)
         {
           //Get the parent path for this one
@@ -493,7 +493,7 @@ namespace MediaPortal.Folder.Database
         strPath = "root";
       }
 
-      string Pathii = Util.Utils.RemoveTrailingSlash(strPath);
+      string Pathii = strPath = Util.Utils.RemoveTrailingSlash(strPath);
       string KeyFiltered = Key;
 
       if (HasTblPath(strPath))
@@ -510,7 +510,7 @@ namespace MediaPortal.Folder.Database
 
       try
       {
-        tblSettingItems = tblSettingList.Where(p => p.idPath == pathItem.idPath && p.tagName.Contains(KeyFiltered)).ToList();
+        tblSettingItems = tblSettingList.Where(p => p.idPath == pathItem.idPath && p.tagName.ToUpper() == KeyFiltered.ToUpper()).ToList();
         if (tblSettingItems.Count == 0)
         {
           DeleteTblPath(strPath);
@@ -614,7 +614,7 @@ namespace MediaPortal.Folder.Database
 
       Log.Debug("AddFolderSetting: start pPath: {0} - Key: {1}", strPath, Key);
 
-      Util.Utils.RemoveTrailingSlash(strPath);
+      strPath = Util.Utils.RemoveTrailingSlash(strPath);
       if (HasTblPath(strPath))
       {
         pathItem = GetTblPath(strPath);
@@ -624,7 +624,7 @@ namespace MediaPortal.Folder.Database
       {
         if (pathItem != null)
         {
-          foreach (tblSetting tblSettingItem in tblSettingList.Where(p => p.idPath == pathItem.idPath).ToList())
+          foreach (tblSetting tblSettingItem in tblSettingList.Where(p => p.idPath == pathItem.idPath && p.tagName.ToUpper() == Key.ToUpper()).ToList())
           {
             DeleteTblSetting(tblSettingItem.idPath, tblSettingItem.tagName);
           }
