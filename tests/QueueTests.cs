@@ -116,6 +116,20 @@ namespace Databases.Tests
     }
 
     [Fact]
+    public void AThumbBlacklistDeleteAddsNoAbsentPathAndTakesAStoredOneFromTheFileAndTheCache()
+    {
+      VideoDatabase.BuildDatabase();
+      VideoDatabase.videoThumbBListList.Clear();
+      Enqueue(ClientDatabase.VideoDatabase, Entity.VideoThumbBList, Transaction.Add, new videothumbblist { strPath = "/films/a.avi" });
+      Enqueue(ClientDatabase.VideoDatabase, Entity.VideoThumbBList, Transaction.Delete, new videothumbblist { strPath = "/films/never-added.jpg" });
+      Enqueue(ClientDatabase.VideoDatabase, Entity.VideoThumbBList, Transaction.Delete, new videothumbblist { strPath = "/films/a.avi" });
+      Drain();
+
+      Assert.Empty(Read(StorageHelper.VideoDatabaseDisk, "SELECT strPath FROM videothumbblist"));
+      Assert.Empty(VideoDatabase.videoThumbBListList);
+    }
+
+    [Fact]
     public void AQueuedVacuumFreesTheDeletedPagesAndKeepsTheRows()
     {
       MusicDatabase.BuildDatabase();

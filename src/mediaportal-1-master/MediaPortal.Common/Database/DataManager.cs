@@ -42,23 +42,30 @@ namespace MediaPortal.Database
             }
             else
             {
-              queryQueryRow = new videothumbblist();
-              queryQueryRow.strPath = item.strPath;
-              queryQueryRow.strExpires = item.strExpires;
-              queryQueryRow.strFileDate = item.strFileDate;
-              queryQueryRow.strFileSize = item.strFileSize;
-              videoDatabase.videothumbblists.Add(queryQueryRow);
+              if (pQueueItem.Transaction == (int)Transaction.Add)
+              {
+                queryQueryRow = new videothumbblist();
+                queryQueryRow.strPath = item.strPath;
+                queryQueryRow.strExpires = item.strExpires;
+                queryQueryRow.strFileDate = item.strFileDate;
+                queryQueryRow.strFileSize = item.strFileSize;
+                videoDatabase.videothumbblists.Add(queryQueryRow);
+              }
             }
             // Save Changes
             videoDatabase.SaveChanges();
 
-            if (VideoDatabase.videoThumbBListList.Exists(d => d.strPath == item.strPath))
+            if (pQueueItem.Transaction == (int)Transaction.Delete)
+            {
+              VideoDatabase.videoThumbBListList.RemoveAll(d => d.strPath == item.strPath);
+            }
+            else if (VideoDatabase.videoThumbBListList.Exists(d => d.strPath == item.strPath))
             {
               findCacheIndex = VideoDatabase.videoThumbBListList.FindIndex(
                 delegate (videothumbblist d) { return d.strPath == item.strPath; });
               VideoDatabase.videoThumbBListList[findCacheIndex] = queryQueryRow;
             }
-            else
+            else if (queryQueryRow != null)
             {
               VideoDatabase.videoThumbBListList.Add(queryQueryRow);
             }
