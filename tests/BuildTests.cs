@@ -33,6 +33,17 @@ namespace Databases.Tests
     }
 
     [Fact]
+    public void ABuildThatCannotCreateItsFileReturnsFalse()
+    {
+      string blocked = Path.Combine(Directory.CreateDirectory(Folder).FullName, "blocked");
+      File.WriteAllText(blocked, "");
+      Environment.SetEnvironmentVariable("MEDIAPORTAL_DATABASE_DIR", blocked);
+
+      Assert.False(FanartDatabase.BuildDatabase());
+      Assert.False(FolderDatabase.BuildDatabase());
+    }
+
+    [Fact]
     public void BuildLoadAndQueuedChangesLeaveNoFileInTheCurrentDirectory()
     {
       string start = Environment.CurrentDirectory;

@@ -99,12 +99,16 @@ namespace Databases.Tests
       Assert.Equal(3, FanartDatabase.GetMedia("Backdrop,Cover", false, 0).Count);
       Assert.Equal(2, FanartDatabase.GetMedia("Backdrop,Cover", false, 1).Count);
       Assert.Equal(new[] { "/fanart/blue.jpg" }, FanartDatabase.GetMedia("Cover", false, 0, 0, 0, 0).Select(m => m.Filename));
+      Assert.Empty(FanartDatabase.GetMedia("Cover", true, 0, 0, 0, 0));
+      Assert.Empty(FanartDatabase.GetMedia("Cover", false, 501, 500, 0, 0));
       Assert.Equal(2, FanartDatabase.GetMedia("Movie", "Backdrop").Count);
       Assert.Equal(movieMedia.idMedia, FanartDatabase.GetMedia(movieMedia.idMedia).idMedia);
       Assert.Equal(albumMedia.idMedia, FanartDatabase.GetMedia("/FANART/BLUE.JPG").idMedia);
       Assert.Single(FanartDatabase.GetMediaSourceImage("TheMovieDB", "Backdrop", 42, "http://tmdb/42-1.jpg"));
       Assert.Equal(2, FanartDatabase.GetMediaCount("Backdrop", "42"));
       Assert.Equal(2, FanartDatabase.GetMediaCount("Backdrop", "42", true, 0, 0));
+      Assert.Equal(2, FanartDatabase.GetMediaCount("Backdrop", "42", false, 1080, 1920));
+      Assert.Equal(0, FanartDatabase.GetMediaCount("Cover", "7", false, 500, 501));
       Assert.Equal(0, FanartDatabase.GetMediaCountNoImage());
       Assert.Equal(movieMedia.idMedia, FanartDatabase.GetMediaCategoryKey("backdrop", "42").idMedia);
       Assert.Equal(new[] { "/fanart/42-2.jpg" }, FanartDatabase.GetMediaNoAttributes().Select(m => m.Filename));

@@ -66,7 +66,7 @@ namespace MediaPortal.Fanart.Database
       List<recordlabel> recordlabels = new List<recordlabel>();
       try
       {
-        using (fanartDatabase = ConnectFanart())
+        using (FanartDatabase fanartDatabase = ConnectFanart())
         {
           recordlabels = fanartDatabase.recordlabels.Select(p => p).OrderBy(o => o.MBId).ToList();
         }
@@ -87,7 +87,7 @@ namespace MediaPortal.Fanart.Database
       List<recordlabelalbum> recordlabelalbums = new List<recordlabelalbum>();
       try
       {
-        using (fanartDatabase = ConnectFanart())
+        using (FanartDatabase fanartDatabase = ConnectFanart())
         {
           recordlabelalbums = fanartDatabase.recordlabelalbums.Select(p => p).OrderBy(o => o.albumMBId).ToList();
         }

@@ -50,7 +50,7 @@ namespace MediaPortal.Folder.Database
 
       try
       {
-        using (folderDatabase = ConnectFolder())
+        using (FolderDatabase folderDatabase = ConnectFolder())
         {
           retList = folderDatabase.tblPaths.Select(p => p).ToList();
         }
@@ -70,7 +70,7 @@ namespace MediaPortal.Folder.Database
 
       try
       {
-        using (folderDatabase = ConnectFolder())
+        using (FolderDatabase folderDatabase = ConnectFolder())
         {
           retList = folderDatabase.tblSettings.Select(p => p).ToList();
         }
@@ -206,7 +206,7 @@ namespace MediaPortal.Folder.Database
                              isRemoteDatabase);
           Log.Info("Open FolderDatabase");
 
-          BuildDatabase(databaseName);
+          folderDatabaseExists = BuildDatabase(databaseName);
           System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(250));
 
           if (isRemoteDatabase && newDBFile != null)
@@ -218,6 +218,7 @@ namespace MediaPortal.Folder.Database
       catch (ThreadAbortException) { }
       catch (Exception ex)
       {
+        folderDatabaseExists = false;
         Log.Error(ex);
       }
       Log.Debug("BuildDatabase: end");
@@ -928,6 +929,7 @@ namespace MediaPortal.Folder.Database
       }
       catch (Exception ex)
       {
+        folderDatabaseExists = false;
         Log.Error(ex);
       }
       Log.Debug("BuildDatabase: end");

@@ -146,7 +146,7 @@ namespace MediaPortal.Fanart.Database
     {
       try
       {
-        using (fanartDatabase = ConnectFanart())
+        using (FanartDatabase fanartDatabase = ConnectFanart())
         {
           fanartDatabase.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "VACUUM;");
           fanartDatabase.SaveChanges();
@@ -255,6 +255,7 @@ namespace MediaPortal.Fanart.Database
       }
       catch (Exception ex)
       {
+        retValue = false;
         Log.Error(ex);
       }
 

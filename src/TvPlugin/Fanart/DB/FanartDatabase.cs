@@ -71,7 +71,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.blacklists.Select(p => p).ToList();
                 }
@@ -98,7 +98,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.categories.Select(p => p).ToList();
                 }
@@ -125,7 +125,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.dimensions.Select(p => p).ToList();
                 }
@@ -152,7 +152,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.images.Select(p => p).ToList();
                 }
@@ -179,7 +179,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.medias.Select(p => p).ToList();
                 }
@@ -206,7 +206,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.moviecollectionfanarts.Select(p => p).ToList();
                 }
@@ -233,7 +233,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.parameters.Select(p => p).ToList();
                 }
@@ -260,7 +260,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.providers.Select(p => p).ToList();
                 }
@@ -287,7 +287,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.ratios.Select(p => p).ToList();
                 }
@@ -314,7 +314,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.recordlabels.Select(p => p).ToList();
                 }
@@ -341,7 +341,7 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                using (fanartDatabase = ConnectFanart())
+                using (FanartDatabase fanartDatabase = ConnectFanart())
                 {
                     results = fanartDatabase.recordlabelalbums.Select(p => p).ToList();
                 }
@@ -506,7 +506,7 @@ namespace MediaPortal.Fanart.Database
                     Log.Debug("FanartDatabase: BuildDatabase: databaseName: {0} - isRemoteDatabase: {1}", targetDb, isRemoteDatabase);
 
                     Log.Info("Open FanartDatabase");
-                    BuildDatabase(targetDb);
+                    result = BuildDatabase(targetDb);
                     Thread.Sleep(TimeSpan.FromMilliseconds(250));
 
                     if (isRemoteDatabase)
@@ -520,6 +520,7 @@ namespace MediaPortal.Fanart.Database
             }
             catch (Exception ex)
             {
+                result = false;
                 Log.Error(ex);
             }
 

@@ -232,6 +232,9 @@ namespace MediaPortal.Fanart.Database
                     join u in providerList on p.idProvider equals u.idProvider
                     join v in categoryList on p.idCategory equals v.idCategory
                     where v.strCategory == pCategory
+                    && ((!UseAspectRatio || t.iRatio > 1.30)
+                        && dimensionList.Exists(d => d.idDimension == s.idDimension && d.iHeight >= MinHResolution && d.iWidth >= MinWResolution)
+                        || !s.idDimension.HasValue)
                     select new { p, s, u, v }
                    ).OrderByDescending(x => x.p.strKey).ThenByDescending(x => x.p.idKey).Skip(offset).Take(limit).ToList();
 

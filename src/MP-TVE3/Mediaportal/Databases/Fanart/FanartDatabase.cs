@@ -129,6 +129,7 @@ namespace MediaPortal.Fanart.Database
                  join u in categoryList on p.idCategory equals u.idCategory
                  where u.strCategory.ToUpper().Equals(pCategory.ToUpper()) && p.idKey.ToString().Equals(pKey) && p.isEnabled
                         && ((!UseAspectRatio || (UseAspectRatio && r.iRatio > 1.30))
+                            && dimensionList.Exists(d => d.idDimension == s.idDimension && d.iHeight >= MinHResolution && d.iWidth >= MinWResolution)
                             || !s.idDimension.HasValue)
                  select p).ToList().Count();
       }
