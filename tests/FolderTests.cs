@@ -52,6 +52,10 @@ namespace Databases.Tests
       FolderDatabase.GetViewSetting(@"D:\Empty", "view", typeof(ViewState), out view);
       Assert.Null(view);
       Assert.False(FolderDatabase.HasTblPath(@"D:\Empty"));
+      // one asked for a key that a stored path lacks leaves the path and its settings
+      FolderDatabase.GetViewSetting(@"D:\Grassroots", "sort", typeof(ViewState), out view);
+      Assert.Null(view);
+      Assert.Equal("icons", Get<ViewState>(@"D:\Grassroots", "view").Layout);
       Drain();
       Assert.Equal(new[] { @"D:\Grassroots" }, Read(StorageHelper.FolderDatabaseDisk, "SELECT strPath FROM tblPath"));
     }

@@ -514,7 +514,10 @@ namespace MediaPortal.Folder.Database
         tblSettingItems = tblSettingList.Where(p => p.idPath == pathItem.idPath && p.tagName.ToUpper() == KeyFiltered.ToUpper()).ToList();
         if (tblSettingItems.Count == 0)
         {
-          DeleteTblPath(strPath);
+          if (!tblSettingList.Exists(p => p.idPath == pathItem.idPath))
+          {
+            DeleteTblPath(strPath);
+          }
           return;
         }
         string strBuffer = tblSettingItems.First().tagValue;
