@@ -18,12 +18,12 @@ namespace MediaPortal.Database
         public static int _getDatabaseClearDownThreadNumber = 0;
         public static Thread _getDatabaseClearDownThread;
         public static bool _getDatabaseClearDownThreadAbort = false;
-        private static bool _doCleardowm = false;
+        private static bool _doCleardown = false;
 
         public static bool DoCleardown
         {
-            get { return _doCleardowm; }
-            set { _doCleardowm = value; }
+            get { return _doCleardown; }
+            set { _doCleardown = value; }
         }
 
         #endregion
@@ -58,7 +58,7 @@ namespace MediaPortal.Database
 
             InitializeData(true);
 
-            if (_doCleardowm)
+            if (_doCleardown)
             {
                 ClearDownData(true);
             }

@@ -29,7 +29,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessActorRole: start itemChange.idActor: {0} - itemChange.idRole: {1}", itemChange.idActor, itemChange.idRole);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
         {
           if (pQueueItem.ForeignKeyName.Contains('|'))
@@ -117,7 +117,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessAlbumArtistRole: start itemChange.idAlbum: {0} - itemChange.idArtistRole: {1}", itemChange.idAlbum, itemChange.idArtistRole);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
@@ -175,7 +175,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessAlbumArtistRoleStyle: start itemChange.idArtistRole: {0} - itemChange.idStyle: {1}", itemChange.idAlbumArtistRole, itemChange.idStyle);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
@@ -233,7 +233,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessAlbumArtistRoleTone: start itemChange.idArtistRole: {0} - itemChange.idTone: {1}", itemChange.idAlbumArtistRole, itemChange.idTone);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
@@ -293,7 +293,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessAlbumGenre: start itemChange.idAlbum: {0} - itemChange.idGenre: {1}", itemChange.idAlbum, itemChange.idGenre);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
         {
           if (pQueueItem.ForeignKeyName.Contains('|'))
@@ -381,7 +381,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessAlbumInfo: start itemChange.idAlbum: {0}", itemChange.idAlbum);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           List<albummbinfo> queryList = (from p in musicDatabase.albummbinfos
@@ -435,7 +435,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessArtist: start itemChange.strArtist: {0}", itemChange.strArtist);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           List<artist> queryList = (from p in musicDatabase.artists
@@ -481,7 +481,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessArtistInfo: start itemChange.idArtist: {0}", itemChange.idArtist);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           List<artistinfo> queryList = (from p in musicDatabase.artistinfos
@@ -530,7 +530,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessArtistInstrument: start itemChange.idArtist: {0} - itemChange.idInstrument: {1}", itemChange.idArtist, itemChange.idInstrument);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
@@ -588,7 +588,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessArtistRole: start itemChange.idArtistRole: {0}", itemChange.idArtistRole);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           List<artistrole> queryList = (from p in musicDatabase.artistroles
@@ -634,7 +634,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessComposer: start itemChange.strComposer: {0}", itemChange.strComposer);
       try
       {
-        if (WaitForDbToBeUnlocked(pQueueItem.Database)) return result; // break out
+        if (IsDbLocked(pQueueItem.Database)) return result; // break out
         using (musicDatabase = ConnectMusic())
         {
           List<composer> queryList = (from p in musicDatabase.composers

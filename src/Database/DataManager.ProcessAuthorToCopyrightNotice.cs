@@ -22,7 +22,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())
@@ -71,7 +71,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())
@@ -120,7 +120,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())
@@ -169,7 +169,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())
@@ -218,7 +218,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())
@@ -267,7 +267,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())

@@ -23,7 +23,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (videoDatabase = ConnectVideo())
@@ -82,7 +82,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (videoDatabase = ConnectVideo())

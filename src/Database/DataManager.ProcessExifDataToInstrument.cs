@@ -16,7 +16,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessExifData: start itemChange.idPicture: {0}", itemChange.idPicture);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -32,7 +32,7 @@ namespace MediaPortal.Database
               }
               else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
-                MediaPortal.Picture.Database.exifdata dbTempItem = result as MediaPortal.Picture.Database.exifdata;
+                MediaPortal.Picture.Database.exifdata dbTempItem = result;
 
                 dbTempItem.idCamera = itemChange.idCamera;
                 dbTempItem.idLens = itemChange.idLens;
@@ -69,7 +69,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exifdata
-              result = itemChange as MediaPortal.Picture.Database.exifdata;
+              result = itemChange;
               pictureDatabase.exifdatas.Add(result);
             }
 
@@ -96,7 +96,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessExposureCompensation: start itemChange.strExposureCompensation: {0}", itemChange.strExposureCompensation);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -117,7 +117,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposurecompensation
-              result = itemChange as MediaPortal.Picture.Database.exposurecompensation;
+              result = itemChange;
               pictureDatabase.exposurecompensations.Add(result);
             }
 
@@ -144,7 +144,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessExposureMode: start itemChange.strExposureMode: {0}", itemChange.strExposureMode);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -165,7 +165,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposuremode
-              result = itemChange as MediaPortal.Picture.Database.exposuremode;
+              result = itemChange;
               pictureDatabase.exposuremodes.Add(result);
             }
 
@@ -192,7 +192,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessExposureProgram: start itemChange.strExposureProgram: {0}", itemChange.strExposureProgram);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -213,7 +213,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposureprogram
-              result = itemChange as MediaPortal.Picture.Database.exposureprogram;
+              result = itemChange;
               pictureDatabase.exposureprograms.Add(result);
             }
 
@@ -240,7 +240,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessExposureTime: start itemChange.strExposureTime: {0}", itemChange.strExposureTime);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -261,7 +261,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add exposuretime
-              result = itemChange as MediaPortal.Picture.Database.exposuretime;
+              result = itemChange;
               pictureDatabase.exposuretimes.Add(result);
             }
 
@@ -288,7 +288,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessFlash: start itemChange.strFlash: {0}", itemChange.strFlash);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -309,7 +309,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add flash
-              result = itemChange as MediaPortal.Picture.Database.flash;
+              result = itemChange;
               pictureDatabase.flashes.Add(result);
             }
 
@@ -336,7 +336,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessFocalLength: start itemChange.strFocalLength: {0}", itemChange.strFocalLength);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -357,7 +357,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add focallength
-              result = itemChange as MediaPortal.Picture.Database.focallength;
+              result = itemChange;
               pictureDatabase.focallengths.Add(result);
             }
 
@@ -384,7 +384,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessFocalLength35mm: start itemChange.strFocalLength35mm: {0}", itemChange.strFocalLength35mm);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -405,7 +405,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add focallength35mm
-              result = itemChange as MediaPortal.Picture.Database.focallength35mm;
+              result = itemChange;
               pictureDatabase.focallength35mms.Add(result);
             }
 
@@ -432,7 +432,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessFStop: start itemChange.strFStop: {0}", itemChange.strFStop);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -453,7 +453,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add fstop
-              result = itemChange as MediaPortal.Picture.Database.fstop;
+              result = itemChange;
               pictureDatabase.fstops.Add(result);
             }
 
@@ -480,7 +480,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessGPSLocation: start itemChange.Latitude: {0} - itemChange.Longitude: {1}", itemChange.Latitude, itemChange.Longitude);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -501,7 +501,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add gpslocation
-              result = itemChange as MediaPortal.Picture.Database.gpslocation;
+              result = itemChange;
               pictureDatabase.gpslocations.Add(result);
             }
 
@@ -528,7 +528,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessGenre: start itemChange.idGenre: {0} - itemChange.strGenre: {1}", itemChange.idGenre, itemChange.strGenre);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -549,7 +549,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add genre
-              result = itemChange as MediaPortal.Video.Database.genre;
+              result = itemChange;
               videoDatabase.genres.Add(result);
             }
 
@@ -576,7 +576,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessGenreMusic: start itemChange.strGenre: {0}", itemChange.strGenre);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (musicDatabase = ConnectMusic())
           {
@@ -597,7 +597,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add genremusic
-              result = itemChange as MediaPortal.Music.Database.genremusic;
+              result = itemChange;
               musicDatabase.genremusics.Add(result);
             }
 
@@ -624,7 +624,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessImage: start itemChange.strFilename: {0}", itemChange.strFilename);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -640,7 +640,7 @@ namespace MediaPortal.Database
               }
               else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
-                MediaPortal.Fanart.Database.image dbTempItem = result as MediaPortal.Fanart.Database.image;
+                MediaPortal.Fanart.Database.image dbTempItem = result;
 
                 dbTempItem.idRatio = itemChange.idRatio;
                 dbTempItem.idDimension = itemChange.idDimension;
@@ -650,7 +650,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add image
-              result = itemChange as MediaPortal.Fanart.Database.image;
+              result = itemChange;
               fanartDatabase.images.Add(result);
             }
 
@@ -677,7 +677,7 @@ namespace MediaPortal.Database
       MediaPortal.GUI.Library.Log.Debug("ProcessInstrument: start itemChange.strInstrument: {0}", itemChange.strInstrument);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (musicDatabase = ConnectMusic())
           {
@@ -698,7 +698,7 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               // add instrument
-              result = itemChange as MediaPortal.Music.Database.instrument;
+              result = itemChange;
               musicDatabase.instruments.Add(result);
             }
 

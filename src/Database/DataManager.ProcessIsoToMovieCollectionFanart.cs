@@ -27,7 +27,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -77,7 +77,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -127,7 +127,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -178,7 +178,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -228,7 +228,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (musicDatabase = ConnectMusic())
           {
@@ -278,7 +278,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -329,7 +329,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -383,7 +383,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -434,7 +434,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -526,7 +526,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -578,7 +578,7 @@ namespace MediaPortal.Database
     {
       String strFilename = null;
       String strCollection = null;
-      String[] splitKeies;
+      String[] splitKeys;
       List<MediaPortal.Video.Database.collection> lstCollection = new List<MediaPortal.Video.Database.collection>();
       List<MediaPortal.Video.Database.movie> lstMovie = new List<MediaPortal.Video.Database.movie>();
       List<MediaPortal.Video.Database.moviecollection> lstResult = new List<MediaPortal.Video.Database.moviecollection>();
@@ -591,21 +591,21 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
 
           if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
           {
             if (pQueueItem.ForeignKeyName.Contains('|'))
             {
-              splitKeies = pQueueItem.ForeignKeyName.Split('|');
-              if (splitKeies.Length > 0 && !String.IsNullOrEmpty(splitKeies[0]))
+              splitKeys = pQueueItem.ForeignKeyName.Split('|');
+              if (splitKeys.Length > 0 && !String.IsNullOrEmpty(splitKeys[0]))
               {
-                strFilename = splitKeies[0];
+                strFilename = splitKeys[0];
               }
-              if (splitKeies.Length > 1 && !String.IsNullOrEmpty(splitKeies[1]))
+              if (splitKeys.Length > 1 && !String.IsNullOrEmpty(splitKeys[1]))
               {
-                strCollection = splitKeies[1];
+                strCollection = splitKeys[1];
               }
             }
             else
@@ -682,7 +682,7 @@ namespace MediaPortal.Database
       try
       {
         // wait until the database is no longer locked
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {

@@ -25,7 +25,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessMovieCollection: start itemChange.idMovie: {0} - itemChange.idCountry: {1}", itemChange.idMovie, itemChange.idCountry);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           // Get the foreign keys Movie filename, Country
 
@@ -116,7 +116,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessMovieGenre: start itemChange.idMovie: {0} - itemChange.idGenre: {1}", itemChange.idMovie, itemChange.idGenre);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           // Get the foreign keys Movie filename, Genre
 
@@ -205,7 +205,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessMovieHistory: start itemChange.idMovieHistory: {0}", itemChange.idMovieHistory);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -264,7 +264,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessMovieInfo: start itemChange.idMovie: {0}", itemChange.idMovie);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -403,7 +403,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessMovieMediaInfo: start itemChange.idMovie: {0}", itemChange.idMovie);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -496,7 +496,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessMovieGenre: start itemChange.idMovie: {0} - itemChange.idLanguage: {1}", itemChange.idMovie, itemChange.idLanguage);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           // Get the foreign keys Movie filename, Language
 
@@ -587,7 +587,7 @@ namespace MediaPortal.Database
       Log.Debug("ProcessMovieStudio: start itemChange.idMovie: {0} - itemChange.idStudio: {1}", itemChange.idMovie, itemChange.idStudio);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           // Get the foreign keys Movie filename, Studio
 

@@ -24,7 +24,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -103,7 +103,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
           {
@@ -195,7 +195,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           if (!string.IsNullOrEmpty(pQueueItem.ForeignKeyName))
           {
@@ -283,7 +283,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -332,7 +332,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -393,7 +393,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
@@ -448,7 +448,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -497,7 +497,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -545,7 +545,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -593,7 +593,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -642,7 +642,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -690,7 +690,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (fanartDatabase = ConnectFanart())
           {
@@ -741,7 +741,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
@@ -789,7 +789,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {

@@ -24,7 +24,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (fanartDatabase = ConnectFanart())
                     {
@@ -77,7 +77,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (fanartDatabase = ConnectFanart())
                     {
@@ -128,7 +128,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (videoDatabase = ConnectVideo())
                     {
@@ -194,7 +194,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (videoDatabase = ConnectVideo())
                     {
@@ -243,7 +243,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (musicDatabase = ConnectMusic())
                     {
@@ -292,7 +292,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (pictureDatabase = ConnectPicture())
                     {
@@ -341,7 +341,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (pictureDatabase = ConnectPicture())
                     {
@@ -390,7 +390,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (pictureDatabase = ConnectPicture())
                     {
@@ -439,7 +439,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (pictureDatabase = ConnectPicture())
                     {
@@ -488,7 +488,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (pictureDatabase = ConnectPicture())
                     {
@@ -537,7 +537,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (pictureDatabase = ConnectPicture())
                     {
@@ -586,7 +586,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (videoDatabase = ConnectVideo())
                     {
@@ -635,7 +635,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (musicDatabase = ConnectMusic())
                     {
@@ -684,7 +684,7 @@ namespace MediaPortal.Database
 
             try
             {
-                if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+                if (!IsDbLocked(pQueueItem.Database))
                 {
                     using (pictureDatabase = ConnectPicture())
                     {

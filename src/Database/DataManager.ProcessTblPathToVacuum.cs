@@ -31,7 +31,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (folderDatabase = ConnectFolder())
@@ -82,7 +82,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (folderDatabase = ConnectFolder())
@@ -147,7 +147,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (musicDatabase = ConnectMusic())
@@ -196,7 +196,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (musicDatabase = ConnectMusic())
@@ -248,15 +248,15 @@ namespace MediaPortal.Database
     public static Music.trackartistrole ProcessTrackArtistRole(TypeQueue pQueueItem)
     {
       List<Music.track> lstTrack;
-      List<Music.trackartistrole> lstUserTrackArtistRole;
-      Music.trackartistrole newUserTrackArtistRole = null;
+      List<Music.trackartistrole> lstTrackArtistRole;
+      Music.trackartistrole newTrackArtistRole = null;
       Music.trackartistrole itemChange = (Music.trackartistrole)pQueueItem.Data;
 
       Log.Debug("ProcessTrackArtistRole: start itemChange.idTrack: {0} - itemChange.idArtistRole: {1}", itemChange.idTrack, itemChange.idArtistRole);
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (musicDatabase = ConnectMusic())
@@ -272,15 +272,15 @@ namespace MediaPortal.Database
               }
             }
             //Verify entity exists in database
-            lstUserTrackArtistRole = musicDatabase.trackartistroles.Where(p => p.idTrack == itemChange.idTrack && p.idArtistRole == itemChange.idArtistRole).ToList();
+            lstTrackArtistRole = musicDatabase.trackartistroles.Where(p => p.idTrack == itemChange.idTrack && p.idArtistRole == itemChange.idArtistRole).ToList();
             //Entity already exists?
-            if (lstUserTrackArtistRole.Count > 0)
+            if (lstTrackArtistRole.Count > 0)
             {
-              newUserTrackArtistRole = lstUserTrackArtistRole.First();
+              newTrackArtistRole = lstTrackArtistRole.First();
               if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
-                musicDatabase.trackartistroles.Remove(newUserTrackArtistRole);
+                musicDatabase.trackartistroles.Remove(newTrackArtistRole);
               }
               else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
@@ -290,8 +290,8 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
-              newUserTrackArtistRole = itemChange;
-              musicDatabase.trackartistroles.Add(newUserTrackArtistRole);
+              newTrackArtistRole = itemChange;
+              musicDatabase.trackartistroles.Add(newTrackArtistRole);
             }
             musicDatabase.SaveChanges();
           }
@@ -299,24 +299,24 @@ namespace MediaPortal.Database
       }
       catch (Exception ex)
       {
-        newUserTrackArtistRole = null;
+        newTrackArtistRole = null;
         Log.Error("ProcessTrackArtistRole: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
       }
-      return newUserTrackArtistRole;
+      return newTrackArtistRole;
     }
 
     public static Music.trackartistrolestyle ProcessTrackArtistRoleStyle(TypeQueue pQueueItem)
     {
       List<Music.style> lstStyle;
-      List<Music.trackartistrolestyle> lstUserTrackArtistRoleStyle;
-      Music.trackartistrolestyle newUserTrackArtistRoleStyle = null;
+      List<Music.trackartistrolestyle> lstTrackArtistRoleStyle;
+      Music.trackartistrolestyle newTrackArtistRoleStyle = null;
       Music.trackartistrolestyle itemChange = (Music.trackartistrolestyle)pQueueItem.Data;
 
       Log.Debug("ProcessTrackArtistRoleStyle: start itemChange.idStyle: {0} - itemChange.trackartistrolestyle: {1}", itemChange.idStyle, itemChange.idTrackArtistRole);
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (musicDatabase = ConnectMusic())
@@ -332,15 +332,15 @@ namespace MediaPortal.Database
               }
             }
             //Verify entity exists in database
-            lstUserTrackArtistRoleStyle = musicDatabase.trackartistrolestyles.Where(p => p.idTrackArtistRole == itemChange.idTrackArtistRole && p.idStyle == itemChange.idStyle).ToList();
+            lstTrackArtistRoleStyle = musicDatabase.trackartistrolestyles.Where(p => p.idTrackArtistRole == itemChange.idTrackArtistRole && p.idStyle == itemChange.idStyle).ToList();
             //Entity already exists?
-            if (lstUserTrackArtistRoleStyle.Count > 0)
+            if (lstTrackArtistRoleStyle.Count > 0)
             {
-              newUserTrackArtistRoleStyle = lstUserTrackArtistRoleStyle.First();
+              newTrackArtistRoleStyle = lstTrackArtistRoleStyle.First();
               if (pQueueItem.Transaction == (int)Transaction.Delete)
               {
                 //Remove entity
-                musicDatabase.trackartistrolestyles.Remove(newUserTrackArtistRoleStyle);
+                musicDatabase.trackartistrolestyles.Remove(newTrackArtistRoleStyle);
               }
               else if (pQueueItem.Transaction == (int)Transaction.Update)
               {
@@ -350,8 +350,8 @@ namespace MediaPortal.Database
             else if (pQueueItem.Transaction == (int)Transaction.Add)
             {
               //Add entity
-              newUserTrackArtistRoleStyle = itemChange;
-              musicDatabase.trackartistrolestyles.Add(newUserTrackArtistRoleStyle);
+              newTrackArtistRoleStyle = itemChange;
+              musicDatabase.trackartistrolestyles.Add(newTrackArtistRoleStyle);
             }
             musicDatabase.SaveChanges();
           }
@@ -359,10 +359,10 @@ namespace MediaPortal.Database
       }
       catch (Exception ex)
       {
-        newUserTrackArtistRoleStyle = null;
+        newTrackArtistRoleStyle = null;
         Log.Error("ProcessTrackArtistRoleStyle: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException, ex.StackTrace);
       }
-      return newUserTrackArtistRoleStyle;
+      return newTrackArtistRoleStyle;
     }
 
     public static Music.trackartistroletone ProcessTrackArtistRoleTone(TypeQueue pQueueItem)
@@ -376,7 +376,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (musicDatabase = ConnectMusic())
@@ -428,7 +428,7 @@ namespace MediaPortal.Database
     public static Music.trackcomposer ProcessTrackComposer(TypeQueue pQueueItem)
     {
       string trackForeignKeyName = null;
-      string artistForeignKeyName = null;
+      string composerForeignKeyName = null;
       List<Music.composer> lstComposer;
       List<Music.track> lstTrack;
       List<Music.trackcomposer> lstTrackComposer;
@@ -440,7 +440,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
           {
@@ -453,7 +453,7 @@ namespace MediaPortal.Database
               }
               if (words.Length > 1 && !String.IsNullOrEmpty(words[1]))
               {
-                artistForeignKeyName = words[1];
+                composerForeignKeyName = words[1];
               }
             }
             else
@@ -474,10 +474,10 @@ namespace MediaPortal.Database
                 itemChange.idTrack = lstTrack[0].idTrack;
               }
             }
-            if (!string.IsNullOrEmpty(artistForeignKeyName))
+            if (!string.IsNullOrEmpty(composerForeignKeyName))
             {
               //Verify foreign entity exists in database
-              lstComposer = musicDatabase.composers.Where(p => p.strComposer.ToUpper() == artistForeignKeyName.ToUpper()).ToList();
+              lstComposer = musicDatabase.composers.Where(p => p.strComposer.ToUpper() == composerForeignKeyName.ToUpper()).ToList();
               if (lstComposer.Count > 0)
               {
                 //Change key
@@ -531,7 +531,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())
@@ -584,7 +584,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (videoDatabase = ConnectVideo())
@@ -655,7 +655,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (pictureDatabase = ConnectPicture())
@@ -704,7 +704,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           //Connect database
           using (videoDatabase = ConnectVideo())
@@ -761,7 +761,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           switch (pQueueItem.Database)
           {

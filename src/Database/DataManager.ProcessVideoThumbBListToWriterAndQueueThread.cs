@@ -18,38 +18,38 @@ namespace MediaPortal.Database
 
     public static videothumbblist ProcessVideoThumbBList(TypeQueue pQueueItem)
     {
-      List<videothumbblist> queryQueryResult = null;
-      videothumbblist queryQueryRow = null;
+      List<videothumbblist> queryResult = null;
+      videothumbblist queryRow = null;
       videothumbblist item = (videothumbblist) pQueueItem.Data;
       int findCacheIndex = -1;
 
       MediaPortal.GUI.Library.Log.Debug("ProcessVideoThumbBList: start itemChange.strPath: {0}", item.strPath);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
-            queryQueryResult = (from p in videoDatabase.videothumbblists
+            queryResult = (from p in videoDatabase.videothumbblists
               where
                 p.strPath.ToUpper() == item.strPath.ToUpper()
               select p).ToList();
-            if (queryQueryResult.Count > 0)
+            if (queryResult.Count > 0)
             {
-              queryQueryRow = (from p in queryQueryResult select p).First();
+              queryRow = (from p in queryResult select p).First();
               if (pQueueItem.Transaction == (int)Transaction.Delete)
-                videoDatabase.videothumbblists.Remove(queryQueryRow);
+                videoDatabase.videothumbblists.Remove(queryRow);
             }
             else
             {
               if (pQueueItem.Transaction == (int)Transaction.Add)
               {
-                queryQueryRow = new videothumbblist();
-                queryQueryRow.strPath = item.strPath;
-                queryQueryRow.strExpires = item.strExpires;
-                queryQueryRow.strFileDate = item.strFileDate;
-                queryQueryRow.strFileSize = item.strFileSize;
-                videoDatabase.videothumbblists.Add(queryQueryRow);
+                queryRow = new videothumbblist();
+                queryRow.strPath = item.strPath;
+                queryRow.strExpires = item.strExpires;
+                queryRow.strFileDate = item.strFileDate;
+                queryRow.strFileSize = item.strFileSize;
+                videoDatabase.videothumbblists.Add(queryRow);
               }
             }
             // Save Changes
@@ -63,23 +63,23 @@ namespace MediaPortal.Database
             {
               findCacheIndex = VideoDatabase.videoThumbBListList.FindIndex(
                 delegate (videothumbblist d) { return d.strPath == item.strPath; });
-              VideoDatabase.videoThumbBListList[findCacheIndex] = queryQueryRow;
+              VideoDatabase.videoThumbBListList[findCacheIndex] = queryRow;
             }
-            else if (queryQueryRow != null)
+            else if (queryRow != null)
             {
-              VideoDatabase.videoThumbBListList.Add(queryQueryRow);
+              VideoDatabase.videoThumbBListList.Add(queryRow);
             }
           }
         }
       }
       catch (Exception ex)
       {
-        queryQueryRow = null;
+        queryRow = null;
         MediaPortal.GUI.Library.Log.Error(
           "ProcessVideoThumbBList: exception err:{0} inner exception: {1} stack: {2}", ex.Message, ex.InnerException,
           ex.StackTrace);
       }
-      return queryQueryRow;
+      return queryRow;
     }
 
     #endregion
@@ -92,33 +92,33 @@ namespace MediaPortal.Database
 
     public static whitebalance ProcessWhiteBalance(TypeQueue pQueueItem)
     {
-      List<whitebalance> queryQueryResult = null;
-      whitebalance queryQueryRow = null;
+      List<whitebalance> queryResult = null;
+      whitebalance queryRow = null;
       whitebalance item = (whitebalance) pQueueItem.Data;
 
       MediaPortal.GUI.Library.Log.Debug("ProcessWhiteBalance: start itemChange.strWhiteBalance: {0}", item.strWhiteBalance);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (pictureDatabase = ConnectPicture())
           {
-            queryQueryResult = (from p in pictureDatabase.whitebalances
+            queryResult = (from p in pictureDatabase.whitebalances
               where
                 p.strWhiteBalance.ToUpper() == item.strWhiteBalance.ToUpper()
               select p).ToList();
-            if (queryQueryResult.Count > 0)
+            if (queryResult.Count > 0)
             {
-              queryQueryRow = (from p in queryQueryResult select p).First();
+              queryRow = (from p in queryResult select p).First();
               if (pQueueItem.Transaction == (int)Transaction.Delete)
-                pictureDatabase.whitebalances.Remove(queryQueryRow);
+                pictureDatabase.whitebalances.Remove(queryRow);
             }
             else
             {
               if (pQueueItem.Transaction == (int)Transaction.Add)
               {
-                queryQueryRow = item;
-                pictureDatabase.whitebalances.Add(queryQueryRow); 
+                queryRow = item;
+                pictureDatabase.whitebalances.Add(queryRow); 
               }
             }
             // Save Changes
@@ -128,12 +128,12 @@ namespace MediaPortal.Database
       }
       catch (Exception ex)
       {
-        queryQueryRow = null;
+        queryRow = null;
         MediaPortal.GUI.Library.Log.Error("ProcessWhiteBalance: exception err:{0} inner exception: {1} stack: {2}", ex.Message,
           ex.InnerException, ex.StackTrace);
       }
 
-      return queryQueryRow;
+      return queryRow;
     }
 
     #endregion
@@ -144,33 +144,33 @@ namespace MediaPortal.Database
 
     public static writer ProcessWriter(TypeQueue pQueueItem)
     {
-      List<writer> queryQueryResult = null;
-      writer queryQueryRow = null;
+      List<writer> queryResult = null;
+      writer queryRow = null;
       writer item = (writer) pQueueItem.Data;
 
       MediaPortal.GUI.Library.Log.Debug("ProcessWriter: start itemChange.strWriter: {0}", item.strWriter);
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           using (videoDatabase = ConnectVideo())
           {
-            queryQueryResult = (from p in videoDatabase.writers
+            queryResult = (from p in videoDatabase.writers
               where
                 p.strWriter.ToUpper() == item.strWriter.ToUpper()
               select p).ToList();
-            if (queryQueryResult.Count > 0)
+            if (queryResult.Count > 0)
             {
-              queryQueryRow = (from p in queryQueryResult select p).First();
+              queryRow = (from p in queryResult select p).First();
               if (pQueueItem.Transaction == (int)Transaction.Delete)
-                videoDatabase.writers.Remove(queryQueryRow);
+                videoDatabase.writers.Remove(queryRow);
             }
             else
             {
               if (pQueueItem.Transaction == (int)Transaction.Add)
               {
-                queryQueryRow = item;
-                videoDatabase.writers.Add(queryQueryRow);
+                queryRow = item;
+                videoDatabase.writers.Add(queryRow);
               }
             }
             // Save Changes
@@ -180,12 +180,12 @@ namespace MediaPortal.Database
       }
       catch (Exception ex)
       {
-        queryQueryRow = null;
+        queryRow = null;
         MediaPortal.GUI.Library.Log.Error("ProcessWriter: exception err:{0} inner exception: {1} stack: {2}", ex.Message,
           ex.InnerException, ex.StackTrace);
       }
 
-      return queryQueryRow;
+      return queryRow;
     }
 
     #endregion

@@ -142,7 +142,7 @@ namespace MediaPortal.Database
       return databaseVideo;
     }
 
-    private static bool IsFileAvailable(IOException ioException)
+    private static bool IsFileLocked(IOException ioException)
     {
       uint errorCode = (uint)Marshal.GetHRForException(ioException);
 
@@ -173,7 +173,7 @@ namespace MediaPortal.Database
       }
       catch (IOException ex)
       {
-        if (!IsFileAvailable(ex))
+        if (!IsFileLocked(ex))
           throw;
 
         stream = null;
@@ -182,46 +182,46 @@ namespace MediaPortal.Database
       }
     }
 
-    private static bool WaitForDbToBeUnlocked(int pDatabase)
+    private static bool IsDbLocked(int pDatabase)
     {
       bool isDbLocked = false;
 
       // if locked, == null
       TimeSpan timeout = TimeSpan.FromSeconds(1);
       IOStream stream = null;
-      string StorageHelperDb = null;
+      string databaseFile = null;
       try
       {
         switch (pDatabase)
         {
           case (int)ClientDatabase.FanartDatabase:
             {
-              StorageHelperDb = StorageHelper.FanartDatabaseDisk;
+              databaseFile = StorageHelper.FanartDatabaseDisk;
               break;
             }
           case (int)ClientDatabase.FolderDatabase:
             {
-              StorageHelperDb = StorageHelper.FolderDatabaseDisk;
+              databaseFile = StorageHelper.FolderDatabaseDisk;
               break;
             }
           case (int)ClientDatabase.MusicDatabase:
             {
-              StorageHelperDb = StorageHelper.MusicDatabaseDisk;
+              databaseFile = StorageHelper.MusicDatabaseDisk;
               break;
             }
           case (int)ClientDatabase.PictureDatabase:
             {
-              StorageHelperDb = StorageHelper.PictureDatabaseDisk;
+              databaseFile = StorageHelper.PictureDatabaseDisk;
               break;
             }
           case (int)ClientDatabase.VideoDatabase:
             {
-              StorageHelperDb = StorageHelper.VideoDatabaseDisk;
+              databaseFile = StorageHelper.VideoDatabaseDisk;
               break;
             }
         }
 
-        if (!TryOpen(StorageHelperDb, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, timeout, out stream))
+        if (!TryOpen(databaseFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, timeout, out stream))
           isDbLocked = true;
 
       }
@@ -718,7 +718,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           // Create EF connection for database processing
           using (musicDatabase = ConnectMusic())
@@ -782,7 +782,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           // Create EF connection for database processing
           using (videoDatabase = ConnectVideo())
@@ -841,7 +841,7 @@ namespace MediaPortal.Database
 
       try
       {
-        if (!WaitForDbToBeUnlocked(pQueueItem.Database))
+        if (!IsDbLocked(pQueueItem.Database))
         {
           // Create EF connection for database processing
           using (videoDatabase = ConnectVideo())

@@ -90,7 +90,7 @@ namespace MediaPortal.Database
 
             try
             {
-                TypeQueue pQueueItem = new TypeQueue(null, pDatabase, -1, 4, null); //vacuum database
+                TypeQueue pQueueItem = new TypeQueue(null, pDatabase, -1, (int)Transaction.Vacuum, null); //vacuum database
 
                 DataManager.EnQueueData(pQueueItem);
             }
@@ -103,10 +103,9 @@ namespace MediaPortal.Database
 
         public static bool ValidateInteger(string spValue)
         {
-            string sValue = spValue;
             try
             {
-               int.Parse(sValue);
+               int.Parse(spValue);
             }
 
             catch

@@ -16,12 +16,12 @@ namespace MediaPortal.Database
     {
         public SQLiteDatabaseConfiguration()
         {
-            SetProviderFactory("System.Data.SQLite", (SQLiteFactory)SQLiteFactory.Instance);
-            SetProviderFactory("System.Data.SQLite.EF6", (SQLiteProviderFactory)SQLiteProviderFactory.Instance);
+            SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
+            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
 
             var type = Type.GetType("System.Data.SQLite.EF6.SQLiteProviderServices, System.Data.SQLite.EF6");
-            var sqliteEfProviderServicesProperty = type.GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            var sqliteEfProviderServicesInstance = sqliteEfProviderServicesProperty.GetValue(null);
+            var sqliteEfProviderServicesField = type.GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static);
+            var sqliteEfProviderServicesInstance = sqliteEfProviderServicesField.GetValue(null);
             SetProviderServices("System.Data.SQLite", (System.Data.Entity.Core.Common.DbProviderServices)sqliteEfProviderServicesInstance);
 
             // Each context builds its own file with BuildDatabase(): no initializer creates one from the relative connection string.

@@ -379,11 +379,11 @@ namespace MediaPortal.Database
     {
       int returnValue = 0;
 
-      foreach (Enum wEunm in Enum.GetValues(typeof(T)))
+      foreach (Enum wEnum in Enum.GetValues(typeof(T)))
       {
-        if (GetDescription(wEunm) == pDescription)
+        if (GetDescription(wEnum) == pDescription)
         {
-          returnValue = wEunm.GetHashCode();
+          returnValue = wEnum.GetHashCode();
           break;
         }
       }

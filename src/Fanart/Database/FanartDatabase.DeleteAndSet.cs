@@ -37,7 +37,7 @@ namespace MediaPortal.Fanart.Database
             {
               nIndex = imageList.FindIndex(delegate(image d) { return d.idImage == imageitem.idImage; });
               imageList.RemoveAt(nIndex);
-              DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+              DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                              (int)MediaPortal.Database.
                                                                                     Entity.Image,
                                                                              (int)MediaPortal.Database.Transaction.
@@ -49,7 +49,7 @@ namespace MediaPortal.Fanart.Database
             nIndex = mediaList.FindIndex(delegate(media d) { return d.idMedia == item.idMedia; });
             mediaList.RemoveAt(nIndex);
           }
-          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                          (int)MediaPortal.Database.Entity.
                                                                              Media,
                                                                          (int)MediaPortal.Database.
@@ -89,7 +89,7 @@ namespace MediaPortal.Fanart.Database
                 delegate(moviecollectionfanart d) { return d.idMovieCollectionFanart == item.idMovieCollectionFanart; });
             movieCollectionFanartList.RemoveAt(nIndex);
           }
-          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                          (int)MediaPortal.Database.Entity.
                                                                              MovieCollectionFanart,
                                                                          (int)MediaPortal.Database.Transaction.
@@ -127,7 +127,7 @@ namespace MediaPortal.Fanart.Database
             nIndex = mediaList.FindIndex(delegate(media d) { return d.idMedia == item.idMedia; });
             mediaList.RemoveAt(nIndex);
           }
-          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                          (int)MediaPortal.Database.Entity.
                                                                              Media,
                                                                          (int)MediaPortal.Database.
@@ -142,7 +142,7 @@ namespace MediaPortal.Fanart.Database
             nIndex = imageList.FindIndex(delegate(image d) { return d.idImage == item.idImage; });
             imageList.RemoveAt(nIndex);
           }
-          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                          (int)MediaPortal.Database.Entity.
                                                                              Image,
                                                                          (int)MediaPortal.Database.
@@ -177,7 +177,7 @@ namespace MediaPortal.Fanart.Database
           {
             nIndex = paramList.FindIndex(delegate(param d) { return d.strParam == item.strParam; });
             paramList.RemoveAt(nIndex);
-            DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+            DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                            (int)MediaPortal.Database.Entity.
                                                                                Param,
                                                                            (int)MediaPortal.Database.Transaction.
@@ -213,7 +213,7 @@ namespace MediaPortal.Fanart.Database
             nIndex = recordLabelList.FindIndex(delegate(recordlabel d) { return d.idRecordLabel == item.idRecordLabel; });
             recordLabelList.RemoveAt(nIndex);
           }
-          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                          (int)MediaPortal.Database.Entity.
                                                                              RecordLabel,
                                                                          (int)MediaPortal.Database.Transaction.
@@ -247,7 +247,7 @@ namespace MediaPortal.Fanart.Database
             nIndex = recordLabelAlbumList.FindIndex(delegate(recordlabelalbum d) { return d.idRecordLabelAlbum == item.idRecordLabelAlbum; });
             recordLabelAlbumList.RemoveAt(nIndex);
           }
-          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+          DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                          (int)MediaPortal.Database.Entity.
                                                                              RecordLabelAlbum,
                                                                          (int)MediaPortal.Database.Transaction.
@@ -397,7 +397,7 @@ namespace MediaPortal.Fanart.Database
           blacklistList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.
                                                                            Blacklist, nTransaction, VItem));
 
@@ -462,7 +462,7 @@ namespace MediaPortal.Fanart.Database
           categoryList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.
                                                                            Category, nTransaction, VItem));
 
@@ -520,7 +520,7 @@ namespace MediaPortal.Fanart.Database
           dimensionList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.
                                                                            Dimension, nTransaction, VItem));
 
@@ -584,7 +584,7 @@ namespace MediaPortal.Fanart.Database
           imageList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.Image,
                                                                        nTransaction, VItem));
 
@@ -661,7 +661,7 @@ namespace MediaPortal.Fanart.Database
           mediaList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.Media,
                                                                        nTransaction, VItem));
 
@@ -722,7 +722,7 @@ namespace MediaPortal.Fanart.Database
             movieCollectionFanartList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.
                                                                            MovieCollectionFanart, nTransaction, VItem));
 
@@ -779,7 +779,7 @@ namespace MediaPortal.Fanart.Database
           paramList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.Param,
                                                                        nTransaction, VItem));
 
@@ -836,7 +836,7 @@ namespace MediaPortal.Fanart.Database
           providerList[nIndex] = VItem;
         }
 
-        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, 1,
+        DataManager.EnQueueData(new MediaPortal.Database.TypeQueue(null, (int)ClientDatabase.FanartDatabase,
                                                                        (int)MediaPortal.Database.Entity.
                                                                            Provider, nTransaction, VItem));
 

@@ -198,7 +198,7 @@ namespace MediaPortal.Fanart.Database
 
     public static List<TypeMediaImage> GetMediaNoAttributes()
     {
-      List<TypeMediaImage> PersonImageList = new List<TypeMediaImage>();
+      List<TypeMediaImage> MediaImageList = new List<TypeMediaImage>();
       TypeMediaImage TypeImage = null;
 
       Log.Debug("GetMediaNoAttributes: start");
@@ -216,17 +216,17 @@ namespace MediaPortal.Fanart.Database
                                 select new { p, s, t, u }).ToList())
         {
           TypeImage = new TypeMediaImage(iQuery.p.idMedia, iQuery.s.idImage, iQuery.p.idKey, iQuery.t.strProvider, iQuery.u.strCategory, iQuery.p.strKey, iQuery.s.strFilename, iQuery.s.strSourcePath);
-          PersonImageList.Add(TypeImage);
+          MediaImageList.Add(TypeImage);
         }
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)
       {
-        PersonImageList = null;
+        MediaImageList = null;
         Log.Error("GetMediaNoAttributes: exception err:{0} stack:{1}", ex.Message, ex.StackTrace);
       }
 
-      return PersonImageList;
+      return MediaImageList;
     }
 
     public static TypeMediaImage GetMediaType(string pFilename)

@@ -42,8 +42,7 @@ namespace MediaPortal.Fanart.Database
           ratioList[index] = retItem;
         }
 
-        TypeQueue typeQueue = new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Ratio, operation, retItem);
-        DataManager.EnQueueData(typeQueue);
+        DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.Ratio, operation, retItem));
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)
@@ -87,8 +86,7 @@ namespace MediaPortal.Fanart.Database
           recordLabelList[index] = retItem;
         }
 
-        TypeQueue typeQueue = new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.RecordLabel, operation, retItem);
-        DataManager.EnQueueData(typeQueue);
+        DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.RecordLabel, operation, retItem));
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)
@@ -130,8 +128,7 @@ namespace MediaPortal.Fanart.Database
           recordLabelAlbumList[index] = retItem;
         }
 
-        TypeQueue typeQueue = new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.RecordLabelAlbum, operation, retItem);
-        DataManager.EnQueueData(typeQueue);
+        DataManager.EnQueueData(new TypeQueue(null, (int)ClientDatabase.FanartDatabase, (int)Entity.RecordLabelAlbum, operation, retItem));
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)
@@ -322,7 +319,7 @@ namespace MediaPortal.Fanart.Database
       try
       {
         PurgeOrphanedMedia();
-        DatabaseMethods.VacuumDatabase(1);
+        DatabaseMethods.VacuumDatabase((int)ClientDatabase.FanartDatabase);
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)

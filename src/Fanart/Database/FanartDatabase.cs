@@ -551,12 +551,10 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                blacklist _blacklist = blacklistList.Find(delegate(blacklist d)
+                result = blacklistList.Find(delegate(blacklist d)
                 {
                     return d.strOnlineName.ToUpper() == pURL.ToUpper();
                 });
-
-                result = _blacklist;
             }
             catch (ThreadAbortException)
             {
@@ -583,12 +581,10 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                category category = categoryList.Find(delegate(category d)
+                result = categoryList.Find(delegate(category d)
                 {
                     return d.strCategory.ToUpper() == pCategory.ToUpper();
                 });
-
-                result = category;
             }
             catch (ThreadAbortException)
             {
@@ -618,22 +614,18 @@ namespace MediaPortal.Fanart.Database
             {
                 if (String.IsNullOrEmpty(pSubCategory) || pSubCategory == "None")
                 {
-                    category category = categoryList.Find(delegate(category d)
+                    result = categoryList.Find(delegate(category d)
                     {
                         return d.idParentCategory == null && d.strCategory.ToUpper() == pCategory.ToUpper();
                     });
-
-                    result = category;
                 }
                 else
                 {
                     category parent = GetCategory(pCategory, null);
-                    category category = categoryList.Find(delegate(category d)
+                    result = categoryList.Find(delegate(category d)
                     {
                         return parent != null && d.idParentCategory == parent.idCategory && d.strCategory.ToUpper() == pSubCategory.ToUpper();
                     });
-
-                    result = category;
                 }
             }
             catch (ThreadAbortException)
@@ -661,12 +653,10 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                dimension dimension = dimensionList.Find(delegate(dimension d)
+                result = dimensionList.Find(delegate(dimension d)
                 {
                     return d.idDimension == pDimensionId;
                 });
-
-                result = dimension;
             }
             catch (ThreadAbortException)
             {
@@ -694,12 +684,10 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                dimension dimension = dimensionList.Find(delegate(dimension d)
+                result = dimensionList.Find(delegate(dimension d)
                 {
                     return d.iHeight == pHeight && d.iWidth == pWidth;
                 });
-
-                result = dimension;
             }
             catch (ThreadAbortException)
             {
@@ -726,12 +714,10 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                image image = imageList.Find(delegate(image d)
+                result = imageList.Find(delegate(image d)
                 {
                     return d.strFilename.ToUpper() == pFilename.ToUpper();
                 });
-
-                result = image;
             }
             catch (ThreadAbortException)
             {
@@ -759,12 +745,10 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                image image = imageList.Find(delegate(image d)
+                result = imageList.Find(delegate(image d)
                 {
                     return d.idMedia == pMediaId && d.strFilename.ToUpper() == pFilename.ToUpper();
                 });
-
-                result = image;
             }
             catch (ThreadAbortException)
             {
@@ -846,7 +830,7 @@ namespace MediaPortal.Fanart.Database
             {
                 category category = ProcessCategories(pCategory, pSubCategory);
 
-                var var = (from p in mediaList join s in imageList on p.idMedia equals s.idMedia
+                var list = (from p in mediaList join s in imageList on p.idMedia equals s.idMedia
                                                 join pr in providerList on p.idProvider equals pr.idProvider
                                                 join c in categoryList on p.idCategory equals c.idCategory
                               where (c.idCategory == category.idCategory)
@@ -862,7 +846,7 @@ namespace MediaPortal.Fanart.Database
                                   strSourcePath = s.strSourcePath
                               }).ToList();
 
-                foreach (var item in var)
+                foreach (var item in list)
                 {
                     _typeMediaImage = new TypeMediaImage(item.idMedia, item.idImage, item.idKey, item.providerName, item.categoryName, item.strKey, item.strFilename, item.strSourcePath);
 
@@ -894,12 +878,10 @@ namespace MediaPortal.Fanart.Database
 
             try
             {
-                media media = mediaList.Find(delegate(media d)
+                result = mediaList.Find(delegate(media d)
                 {
                     return d.idMedia == pMediaId;
                 });
-
-                result = media;
             }
             catch (ThreadAbortException)
             {

@@ -27,7 +27,7 @@ namespace MediaPortal.Folder.Database
     private static FolderDatabase folderDatabase;
     private static string _databaseName = String.Empty; // holds the filename of the database
     private static bool _dbHealth = false; // set in BuildDatabase from the integrity check of the database
-    public static SQLiteClient m_db = null; // SQL.NET client
+    public static SQLiteClient m_db = null; // SQLite.NET client
     public FolderDatabase()
       : base("name=FolderDatabase")
     {
@@ -316,7 +316,7 @@ namespace MediaPortal.Folder.Database
         strPath = "root";
       }
 
-      string Pathii = strPath = Util.Utils.RemoveTrailingSlash(strPath);
+      string PathFiltered = strPath = Util.Utils.RemoveTrailingSlash(strPath);
       string KeyFiltered = Key;
 
       if (HasTblPath(strPath))
@@ -338,20 +338,20 @@ namespace MediaPortal.Folder.Database
         {
           //Get the parent path for this one
           //Root or already Root, just exit, we don't have anything better in the database
-          int index = Pathii.LastIndexOf("\\");
-          if ((Pathii.Substring(1, 1) == ":" && index > 1) || (Pathii.Substring(0, 1) == "\\" && index > 5))
+          int index = PathFiltered.LastIndexOf("\\");
+          if ((PathFiltered.Substring(1, 1) == ":" && index > 1) || (PathFiltered.Substring(0, 1) == "\\" && index > 5))
           {
             //we have a parent, retry with the new path
-            string id = Pathii.Substring(0, index);
-            Log.Debug("GetFolderSetting: {1} not found, trying the parent {0}", id, Pathii);
+            string id = PathFiltered.Substring(0, index);
+            Log.Debug("GetFolderSetting: {1} not found, trying the parent {0}", id, PathFiltered);
 
             GetFolderSetting(id, Key, type, out Value);
           }
           else
           {
-            if (Pathii != "root")
+            if (PathFiltered != "root")
             {
-              Log.Debug("GetFolderSetting: {0} parent not found. Trying the root.", Pathii);
+              Log.Debug("GetFolderSetting: {0} parent not found. Trying the root.", PathFiltered);
 
               GetFolderSetting("root", Key, type, out Value);
               return;
@@ -361,7 +361,7 @@ namespace MediaPortal.Folder.Database
         else
         {
           string strBuffer = tblSettingItems.First().tagValue;
-          Log.Debug("GetFolderSetting: {0} found.", Pathii);
+          Log.Debug("GetFolderSetting: {0} found.", PathFiltered);
           using(MemoryStream tr = new MemoryStream())
           {
             using(StreamWriter tw = new StreamWriter(tr))
@@ -494,7 +494,7 @@ namespace MediaPortal.Folder.Database
         strPath = "root";
       }
 
-      string Pathii = strPath = Util.Utils.RemoveTrailingSlash(strPath);
+      string PathFiltered = strPath = Util.Utils.RemoveTrailingSlash(strPath);
       string KeyFiltered = Key;
 
       if (HasTblPath(strPath))
@@ -521,7 +521,7 @@ namespace MediaPortal.Folder.Database
           return;
         }
         string strBuffer = tblSettingItems.First().tagValue;
-        Log.Debug("GetViewSetting: {0} found.", Pathii);
+        Log.Debug("GetViewSetting: {0} found.", PathFiltered);
         using (MemoryStream tr = new MemoryStream())
         {
           using (StreamWriter tw = new StreamWriter(tr))
@@ -944,7 +944,7 @@ namespace MediaPortal.Folder.Database
     public static bool ClearDownFolderDB()
     {
       bool returnValue = true;
-      bool isInverted = false;
+      bool directoryExists = false;
       List<tblPath> tblPathItems = new List<tblPath>();
       List<tblSetting> tblSettingItems = new List<tblSetting>();
 
@@ -966,25 +966,25 @@ namespace MediaPortal.Folder.Database
                 DirectoryInfo directServerInfo = new DirectoryInfo(searchPath.strPath);
                 if (!directServerInfo.Exists)
                 {
-                  isInverted = false;
+                  directoryExists = false;
                 }
                 else
                 {
-                  isInverted = true;
+                  directoryExists = true;
                 }
               }
               catch
               {
-                isInverted = false;
+                directoryExists = false;
               }
-              if (!isInverted)
+              if (!directoryExists)
               {
                 DeleteTblPath(searchPath.strPath);
               }
             }
           }
         }
-        DatabaseMethods.VacuumDatabase(2);
+        DatabaseMethods.VacuumDatabase((int)ClientDatabase.FolderDatabase);
       }
       catch (ThreadAbortException) { }
       catch (Exception ex)
