@@ -69,6 +69,8 @@ namespace Databases.Tests
       FanartDatabase.SetParam(new param { strParam = "Scraper", strValue = "on" });
       FanartDatabase.SetMovieCollectionFanart(new moviecollectionfanart { strName = "Alien", strTimestamp = "2026-01-01" });
       FanartDatabase.SetImage(new image { idMedia = movieMedia.idMedia, strFilename = "/fanart/42-2.jpg", strSourcePath = "http://tmdb/42-2.jpg", idRatio = wide.idRatio, idDimension = fullHd.idDimension });
+      media keyed = FanartDatabase.SetMedia(new media { idProvider = movieMedia.idProvider, idCategory = movieMedia.idCategory, idKey = 42, strKey = "tt0042" });
+      FanartDatabase.SetRecordLabelAlbum(new recordlabelalbum { idRecordLabel = FanartDatabase.GetRecordLabel("mb-reprise").idRecordLabel, albumMBId = "MBID-HEJIRA" });
       Assert.True(FanartDatabase.HasBlacklist("HTTP://BAD/1.JPG"));
       Drain();
 
@@ -77,14 +79,16 @@ namespace Databases.Tests
       Assert.Equal(4, FanartDatabase.categoryList.Count);
       Assert.Equal(2, FanartDatabase.ratioList.Count);
       Assert.Equal(2, FanartDatabase.dimensionList.Count);
-      Assert.Equal(2, FanartDatabase.mediaList.Count);
+      Assert.Equal(3, FanartDatabase.mediaList.Count);
+      Assert.NotEqual(movieMedia.idMedia, keyed.idMedia);
+      Assert.Equal("tt0042", FanartDatabase.GetMedia(keyed.idMedia).strKey);
       Assert.Equal(fullHd.idDimension, FanartDatabase.GetImage("/fanart/42-2.jpg").idDimension);
       Assert.Equal(3, FanartDatabase.imageList.Count);
       Assert.Equal("/fanart/bad.jpg", FanartDatabase.GetBlacklist("http://bad/1.jpg").strFilename);
       Assert.Equal("on", FanartDatabase.GetParam("Scraper").strValue);
       Assert.NotNull(FanartDatabase.GetMovieCollection("alien"));
       Assert.Equal(2, FanartDatabase.recordLabelList.Count);
-      Assert.All(FanartDatabase.recordLabelAlbumList, a => Assert.Equal(FanartDatabase.GetRecordLabel("mb-asylum").idRecordLabel, a.idRecordLabel));
+      Assert.Equal(new[] { "Asylum", "Reprise" }, FanartDatabase.recordLabelAlbumList.OrderBy(a => a.albumMBId).Select(a => FanartDatabase.recordLabelList.Find(r => r.idRecordLabel == a.idRecordLabel).strName));
     }
 
     [Fact]
@@ -97,7 +101,8 @@ namespace Databases.Tests
       Assert.Equal(albumMedia.idMedia, FanartDatabase.GetMedia("Fanart.tv", "Cover", 7, "MBID-BLUE").idMedia);
       Assert.Equal(2, FanartDatabase.GetMedia("Backdrop", 0).Count);
       Assert.Equal(3, FanartDatabase.GetMedia("Backdrop,Cover", false, 0).Count);
-      Assert.Equal(2, FanartDatabase.GetMedia("Backdrop,Cover", false, 1).Count);
+      Assert.Equal(3, FanartDatabase.GetMedia("Backdrop,Cover", false, 1).Count);
+      Assert.Equal(2, FanartDatabase.GetMedia("Backdrop,Cover", false, 2).Count);
       Assert.Equal(new[] { "/fanart/blue.jpg" }, FanartDatabase.GetMedia("Cover", false, 0, 0, 0, 0).Select(m => m.Filename));
       Assert.Empty(FanartDatabase.GetMedia("Cover", true, 0, 0, 0, 0));
       Assert.Empty(FanartDatabase.GetMedia("Cover", false, 501, 500, 0, 0));

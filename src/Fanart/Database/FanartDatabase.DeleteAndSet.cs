@@ -619,7 +619,7 @@ namespace MediaPortal.Fanart.Database
       {
         VItem = mediaList.Find(delegate(media d)
         {
-          return d.idProvider == pItem.idProvider && d.idCategory == pItem.idCategory && d.idKey == pItem.idKey && (d.strKey == null || (d.strKey != null && pItem.strKey != null && d.strKey.ToUpper() == pItem.strKey.ToUpper()));
+          return d.idProvider == pItem.idProvider && d.idCategory == pItem.idCategory && d.idKey == pItem.idKey && ((d.strKey == null && pItem.strKey == null) || (d.strKey != null && pItem.strKey != null && d.strKey.ToUpper() == pItem.strKey.ToUpper()));
         });
 
         if (VItem == null)
@@ -656,7 +656,7 @@ namespace MediaPortal.Fanart.Database
         {
           nIndex = mediaList.FindIndex(delegate(media d)
           {
-            return d.idProvider == pItem.idProvider && d.idCategory == pItem.idCategory && d.idKey == pItem.idKey && (d.strKey == null || (d.strKey != null && pItem.strKey != null && d.strKey.ToUpper() == pItem.strKey.ToUpper()));
+            return d.idProvider == pItem.idProvider && d.idCategory == pItem.idCategory && d.idKey == pItem.idKey && ((d.strKey == null && pItem.strKey == null) || (d.strKey != null && pItem.strKey != null && d.strKey.ToUpper() == pItem.strKey.ToUpper()));
           });
           mediaList[nIndex] = VItem;
         }

@@ -170,9 +170,9 @@ namespace MediaPortal.Fanart.Database
                      where categorylist.Contains(u.strCategory)
                      select new { p, s, t, r, u });
 
-        if (pStart == 1)
+        if (pStart >= 1)
         {
-          foreach (var row in query.Skip(pStart).Take(500).ToList())
+          foreach (var row in query.Skip(pStart - 1).Take(500).ToList())
           {
             item = new TypeConfigTable(row.p.idKey.ToString(), row.p.isEnabled, row.p.isAvailableRandom, row.p.isProtected, row.s.strFilename, row.p.idMedia);
             table.Add(item);

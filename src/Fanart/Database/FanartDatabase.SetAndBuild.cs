@@ -114,11 +114,12 @@ namespace MediaPortal.Fanart.Database
           retItem.idRecordLabelAlbum = recordLabelAlbumList.Any() ? recordLabelAlbumList.Max(q => q.idRecordLabelAlbum) : 0;
           retItem.idRecordLabelAlbum++;
           retItem.albumMBId = pItem.albumMBId;
-          retItem.idRecordLabel = pItem.idRecordLabel;
           operation = (int)Transaction.Add;
         }
         else
           operation = (int)Transaction.Update;
+
+        retItem.idRecordLabel = pItem.idRecordLabel;
 
         if (operation == (int)Transaction.Add)
           recordLabelAlbumList.Add(retItem);
