@@ -376,7 +376,7 @@ namespace MediaPortal.Database
               }
             }
             Log.Debug("ProcessMovieInfo: pQueueItem.Transaction: {0}", pQueueItem.Transaction);
-            Log.Debug("ProcessMovieInfo: item.idMovie: {0}", item.idMovie);
+            Log.Debug("ProcessMovieInfo: itemChange.idMovie: {0}", itemChange.idMovie);
             videoDatabase.SaveChanges();
           }
         }

@@ -817,6 +817,8 @@ namespace MediaPortal.Database
               break;
           }
         }
+        else
+          result = false;
       }
       catch (Exception ex)
       {
