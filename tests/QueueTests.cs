@@ -90,12 +90,16 @@ namespace Databases.Tests
       Enqueue(ClientDatabase.VideoDatabase, Entity.Movie, Transaction.Add, new movie { idMovie = 4, strFilename = "/films/husbands.avi" });
       Enqueue(ClientDatabase.VideoDatabase, Entity.Genre, Transaction.Add, new genre { idGenre = 9, strGenre = "Drama" });
       Enqueue(ClientDatabase.VideoDatabase, Entity.MovieGenre, Transaction.Add, new moviegenre { idGenre = 9 }, "/films/husbands.avi");
+      MusicDatabase.BuildDatabase();
+      Enqueue(ClientDatabase.MusicDatabase, Entity.Track, Transaction.Add, new track { idTrack = 5, idAlbum = 1, strFilename = "/music/blue/01.flac", strTrack = "All I Want" });
+      Enqueue(ClientDatabase.MusicDatabase, Entity.TrackArtistRole, Transaction.Add, new trackartistrole { idTrackArtistRole = 1, idArtistRole = 2 }, "/music/blue/01.flac");
       Enqueue(ClientDatabase.FolderDatabase, Entity.TblPath, Transaction.Add, new tblPath { idPath = 3, strPath = @"C:\Films" });
       Enqueue(ClientDatabase.FolderDatabase, Entity.TblSetting, Transaction.Add, new tblSetting { idSetting = 1, tagName = "view", tagValue = "list" }, @"c:\films");
       Drain();
 
       Assert.Equal(new[] { "7:New York" }, Read(StorageHelper.VideoDatabaseDisk, "SELECT idActor || ':' || placeofbirth FROM actorinfo"));
       Assert.Equal(new[] { "4:9" }, Read(StorageHelper.VideoDatabaseDisk, "SELECT idMovie || ':' || idGenre FROM moviegenre"));
+      Assert.Equal(new[] { "5:2" }, Read(StorageHelper.MusicDatabaseDisk, "SELECT idTrack || ':' || idArtistRole FROM trackartistrole"));
       Assert.Equal(new[] { "3:view" }, Read(StorageHelper.FolderDatabaseDisk, "SELECT idPath || ':' || tagName FROM tblSetting"));
     }
 

@@ -264,7 +264,7 @@ namespace MediaPortal.Database
             if (!String.IsNullOrEmpty(pQueueItem.ForeignKeyName))
             {
               //Verify foreign entity exists in database
-              lstTrack = musicDatabase.tracks.Where(p => p.strTrack.ToUpper() == pQueueItem.ForeignKeyName.ToUpper()).ToList();
+              lstTrack = musicDatabase.tracks.Where(p => p.strFilename.ToUpper() == pQueueItem.ForeignKeyName.ToUpper()).ToList();
               if (lstTrack.Count > 0)
               {
                 //Change key
