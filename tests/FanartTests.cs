@@ -70,7 +70,6 @@ namespace Databases.Tests
       FanartDatabase.SetMovieCollectionFanart(new moviecollectionfanart { strName = "Alien", strTimestamp = "2026-01-01" });
       FanartDatabase.SetImage(new image { idMedia = movieMedia.idMedia, strFilename = "/fanart/42-2.jpg", strSourcePath = "http://tmdb/42-2.jpg", idRatio = wide.idRatio, idDimension = fullHd.idDimension });
       media keyed = FanartDatabase.SetMedia(new media { idProvider = movieMedia.idProvider, idCategory = movieMedia.idCategory, idKey = 42, strKey = "tt0042" });
-      FanartDatabase.SetRecordLabelAlbum(new recordlabelalbum { idRecordLabel = FanartDatabase.GetRecordLabel("mb-reprise").idRecordLabel, albumMBId = "MBID-HEJIRA" });
       Assert.True(FanartDatabase.HasBlacklist("HTTP://BAD/1.JPG"));
       Drain();
 
@@ -88,7 +87,7 @@ namespace Databases.Tests
       Assert.Equal("on", FanartDatabase.GetParam("Scraper").strValue);
       Assert.NotNull(FanartDatabase.GetMovieCollection("alien"));
       Assert.Equal(2, FanartDatabase.recordLabelList.Count);
-      Assert.Equal(new[] { "Asylum", "Reprise" }, FanartDatabase.recordLabelAlbumList.OrderBy(a => a.albumMBId).Select(a => FanartDatabase.recordLabelList.Find(r => r.idRecordLabel == a.idRecordLabel).strName));
+      Assert.All(FanartDatabase.recordLabelAlbumList, a => Assert.Equal(FanartDatabase.GetRecordLabel("mb-asylum").idRecordLabel, a.idRecordLabel));
     }
 
     [Fact]
@@ -100,6 +99,7 @@ namespace Databases.Tests
       Assert.Equal(2, FanartDatabase.GetMedia("Backdrop", 42, null).Count);
       Assert.Equal(albumMedia.idMedia, FanartDatabase.GetMedia("Fanart.tv", "Cover", 7, "MBID-BLUE").idMedia);
       Assert.Equal(2, FanartDatabase.GetMedia("Backdrop", 0).Count);
+      Assert.Single(FanartDatabase.GetMedia("Backdrop", 2));
       Assert.Equal(3, FanartDatabase.GetMedia("Backdrop,Cover", false, 0).Count);
       Assert.Equal(3, FanartDatabase.GetMedia("Backdrop,Cover", false, 1).Count);
       Assert.Equal(2, FanartDatabase.GetMedia("Backdrop,Cover", false, 2).Count);
@@ -174,11 +174,13 @@ namespace Databases.Tests
       category seriesBackdrop = FanartDatabase.ProcessCategories("Series", "Backdrop");
       Assert.Equal(seriesBackdrop.idCategory, FanartDatabase.ProcessCategories("Series", "Backdrop").idCategory);
       FanartDatabase.SetRecordLabel(new recordlabel { MBId = "4a2d7fdd-9f1d-4c4e-8e6b-3a3b2b5c9d10", strName = "Nonesuch", strTimestamp = "2026-01-15" });
+      FanartDatabase.SetRecordLabelAlbum(new recordlabelalbum { idRecordLabel = FanartDatabase.GetRecordLabel("mb-reprise").idRecordLabel, albumMBId = "MBID-HEJIRA" });
       FanartDatabase.SetImage(new image { idMedia = movieMedia.idMedia, strFilename = "/fanart/42-1.jpg", strSourcePath = "http://tmdb/42-1-new.jpg", idRatio = wide.idRatio });
       Drain();
 
       FanartDatabase.InitializeData(true);
       Assert.Equal("Nonesuch", FanartDatabase.GetRecordLabel("4a2d7fdd-9f1d-4c4e-8e6b-3a3b2b5c9d10").strName);
+      Assert.Equal(FanartDatabase.GetRecordLabel("mb-reprise").idRecordLabel, FanartDatabase.recordLabelAlbumList.Find(a => a.albumMBId == "mbid-hejira").idRecordLabel);
       Assert.Equal("http://tmdb/42-1-new.jpg", FanartDatabase.GetImage("/fanart/42-1.jpg").strSourcePath);
     }
 

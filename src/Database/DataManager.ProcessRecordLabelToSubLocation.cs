@@ -91,6 +91,7 @@ namespace MediaPortal.Database
                                     fanartDatabase.recordlabelalbums.Remove(oResult);
                                     break;
                                 case (int)Transaction.Update: // Update
+                                    oResult.idRecordLabel = itemChange.idRecordLabel;
                                     break;
                             }
                         }

@@ -117,7 +117,7 @@ namespace MediaPortal.Fanart.Database
                     select new { p, s, t, r, u }
                    ).ToList();
 
-        foreach (var row in list)
+        foreach (var row in (pStart >= 1 ? list.Skip(pStart - 1).Take(500) : list))
         {
           item = new TypeConfigTable(row.p.idKey.ToString(), row.p.isEnabled, row.p.isAvailableRandom, row.p.isProtected, row.s.strFilename, row.p.idMedia);
           table.Add(item);
