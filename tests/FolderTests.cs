@@ -77,6 +77,7 @@ namespace Databases.Tests
       FolderDatabase.AddFolderSetting(@"C:\Scans", "thumbs", typeof(List<string>), new List<string> { "small" });
       FolderDatabase.DeleteFolderSetting(@"C:\Photos", "thumbs", false);
       FolderDatabase.DeleteTblPath(FolderDatabase.GetTblPath(@"C:\Scans").idPath);
+      Assert.Null(Get<List<string>>(@"D:\Docs", "thumbs"));
       FolderDatabase.PurgeOrphanedFolderData();
       Drain();
 
@@ -125,18 +126,22 @@ namespace Databases.Tests
       FolderDatabase.AddFolderSetting(@"C:\Radio", "layout", typeof(int), 4);
       FolderDatabase.DeleteFolderSetting(@"C:\Radio", "sort", false);
       Drain();
+      FolderDatabase.SetTblSetting(new tblSetting { idPath = FolderDatabase.GetTblPath(@"C:\Radio").idPath, tagName = "LAYOUT", tagValue = "5" });
+      Drain();
 
       Assert.Equal("large", Get<string>(@"C:\Photos", "view"));
       Assert.Equal(1, Get<int>(@"C:\Music\Jazz", "sort"));
-      Assert.Equal(new[] { "layout" }, Read(StorageHelper.FolderDatabaseDisk, @"SELECT tagName FROM tblSetting s JOIN tblPath p ON p.idPath = s.idPath WHERE strPath = 'C:\Radio'"));
+      Assert.Equal(new[] { "layout=5" }, Read(StorageHelper.FolderDatabaseDisk, @"SELECT tagName || '=' || tagValue FROM tblSetting s JOIN tblPath p ON p.idPath = s.idPath WHERE strPath = 'C:\Radio'"));
     }
 
     [Fact]
-    public void AnEmptyPathReadsTheRootsSetting()
+    public void AnEmptyPathReadsAndDeletesTheRootsSetting()
     {
       FolderDatabase.AddFolderSetting("root", "layout", typeof(List<string>), new List<string> { "filmstrip" });
 
       Assert.Equal(new[] { "filmstrip" }, Get<List<string>>("", "layout"));
+      FolderDatabase.DeleteFolderSetting("", "layout", false);
+      Assert.Null(Get<List<string>>("root", "layout"));
     }
   }
 }

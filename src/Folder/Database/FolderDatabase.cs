@@ -618,6 +618,11 @@ namespace MediaPortal.Folder.Database
 
       Log.Debug("AddFolderSetting: start pPath: {0} - Key: {1}", strPath, Key);
 
+      if (string.IsNullOrEmpty(strPath) || strPath == "root" || strPath == "Files:root")
+      {
+        strPath = "root";
+      }
+
       strPath = Util.Utils.RemoveTrailingSlash(strPath);
       if (HasTblPath(strPath))
       {
@@ -662,6 +667,7 @@ namespace MediaPortal.Folder.Database
         itemToDelete = tblPathList.Find(d => d.idPath == pTblPathId);
         if (itemToDelete != null)
         {
+          DeleteTblSettings(pTblPathId);
           if (tblPathList.Contains(itemToDelete))
           {
             index = tblPathList.FindIndex(d => d.idPath == itemToDelete.idPath);
@@ -857,7 +863,7 @@ namespace MediaPortal.Folder.Database
         }
         else
         {
-          index = tblSettingList.FindIndex(d => d.idSetting == pItem.idSetting);
+          index = tblSettingList.FindIndex(d => d.idSetting == retItem.idSetting);
           tblSettingList[index] = retItem;
         }
         DataManager.EnQueueData(new TypeQueue(tblPathItem.strPath, (int)ClientDatabase.FolderDatabase, (int)Entity.TblSetting, typeActionFolder, retItem));
